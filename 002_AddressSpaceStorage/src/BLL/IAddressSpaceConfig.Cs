@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace AddressSpaceStorage.BLL
+{
+  public interface IAddressSpaceConfig
+  {
+    void CreateDatabase(string dbName);
+    IEnumerable<string> DatabasesList();
+    IEnumerable<string> AvailableServers(EProvider provider);
+    void DropDatabase(string pknewTestTestcreatedb);
+    bool IsDatabaseExist(string dbName);
+  }
+}

@@ -1,0 +1,8 @@
+namespace AddressSpaceStorage.DAL
+{
+  public interface IDalFactory
+  {
+    IDal GetDal();
+    IOrmWrapper GetOrm();
+  }
+}

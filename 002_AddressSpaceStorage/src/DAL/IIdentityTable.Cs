@@ -1,0 +1,7 @@
+namespace AddressSpaceStorage.DAL
+{
+  public interface IIdentityTable
+  {
+    void SetId(int id);
+  }
+}

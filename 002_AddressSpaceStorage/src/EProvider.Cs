@@ -1,0 +1,8 @@
+namespace AddressSpaceStorage
+{
+  public enum EProvider
+  {
+    Sql,
+    SqlCe
+  }
+}

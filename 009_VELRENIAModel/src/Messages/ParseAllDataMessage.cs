@@ -1,0 +1,13 @@
+using VELRENIA.Model.Comm.Serial;
+using VELRENIA.Model.DLMS.COSEM;
+namespace VELRENIA.Model.Messages
+{
+    /// <summary>
+    /// Carries no data; ForRead and ForWrite are told apart only by reference identity.
+    /// </summary>
+    public class ParseAllDataMessage
+    {
+        public static readonly ParseAllDataMessage ForRead = new ParseAllDataMessage(){};
+        public static readonly ParseAllDataMessage ForWrite = new ParseAllDataMessage(){};
+    }
+}

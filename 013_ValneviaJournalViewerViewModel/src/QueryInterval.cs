@@ -1,0 +1,85 @@
+using Valnevia.Journal.Viewer.Properties;
+using System;
+
+namespace Valnevia.Journal.Viewer.ViewModel
+{
+    /// <summary>
+    /// Интервал запроса записей журнала (день, неделя, месяц)
+    /// </summary>
+    public class QueryInterval
+    {
+        private QueryIntervalType _type;
+
+        internal QueryInterval(string header, QueryIntervalType type)
+        {
+            Header = header;
+            _type = type;
+        }
+
+        public override string ToString()
+        {
+            return _type.ToString();
+        }
+
+        public static QueryInterval[] CreateIntervals()
+        {
+            return new QueryInterval[]
+            {
+                new QueryInterval(Resources.Day, QueryIntervalType.Day),
+                new QueryInterval(Resources.Week, QueryIntervalType.Week),
+                new QueryInterval(Resources.Month, QueryIntervalType.Month)
+            };
+        }
+
+        public string Header { get; private set; }
+        public DateTime From => FromDateTime();
+        public DateTime To => ToDateTime();
+        internal QueryIntervalType Type => _type;
+
+        /// <summary>
+        /// Bounds are worked out from DateTime.Now on every read, so they follow the clock.
+        /// </summary>
+        private DateTime FromDateTime()
+        {
+            var date = DateTime.Now;
+            switch (Type)
+            {
+                case QueryIntervalType.Day:
+                    return new DateTime(date.Year, date.Month, date.Day);
+
+                case QueryIntervalType.Week:
+                    // The week starts on Monday: on Wednesday (DayOfWeek 3) this subtracts 2 days.
+                    // On Sunday (0) it adds a day, giving the following Monday.
+                    var d2 = date.AddDays(1 - (int)date.DayOfWeek);
+                    return new DateTime(d2.Year, d2.Month, d2.Day);
+
+                case QueryIntervalType.Month:
+                    return new DateTime(date.Year, date.Month, 1);
+
+                default:
+                    return date;
+            }
+        }
+        private DateTime ToDateTime()
+        {
+            var date = DateTime.Now;
+            switch (Type)
+            {
+                case QueryIntervalType.Day:
+                    // The end bound is the start of the next period, e.g. a day runs from 00:00 to
+                    // 00:00 the next day.
+                    return new DateTime(date.Year, date.Month, date.Day).AddDays(1);
+
+                case QueryIntervalType.Week:
+                    var d3 = date.AddDays(1 - (int)date.DayOfWeek + 7);
+                    return new DateTime(d3.Year, d3.Month, d3.Day);
+
+                case QueryIntervalType.Month:
+                    return new DateTime(date.Year, date.Month, 1).AddMonths(1);
+
+                default:
+                    return date;
+            }
+        }
+    }
+}

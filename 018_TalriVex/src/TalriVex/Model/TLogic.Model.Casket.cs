@@ -1,0 +1,15 @@
+using Grid;
+using TalriVex.Common;
+
+namespace TalriVex.Model
+{
+	public class Casket
+	{
+		/// <summary>
+		/// These are shared state handed to every model object built from the same instance.
+		/// </summary>
+		internal IAddressSpaceCommon addressSpace;
+		internal TalriVex.Internal.General errors;
+		internal string serverName;
+	}
+}
