@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Windows;
+using System.Windows.Forms;
 using System.Xml;
 
 namespace UpdateManager.Core
@@ -40,7 +40,8 @@ namespace UpdateManager.Core
             root.SetAttribute("guid", SetSealXML(root));
             if (!CheckSealXML(root))
                 MessageBox.Show("Ошибка сравнения подписи!");
-            doc.Save("data.xml");
+            Directory.CreateDirectory(TarGzWorker.TempPath);
+            doc.Save(TarGzWorker.TempPath + "data.xml");
         }
 
 
@@ -185,6 +186,7 @@ namespace UpdateManager.Core
                             device.Attributes.GetNamedItem("Version").Value,
                             device.Attributes.GetNamedItem("MD5").Value);
                     deviceObject.FirmWareFileName = device.Attributes.GetNamedItem("FileName").Value;
+                    deviceObject.Enabled = true;
                     observableColl.Add(deviceObject);
                 }
                 package.Devices = observableColl;
