@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using System.Windows.Forms;
+using System.Windows;
 using System.Xml;
 
 namespace UpdateManager.Core
@@ -39,12 +39,15 @@ namespace UpdateManager.Core
             }
             root.SetAttribute("guid", SetSealXML(root));
             if (!CheckSealXML(root))
-                MessageBox.Show("Ошибка сравнения подписи!");
+                ShowSealError();
             Directory.CreateDirectory(TarGzWorker.TempPath);
             doc.Save(TarGzWorker.TempPath + "data.xml");
         }
 
 
+
+        // The WPF box sits in its own method, so WriteXML runs where WPF is absent (Mono).
+        private static void ShowSealError() => MessageBox.Show("Ошибка сравнения подписи!");
 
         /// <summary>Чтение данных Package из файла XML метаданных</summary>
         public static XmlDocument ReadXML()
