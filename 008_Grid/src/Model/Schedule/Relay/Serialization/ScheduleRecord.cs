@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Xml;
 using System.Xml.Serialization;
 using Grid.Model.Schedule.Relay;
-using Grid.ModelObjects;
 
 namespace Grid.Model.Schedule.Relay.Serialization
 {
