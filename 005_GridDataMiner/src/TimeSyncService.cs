@@ -11,14 +11,6 @@ using Timer = System.Timers.Timer;
 
 namespace Grid.DataMiner
 {
-    interface ITimeSyncService : IDisposable
-    {
-        IObjectBase Channel { get; set; }
-        Timer SyncTimer { get; set; }
-
-        ConcurrentDictionary<IObjectCommand, DateTime> CommandPool { get; set; }
-    }
-
     internal class TimeSyncService: ITimeSyncService
     {
         private int _queryPeriod = 1000;
