@@ -58,7 +58,7 @@ namespace BitFieldUtils
         /// <summary>
         /// Keeps only the low 32 bits, least significant byte first.
         /// </summary>
-        public static byte[] ToFourBytesArray<T>(T t) where T : struct
+        public static byte[] ToFourBytesArray<T>(this T t) where T : struct
         {
             var longResult = ToLong(t);
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
+using UpdateManager.Core;
 
 namespace VELRENIA.RCD.View
 {
@@ -39,14 +40,14 @@ namespace VELRENIA.RCD.View
 
             var enumValue = value as Enum;
             // A non-enum value returns a message instead of throwing.
-            return enumValue == null ? ("Value is not an Enum: " + value) : Converters.Description(enumValue);
+            return enumValue == null ? ("Value is not an Enum: " + value) : Package.GetEnumDescription(enumValue);
         }
 
         private object TryConvertEnumerable(object value)
         {
             var enumerable = value as IEnumerable;
             // Items that are not enums are skipped, and an empty collection gives an empty list.
-            return enumerable != null ? enumerable.OfType<Enum>().Select(e => Converters.Description(e)).ToList() : null;
+            return enumerable != null ? enumerable.OfType<Enum>().Select(e => Package.GetEnumDescription(e)).ToList() : null;
         }
 
         /// <summary>
@@ -68,7 +69,7 @@ namespace VELRENIA.RCD.View
             // repeat. GetValues throws if targetType is not an enum type.
             foreach (var item in Enum.GetValues(targetType))
             {
-                if (Converters.Description(item as Enum) == (string)value)
+                if (Package.GetEnumDescription(item as Enum) == (string)value)
                     return item;
             }
 

@@ -53,7 +53,7 @@ namespace VELRENIA.RCD.ViewModel
         public bool CanSetAddress()
         {
             var counterTyp = CounterType != CounterType.Unknown;
-            var displayType = DisplayType != DisplayType.dtUnknown;
+            var displayType = DisplayType != DisplayType.None;
             return counterTyp && displayType && IsSerialNumber;
         }
 

@@ -129,7 +129,7 @@ namespace VELRENIA.RCD.ViewModel
         public bool UsbRfFlag
         {
             get { return (ConnectionMode == ConnectionMode.UsbRF); }
-            set { ConnectionMode = (value ? ConnectionMode.UsbRF : ConnectionMode.Serial); }
+            set { ConnectionMode = (value ? ConnectionMode.UsbRF : ConnectionMode.Optoport); }
         }
 
         public bool IsExtendedMode
@@ -262,7 +262,7 @@ namespace VELRENIA.RCD.ViewModel
                 }
                 throw new InvalidOperationException("Нет ответа");
             }
-            catch (CancelWaitException)
+            catch (global::RCD.Model.CancelWaitException)
             {
                 e.Cancel = true;
                 throw;
@@ -397,7 +397,7 @@ namespace VELRENIA.RCD.ViewModel
             
             // Addresses built with the 2018 algorithm also need the year of manufacture, written
             // before the display address.
-            if (Address.DisplayNetworkAddress.AlgorithmVersion == NetworkAddressConvertion.AlgorithmVersion.Since2018)
+            if (Address.DisplayNetworkAddress.AlgorithmVersion == Model.NetworkAddressConvertion.AlgorithmVersion.Since2018)
             {
                   msg = "Запись года выпуска счётчика";
                    AddMsgToLog(msg);
@@ -581,7 +581,7 @@ namespace VELRENIA.RCD.ViewModel
             // Reads a 4-byte value from the reply. The display's own address is passed to
             // SetCounterAddress with the version analysed from it.
             uint LocaleDisplayAddress = (uint)DisplayProtocol.GetParamValue(buffer, 4);
-            NetworkAddressConvertion.AlgorithmVersion algorithmVersion = NetworkAddressConvertion.NetworkAddressBuilder.AnalyseAlgorithmVersion(LocaleDisplayAddress);
+            Model.NetworkAddressConvertion.AlgorithmVersion algorithmVersion = Model.NetworkAddressConvertion.NetworkAddressBuilder.AnalyseAlgorithmVersion(LocaleDisplayAddress);
             Address.SetCounterAddress(LocaleDisplayAddress, algorithmVersion);
             
 
