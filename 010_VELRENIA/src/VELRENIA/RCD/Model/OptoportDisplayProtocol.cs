@@ -270,7 +270,7 @@ namespace VELRENIA.RCD.Model
 			ushort len = (ushort)(lengthOfData + 3);
 			return new byte[]
 							   {
-								(byte)(len << 8),
+								(byte)(len >> 8),
 								(byte)len
 							   };
 		}
