@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using GuruxDLMS2;
-using VELRENIA.Model.AddressSpaceExplorer;
 using VELRENIA.Model.DLMS;
 using VELRENIA.Utils;
 

@@ -11,17 +11,6 @@ using System.Windows.Interactivity;
 
 namespace VELRENIA.Utils
 {
-    [AttributeUsage(AttributeTargets.Property)]
-    public class ViewPresetAttribute: Attribute
-    {
-        public string StringFormat { get; private set; }
-
-        public ViewPresetAttribute(string stringFormat)
-        {
-            this.StringFormat = stringFormat;
-        }
-    }
-
     public class ColumnDataGridBehavior: Behavior<DataGrid>
     {
         protected override void OnAttached()

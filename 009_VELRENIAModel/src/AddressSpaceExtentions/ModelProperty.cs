@@ -7,10 +7,10 @@ namespace VELRENIA.Model.AddressSpaceExtentions
 {
     public class PropertyValueParser
     {
-        public readonly Func<Object, Object> ToModel;
-        public readonly Func<Object, Object> FromModel;
+        public readonly Func<object, object> ToModel;
+        public readonly Func<object, object> FromModel;
 
-        public PropertyValueParser(Func<Object, Object> toModel, Func<Object, Object> fromModel)
+        public PropertyValueParser(Func<object, object> toModel, Func<object, object> fromModel)
         {
             ToModel = toModel;
             FromModel = fromModel;
@@ -26,7 +26,7 @@ namespace VELRENIA.Model.AddressSpaceExtentions
             _parser = parser;
         }
 
-        public Object ModelValue 
+        public object ModelValue 
         {
             get
             {
@@ -72,7 +72,7 @@ namespace VELRENIA.Model.AddressSpaceExtentions
             return (T)Convert.ChangeType(newValue, typeof(T));
         }        
         
-        public static void SetModel(this IPropertyBase property, Object value)
+        public static void SetModel(this IPropertyBase property, object value)
         {
             var parsed = property as ModelProperty;
             // Properties without a parser are left unchanged, without error.
@@ -86,7 +86,7 @@ namespace VELRENIA.Model.AddressSpaceExtentions
             return property == null ? defaultValue : property.GetModel(defaultValue);
         }
 
-        public static void SetModel(this IObjectBase owner, PropertyType type, Object value)
+        public static void SetModel(this IObjectBase owner, PropertyType type, object value)
         {
             var property = owner[type];
             if (property != null)

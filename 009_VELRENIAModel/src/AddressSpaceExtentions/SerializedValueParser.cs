@@ -15,7 +15,7 @@ namespace VELRENIA.Model.AddressSpaceExtentions
         
         #endregion
 
-        private static Object Serialize(Object source)
+        private static object Serialize(object source)
         {
             // Non-byte values give null, so GetModel falls back to its default.
             var blob = source as Byte[];
@@ -26,7 +26,7 @@ namespace VELRENIA.Model.AddressSpaceExtentions
             return dataObject;
         }
         
-        private static Object Deserialize(Object source)
+        private static object Deserialize(object source)
         {
             if (source == null)
                 return null;

@@ -460,6 +460,6 @@ namespace VELRENIA.Model.Config
         /// <summary>
         /// Значение параметра - для отображения
         /// </summary>
-        public Object Value;
+        public object Value;
     }
 }

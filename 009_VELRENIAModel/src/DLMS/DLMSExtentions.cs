@@ -122,7 +122,7 @@ namespace VELRENIA.Model.DLMS
             return new Byte[] { Convert.ToByte(item) };
         }
 
-        public static Byte[] Serialize(Byte item)
+        public static Byte[] Serialize(this Byte item)
         {
             return new Byte[] { item };
         }
@@ -132,14 +132,14 @@ namespace VELRENIA.Model.DLMS
             return new byte[] { (byte)item };
         }
 
-        public static Byte[] Serialize(UInt16 item)
+        public static Byte[] Serialize(this UInt16 item)
         {
             // BitConverter gives little-endian bytes on the usual hosts; reversing them gives
             // big-endian, for example 0x1234 becomes 12 34.
             return BitConverter.GetBytes(item).Reverse().ToArray();
         }
 
-        public static Byte[] Serialize(Int16 item)
+        public static Byte[] Serialize(this Int16 item)
         {
             return BitConverter.GetBytes(item).Reverse().ToArray();
         }

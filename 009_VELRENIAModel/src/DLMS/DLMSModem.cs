@@ -65,10 +65,10 @@ namespace VELRENIA.Model.DLMS
             return s.Position - offset;
         }
 
-        private VisibleString _ipAddress = new VisibleString(maxSize:15);
+        private VisibleString _ipAddress = new VisibleString(fixedSize:15);
         private ushort _tcpPort;
         private byte _connectMode;
-        private VisibleString _phoneNumber = new VisibleString(maxSize: 15);
+        private VisibleString _phoneNumber = new VisibleString(fixedSize: 15);
         private uint _connectionDelay;
     }
 
@@ -122,9 +122,9 @@ namespace VELRENIA.Model.DLMS
 
         private ushort _tcpPort;
         private byte _connectMode;
-        private VisibleString _phoneNumber = new VisibleString(maxSize: 15);
-        private VisibleString _phoneNumber2 = new VisibleString(maxSize: 15);
-        private VisibleString _phoneNumber3 = new VisibleString(maxSize: 15);
+        private VisibleString _phoneNumber = new VisibleString(fixedSize: 15);
+        private VisibleString _phoneNumber2 = new VisibleString(fixedSize: 15);
+        private VisibleString _phoneNumber3 = new VisibleString(fixedSize: 15);
     }
 
     /// <summary>

@@ -381,7 +381,7 @@ namespace VELRENIA.Model.DLMS
             return ((((_year.GetHashCode()*397) ^ _month.GetHashCode()) * 397) ^ _dayOfMonth.GetHashCode())*397 ^ _dayOfWeek.GetHashCode();
 		}
 
-        public override bool Equals(Object obj)
+        public override bool Equals(object obj)
         {
             return base.Equals(obj);
         }

@@ -8,7 +8,7 @@ namespace VELRENIA.Model.DLMS
     {
         public static readonly byte[] EmptyArray = new byte[0];
 
-        public static string ByteArrayToHexString(byte[] bytes)
+        public static string ByteArrayToHexString(this byte[] bytes)
         {
             return BitConverter.ToString(bytes).Replace("-", " ");
         }

@@ -8,7 +8,7 @@ namespace CompressionUtils
         /// <summary>
         /// Despite the name, output is gzip-framed (header and trailer), not raw deflate.
         /// </summary>
-        public static byte[] Deflate(byte[] uncompressedBytes)
+        public static byte[] Deflate(this byte[] uncompressedBytes)
         {
             using (MemoryStream memSource = new MemoryStream(uncompressedBytes))
             using (MemoryStream msDest = new MemoryStream())
@@ -25,7 +25,7 @@ namespace CompressionUtils
             }
         }
 
-        public static byte[] Inflate(byte[] compressedBytes)
+        public static byte[] Inflate(this byte[] compressedBytes)
         {
             using (MemoryStream msCompressed = new MemoryStream(compressedBytes))
             using (MemoryStream msTarget = new MemoryStream())
