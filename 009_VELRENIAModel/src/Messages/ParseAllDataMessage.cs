@@ -1,5 +1,3 @@
-using VELRENIA.Model.Comm.Serial;
-using VELRENIA.Model.DLMS.COSEM;
 namespace VELRENIA.Model.Messages
 {
     /// <summary>
