@@ -58,15 +58,13 @@ namespace VELRENIA.Model.DLMS
         }
         public int AsInt
         {
-            get { return BitConverter.ToInt32(Bytes, 0); }
-            // The setter reverses the bytes but the getter does not, so on a little-endian machine
-            // writing 1 reads back as 16777216.
+            get { return BitConverter.ToInt32(Bytes.Reverse().ToArray(), 0); }
             set { Bytes = BitConverter.GetBytes(value).Reverse().ToArray(); }
         }
 
         public short AsShort
         {
-            get { return BitConverter.ToInt16(Bytes, 0); }
+            get { return BitConverter.ToInt16(Bytes.Reverse().ToArray(), 0); }
             set { Bytes = BitConverter.GetBytes(value).Reverse().ToArray(); }
         }
 
