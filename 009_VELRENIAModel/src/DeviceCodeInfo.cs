@@ -414,11 +414,11 @@ namespace VELRENIA.Model
             ReadDeviceCodeBoolParameter(ref parameter, 'F', ref i, ref blockExist);
             SlotRadio = parameter;
             ReadDeviceCodeBoolParameter(ref parameter, 'Z', ref i, ref blockExist);
-            SlotZigBee = parameter;
+            SlotZigBee |= parameter;
             ReadDeviceCodeBoolParameter(ref parameter, 'G', ref i, ref blockExist);
             SlotGSM = parameter;
             ReadDeviceCodeBoolParameter(ref parameter, 'Z', ref i, ref blockExist);
-            SlotZigBee = parameter;
+            SlotZigBee |= parameter;
 
             if (blockExist)
             {
