@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Grid;
 using Valnevia.Journal;
+using DataMinerJournalCode = Valnevia.Journal.Code;
 using NLog;
 using OPCBase;
 using OPCSync;

@@ -1,0 +1,7 @@
+namespace Valnevia.Journal.Viewer.ViewModel
+{
+    internal enum QueryIntervalType
+    {
+        Day, Week, Month
+    }
+}
