@@ -32,25 +32,24 @@ namespace Valnevia.Journal.Viewer.ViewModel
         }
 
         public string Header { get; private set; }
-        public DateTime From => FromDateTime();
-        public DateTime To => ToDateTime();
+        public DateTime From => FromDateTime(DateTime.Now);
+        public DateTime To => ToDateTime(DateTime.Now);
         internal QueryIntervalType Type => _type;
 
         /// <summary>
         /// Bounds are worked out from DateTime.Now on every read, so they follow the clock.
         /// </summary>
-        private DateTime FromDateTime()
+        internal DateTime FromDateTime(DateTime date)
         {
-            var date = DateTime.Now;
             switch (Type)
             {
                 case QueryIntervalType.Day:
                     return new DateTime(date.Year, date.Month, date.Day);
 
                 case QueryIntervalType.Week:
-                    // The week starts on Monday: on Wednesday (DayOfWeek 3) this subtracts 2 days.
-                    // On Sunday (0) it adds a day, giving the following Monday.
-                    var d2 = date.AddDays(1 - (int)date.DayOfWeek);
+                    // The week starts on Monday: on Wednesday (DayOfWeek 3) this subtracts 2 days,
+                    // on Sunday (0) it subtracts 6.
+                    var d2 = date.AddDays(-(((int)date.DayOfWeek + 6) % 7));
                     return new DateTime(d2.Year, d2.Month, d2.Day);
 
                 case QueryIntervalType.Month:
@@ -60,9 +59,8 @@ namespace Valnevia.Journal.Viewer.ViewModel
                     return date;
             }
         }
-        private DateTime ToDateTime()
+        internal DateTime ToDateTime(DateTime date)
         {
-            var date = DateTime.Now;
             switch (Type)
             {
                 case QueryIntervalType.Day:
@@ -71,7 +69,7 @@ namespace Valnevia.Journal.Viewer.ViewModel
                     return new DateTime(date.Year, date.Month, date.Day).AddDays(1);
 
                 case QueryIntervalType.Week:
-                    var d3 = date.AddDays(1 - (int)date.DayOfWeek + 7);
+                    var d3 = date.AddDays(7 - ((int)date.DayOfWeek + 6) % 7);
                     return new DateTime(d3.Year, d3.Month, d3.Day);
 
                 case QueryIntervalType.Month:

@@ -1,3 +1,5 @@
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Grid.Tests")]
+
 namespace Valnevia.Journal
 {
     /// <summary>
