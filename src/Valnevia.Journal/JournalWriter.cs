@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using NLog;
@@ -103,6 +104,12 @@ namespace Valnevia.Journal
                     record.ModuleId = moduleId;
                 }
                 new JournalMessage { Kind = MessageKind.Put, Records = new[] { record } }.Write(stream);
+                return true;
+            }
+            catch (Exception e) when (e is SerializationException || e is InvalidDataContractException)
+            {
+                // A value of a type the protocol cannot carry would block the queue for good.
+                _logger.Error(e, "Запись журнала не может быть передана и отброшена: {0} {1}", module, record.Code);
                 return true;
             }
             catch (Exception e)
