@@ -10,7 +10,7 @@ using GalaSoft.MvvmLight.Ioc;
 using Grid;
 using Grid.DataMiner;
 using VELRENIA.Utils;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using NLog;
 using Sandbox;
