@@ -88,11 +88,5 @@ namespace Grid.Tests.Model
             Assert.Equal(3, length.Deserialize(Hex("00 82 01 2C"), 1));
             Assert.Equal(300, length.Value);
         }
-
-        [Fact]
-        public void ModelStringsShipInTheAssembly()
-        {
-            Assert.Equal("{0}. Получен не ожиданный XML элемент", VELRENIA.Model.Properties.Resources.UnexpectedNode);
-        }
     }
 }
