@@ -546,7 +546,7 @@ namespace Valnevia.Journal.Model
                         // The five-second wait lets the writer finish the file before it is read.
                         // If a newer event cancels the token during this wait, ReloadConfig
                         // returns without loading.
-                        Thread.Sleep(5000);
+                        System.Threading.Thread.Sleep(5000);
                         ReloadConfig(token);
                     }, token);
             }
@@ -569,7 +569,7 @@ namespace Valnevia.Journal.Model
                     _reloadConfigTask =
                         _reloadConfigTask.ContinueWith(t =>
                         {
-                            Thread.Sleep(5000);
+                            System.Threading.Thread.Sleep(5000);
                             ReloadConfig(cancellation);
                         }, cancellation);
                 }

@@ -33,7 +33,7 @@ namespace Valnevia.Journal.Viewer.Model
         {
             _host = host;
             _port = port;
-            new Thread(Run) { IsBackground = true, Name = "JournalRecordsReader" }.Start();
+            new System.Threading.Thread(Run) { IsBackground = true, Name = "JournalRecordsReader" }.Start();
         }
 
         public event EventHandler<RecordsAddedEventArgs> RecordsLoaded;
@@ -77,7 +77,7 @@ namespace Valnevia.Journal.Viewer.Model
                 _client = new TcpClient(_host, _port);
                 var stream = _client.GetStream();
                 new JournalMessage { Kind = MessageKind.Subscribe }.Write(stream);
-                new Thread(() => Receive(stream)) { IsBackground = true }.Start();
+                new System.Threading.Thread(() => Receive(stream)) { IsBackground = true }.Start();
                 ConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(true));
                 foreach (var request in _requests.GetConsumingEnumerable())
                     request.Write(stream);

@@ -28,7 +28,7 @@ namespace Valnevia.Journal
 
         static JournalWriter()
         {
-            new Thread(SendLoop) { IsBackground = true, Name = "JournalWriter" }.Start();
+            new System.Threading.Thread(SendLoop) { IsBackground = true, Name = "JournalWriter" }.Start();
         }
 
         /// <summary>Journal service host (app setting JournalHost).</summary>
@@ -76,7 +76,7 @@ namespace Valnevia.Journal
             foreach (var item in _queue.GetConsumingEnumerable())
             {
                 while (!TrySend(item.Item1, item.Item2))
-                    Thread.Sleep(5000);
+                    System.Threading.Thread.Sleep(5000);
             }
         }
 

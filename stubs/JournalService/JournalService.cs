@@ -25,7 +25,7 @@ namespace Valnevia.Journal.StandIn
         {
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
-            new Thread(Accept) { IsBackground = true }.Start();
+            new System.Threading.Thread(Accept) { IsBackground = true }.Start();
         }
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
@@ -44,7 +44,7 @@ namespace Valnevia.Journal.StandIn
                 while (true)
                 {
                     var client = _listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                    new System.Threading.Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
             catch (Exception)

@@ -55,9 +55,9 @@ namespace AddressSpaceStorage.BLL
       lock (_dals)
       {
         IDal dal;
-        return _dals.TryGetValue(Thread.CurrentThread.ManagedThreadId, out dal)
+        return _dals.TryGetValue(System.Threading.Thread.CurrentThread.ManagedThreadId, out dal)
             ? dal
-            : (_dals[Thread.CurrentThread.ManagedThreadId] =
+            : (_dals[System.Threading.Thread.CurrentThread.ManagedThreadId] =
                 new Dal(new SqlCrudWrapper(GetOrm())));
       }
     }
@@ -67,9 +67,9 @@ namespace AddressSpaceStorage.BLL
       lock (_orms)
       {
         IOrmWrapper orm;
-        return _orms.TryGetValue(Thread.CurrentThread.ManagedThreadId, out orm)
+        return _orms.TryGetValue(System.Threading.Thread.CurrentThread.ManagedThreadId, out orm)
             ? orm
-            : (_orms[Thread.CurrentThread.ManagedThreadId] =
+            : (_orms[System.Threading.Thread.CurrentThread.ManagedThreadId] =
                 new DapperWrapper(GetConnection(), Provider));
       }
     }

@@ -52,7 +52,7 @@ namespace Grid.Tests.Journal
         private static void WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 400 && !condition(); i++)
-                Thread.Sleep(50);
+                System.Threading.Thread.Sleep(50);
             Assert.True(condition());
         }
 
