@@ -8,6 +8,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interactivity;
+using UpdateManager.Core;
+using VELRENIA.RCD.View;
 
 namespace VELRENIA.Utils
 {
@@ -72,7 +74,7 @@ namespace VELRENIA.Utils
                         // Items are description strings, not enum values, so the selected-item
                         // binding goes through a converter between the two.
                         var view = (from object item in p.PropertyType.GetEnumValues()
-                                    select Converters.Description(item as Enum)).ToList();
+                                    select Package.GetEnumDescription(item as Enum)).ToList();
 
                         var column = new DataGridComboBoxColumn
                         {

@@ -1,4 +1,5 @@
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Grid.Tests")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Valnevia.Journal.Viewer")]
 
 namespace Valnevia.Journal
 {
