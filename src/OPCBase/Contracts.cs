@@ -42,9 +42,12 @@ namespace OPCBase
         public short Value => (short)Type;
     }
 
+    /// <summary>
+    /// One entry of an enumeration: Value is its code as text, OPCValue the number the plug-ins use.
+    /// </summary>
     public interface IEnumValue
     {
-        object Value { get; }
+        string Value { get; }
         int OPCValue { get; }
         string Text { get; }
         string Description { get; }
@@ -74,6 +77,7 @@ namespace OPCBase
     {
         int ID { get; }
         string Name { get; }
+        object DefaultValue { get; }
     }
 
     public interface IObjectDefinition
@@ -86,10 +90,15 @@ namespace OPCBase
         int MinNum { get; }
         int MaxNum { get; }
         IEnumerable<IObjectDefinition> Parents { get; }
+        IEnumerable<IPropertyDefinition> Properties { get; }
     }
 
+    /// <summary>
+    /// The plug-ins dictionary: the root object's definition and the property definitions.
+    /// </summary>
     public interface IDictionary
     {
+        IObjectDefinition Root { get; }
         IPropertyDefinition GetPropertyByID(int id);
     }
 
