@@ -1,0 +1,44 @@
+namespace Grid
+{
+    /// <summary>
+    /// Kind of a dictionary object type (IObjectDefinition.Type). GROUP and Group are one kind
+    /// under two spellings.
+    /// </summary>
+    public enum ObjectType
+    {
+        UNKNOWN = 0,
+        Server,
+        Device,
+        Agent,
+        XAgent,
+        Channel,
+        PowerChannelNetwork,
+        StationConfig,
+        EquipmentSet,
+        CONFIG_SERVER,
+        Tag,
+        GROUP,
+        Group = GROUP,
+        Area,
+        Unit,
+        Conf,
+        DeviceController,
+        BaseOfElem,
+        ChannelRequestServer
+    }
+
+    /// <summary>
+    /// Subtype of a dictionary object type (IObjectSubtypeDefinition.ID); 0 is none.
+    /// </summary>
+    public enum ObjectSubtype
+    {
+        Undefined = 0,
+        Channel,
+        ChannelForReserve,
+        MasterChannelToServer,
+        ResChannelToServer,
+        RadioWatch,
+        SubbloksChannelController,
+        Tag_ConfigServer
+    }
+}
