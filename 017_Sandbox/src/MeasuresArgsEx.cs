@@ -9,9 +9,9 @@ namespace Sandbox
     /// </summary>
     public class MeasuresArgsEx : EventArgs
     {
-        public IEnumerable<ObjectMeasure> Measures { get; private set; }
+        public IEnumerable<Grid.Measures.ObjectMeasure> Measures { get; private set; }
 
-        public MeasuresArgsEx(IEnumerable<ObjectMeasure> measures)
+        public MeasuresArgsEx(IEnumerable<Grid.Measures.ObjectMeasure> measures)
         {
             Measures = measures;
         }

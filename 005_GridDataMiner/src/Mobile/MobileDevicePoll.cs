@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Grid.AddressSpace;
 using Grid.DataMiner.Mobile.Constants;
 using Grid.DataMiner.Properties;
 using Grid.DataMiner.Utilities;
-using Grid.Interfaces;
 using Grid.Measures;
 using NLog;
 

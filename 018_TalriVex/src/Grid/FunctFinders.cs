@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Grid.Dictionary.Static;
 using Grid.Helpers;
-using Grid.Interfaces;
 using OPCBase;
 
 namespace Grid

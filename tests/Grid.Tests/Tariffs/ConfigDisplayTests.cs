@@ -9,7 +9,7 @@ namespace Grid.Tests.Tariffs
         [Fact]
         public void XmlRoundTripKeepsNameAndMeasures()
         {
-            var config = new ConfigDisplay { Name = "Табло", Ids = new[] { Measures.PowerS, Measures.PowerSa } };
+            var config = new ConfigDisplay { Name = "Табло", Ids = new[] { Grid.Model.Display.Measures.PowerS, Grid.Model.Display.Measures.PowerSa } };
             var stream = new MemoryStream();
             config.Save(stream);
 

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Grid.Dictionary.Static;
-using Grid.Interfaces;
 
 namespace Grid.Helpers
 {

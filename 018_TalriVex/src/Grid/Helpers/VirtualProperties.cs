@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Grid.Interfaces;
 using OPCBase;
-using Grid.Dictionary.Static;
 
 namespace Grid.Helpers
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Grid;
 using OPCBase;
-using Grid.AdvExplorer;
 using TalriVex.Model.Internal;
 
 namespace TalriVex.Model

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grid;
 using OPCBase;
-using Grid.AdvExplorer;
 using TalriVex.Common.Json;
 using TalriVex.Static;
 using TalriVex.Model.Internal;
