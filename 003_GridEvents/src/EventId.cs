@@ -8,6 +8,10 @@ namespace Grid.Events
     public enum EventColumn
     {
         Object, EventType, EventTime,
+        /// <summary> Время получения события сервером </summary>
+        TimeSrv,
+        ObjectId = Object,
+        TimeDev = EventTime,
     }
 
     [Serializable]
@@ -57,6 +61,8 @@ namespace Grid.Events
                     return "[IDOBJECT_CODE_EVENT]";
                 case EventColumn.Object:
                     return "[IDOBJECT]";
+                case EventColumn.TimeSrv:
+                    return "[TIME_RECEIPT]";
                 default:
                     return string.Empty;
             }

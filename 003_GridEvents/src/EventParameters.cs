@@ -7,7 +7,9 @@ namespace Grid.Events
     /// <summary> Тип фильтра для квитированности </summary>
     public enum AckFilter
     {
-        Any, AckOnly, NotAckOnly
+        Any, AckOnly, NotAckOnly,
+        AckOn = AckOnly,
+        AckOff = NotAckOnly,
     }
 
     /// <summary> Параметры событий для запроса </summary>

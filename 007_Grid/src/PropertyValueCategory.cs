@@ -28,6 +28,8 @@ namespace Grid
         /// </summary>
         GridStrBitMask = 30,
         Password = 50,
-        FormulaCalculate = 100
+        FormulaCalculate = 100,
+        undefined = 0,
+        INDEFINED = undefined
     }
 }

@@ -25,6 +25,9 @@ namespace Grid
     /// 8209 is VT_ARRAY (0x2000) combined with VT_UI1 (17), that is an array of unsigned bytes, not
     /// a bare VT_ARRAY.
     /// </summary>
-    Array = 8209          // VT_ARRAY
+    Array = 8209,          // VT_ARRAY
+    // not VARIANT codes: the kind of a virtual property definition
+    DEVICE_VIRTUAL = 100000,
+    simple = 100001
   };
 }

@@ -12,6 +12,7 @@ namespace Grid
         /// Все хорошо
         /// </summary>
         Good = 192,//( 128 | 64 ),
+        GOOD = Good,
         /// <summary>
         /// Все плохо
         /// </summary>
@@ -144,6 +145,27 @@ namespace Grid
         /// Calculated (193), ErrorCode (252) and the QueueData series do not follow the pattern of
         /// the commented values; test them by exact value, not with bit masks.
         /// </summary>
-        ErrorCode = 252
+        ErrorCode = 252,
+
+        /// <summary>
+        /// Значение сохранено как история (данные команды), а не считано с устройства
+        /// </summary>
+        Historical = 196,// ( 128 | 64 | 4 ),
+        /// <summary>
+        /// Значение ещё не считано (начальное)
+        /// </summary>
+        Initial = 32,
+        /// <summary>
+        /// Устройство не отвечает
+        /// </summary>
+        NoReply = 40,// ( 32 | 8 ),
+        /// <summary>
+        /// Значение сомнительно (источники расходятся)
+        /// </summary>
+        Caution = 72,// ( 64 | 8 ),
+        /// <summary>
+        /// Значение нужно перечитать с устройства
+        /// </summary>
+        Device = 76// ( 64 | 8 | 4 )
     }
 }

@@ -12,18 +12,32 @@ namespace Grid
         /// Любое
         /// </summary>
         Any = -1,
+        Undefined = Any,
         /// <summary>
         /// Стандартное отношение - объект-контейнер содержит объект потомок
         /// </summary>
         Contains = 0,
         /// <summary>
+        /// Другие имена отношения-контейнера (0)
+        /// </summary>
+        Containment = Contains,
+        Basic = Contains,
+        CONTAINER = Contains,
+        Owning = Contains,
+        Subordination = Contains,
+        /// <summary>
         /// Отношение связанности. Например объекты контролера и ГЭ.
         /// </summary>
         LinkObject = 4,
         /// <summary>
+        /// Связь DLMS-объекта с агентом (отношение связанности 4)
+        /// </summary>
+        DLMSAgentRelation = LinkObject,
+        /// <summary>
         /// Связь основного канала с объектом.
         /// </summary>
         ChannelMain = 5,
+        MainBranch = ChannelMain,
         /// <summary>
         /// Связь резервного канала с объектом.
         /// </summary>
@@ -46,6 +60,23 @@ namespace Grid
         /// отношения этого типа не передаются между процессами и не сохраняется в БД
         /// </summary>
         TemporaryLink = 255,
+        Temporary = TemporaryLink,
+
+        /// <summary>
+        /// Отношения без кода в словаре: значения с 1000, вне занятых диапазонов.
+        /// </summary>
+        Affiliation = 1000,
+        Channel = 1001,
+        Owner = 1002,
+        OwnerLink = 1003,
+        OwnedBy = 1004,
+        OwnedByAgent = 1005,
+        OwnedByRequirePropagate = 1006,
+        OwnedByToCreate = 1007,
+        OwnedByReserved = 1008,
+        INSTANCE = 1009,
+        Defaults = 1010,
+        EdgeSide = 1011,
 
         /// <summary>
         /// Отношения Интерпретации Классификаторов
@@ -76,6 +107,10 @@ namespace Grid
         /// Объект является необходимым для выполнения или назначения регламента
         /// </summary>
         NeededParentObject,
+        /// <summary>
+        /// Правило TalriVex: список допустимых родителей объекта
+        /// </summary>
+        ПравилоAllowManyParent = NeededParentObject,
         /// <summary>
         /// Объект необходимо включить в ЭР
         /// </summary>

@@ -20,6 +20,10 @@ namespace Grid
         /// <summary>
         /// Назначение запрещено
         /// </summary>
-        DenySetPropertyValue
+        DenySetPropertyValue,
+        /// <summary>
+        /// Назначение отложено
+        /// </summary>
+        Deferred
     }
 }

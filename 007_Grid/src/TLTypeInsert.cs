@@ -1,7 +1,8 @@
 namespace Grid
 {
     /// <summary>
-    /// Implicit values 0..3; the modes differ only in how duplicate lines and numbers are treated.
+    /// Values 0..3 are the queue modes, which differ only in how duplicate lines and numbers are
+    /// treated; 4..8 are the TalriVex insert modes.
     /// </summary>
     public enum TLTypeInsert
     {
@@ -26,6 +27,30 @@ namespace Grid
         /// <summary>
         /// Добавл. в очередь (без контроль повторений строк)
         /// </summary>
-        PushBackNoLimit
+        PushBackNoLimit,
+        /// <summary>
+        /// Режим по умолчанию
+        /// </summary>
+        Default = PushBack,
+        /// <summary>
+        /// Создать физическое устройство
+        /// </summary>
+        Force = 4,
+        /// <summary>
+        /// Создать без проверки лимита (TalriVex сводит к OnlyCreate)
+        /// </summary>
+        ForceWithoutLimit,
+        /// <summary>
+        /// Только создать объект
+        /// </summary>
+        OnlyCreate,
+        /// <summary>
+        /// Смена типа агента
+        /// </summary>
+        ChangeAgentType,
+        /// <summary>
+        /// Вставка объекта из модели TalriVex
+        /// </summary>
+        Insert
     }
 }

@@ -395,6 +395,37 @@ namespace Grid
         /// Historical is 34, the basic-tag range near SharedObject, despite its position at the
         /// end.
         /// </summary>
-        Historical = 34
+        Historical = 34,
+
+        // Другие имена тех же тегов
+        Undefined = NoTag,
+        ABDevice = ObjectWaitingAgents,
+        NotCopyParameters = DenyPropertyCopy,
+        ExternalDevices_Add = ExternalDevices,
+        ПоставщикВнешнихУстройств = ExternalDevices,
+
+        // Теги без кода в словаре: значения с 40000, вне занятых диапазонов.
+        CheckHoles = 40000,
+        DLMS = 40001,
+        DLMSAgent = 40002,
+        OpcSharedChannelObject = 40003,
+        OPCParentDataActive = 40004,
+        ExternalAgent = 40005,
+        InternalAgent = 40006,
+        FirstDeviceInlist = 40007,
+        HideObject = 40008,
+        MainModule = 40009,
+        PARAMETER_IS_CHANGED = 40010,
+        ProtocolContainerDayTag = 40011,
+        ProtocolSettings = 40012,
+        RESERVE = 40013,
+        RepoElectricMeter = 40014,
+        RepoGasMeter = 40015,
+        RepoHeatMeter = 40016,
+        UnlimitedObject = 40017,
+        КПConfigParams = 40018,
+        НастраиваемыйСписок_ПКВС = 40019,
+        НетПоискаPnP = 40020,
+        СсылкаНаСостав = 40021
     }
 }

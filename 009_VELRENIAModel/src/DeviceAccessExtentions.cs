@@ -89,7 +89,7 @@ namespace VELRENIA.Model
         /// </summary>
         public static DeviceAccessLevel AccessLevel(this Grid.IObjectBase agent)
         {
-            var property = agent.FindProperty(PropertyType.PropertyType_UserAccessLevel, 5);
+            var property = agent.FindProperty(PropertyType.AccessLevel, 5);
             if(property == null)
             {
                 return DeviceAccessLevel.Guest;
@@ -105,7 +105,7 @@ namespace VELRENIA.Model
         /// </summary>
         public static void SetAccessLevel(this Grid.IObjectBase agent, DeviceAccessLevel access)
         {
-            var property = agent.FindProperty(PropertyType.PropertyType_UserAccessLevel, 5);
+            var property = agent.FindProperty(PropertyType.AccessLevel, 5);
             if(property == null)
             {
                 return;

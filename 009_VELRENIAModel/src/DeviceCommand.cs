@@ -76,8 +76,8 @@ namespace VELRENIA.Model
             Agent = agent;
             _sandboxConnection = sandboxConnection;
             RootObject = commandRootObject;
-            Agent[PropertyType.PropertyType_CommandResult].Changed += OnCommandResult;
-            Agent[PropertyType.PropertyType_CommandState].Changed += OnCommandStateChanged;
+            Agent[PropertyType.CommandResult].Changed += OnCommandResult;
+            Agent[PropertyType.CommandState].Changed += OnCommandStateChanged;
         }
 
         #region Methods
@@ -238,7 +238,7 @@ namespace VELRENIA.Model
         {
             get
             {
-                return  Agent.Get<double>(PropertyType.PropertyType_DeviceCommandProgress, 0);
+                return  Agent.Get<double>(PropertyType.CommandProgress, 0);
             }
         }
 
@@ -278,8 +278,8 @@ namespace VELRENIA.Model
 
             IsCanceled = true;
 
-            // Writing the id to the command-id property is what tells the agent to cancel.
-            Agent.Set(PropertyType.PropertyType_DeviceCommandId, Id, quality : Quality.Historical);
+            // Writing the id to the cancel-command property is what tells the agent to cancel.
+            Agent.Set(PropertyType.CancelCommand, Id, quality : Quality.Historical);
             return IsCanceled;
         }
 
@@ -290,8 +290,8 @@ namespace VELRENIA.Model
         {
             // Runs only once; the finalizer is suppressed even though this class defines none.
             if (_disposed) return;
-            Agent[PropertyType.PropertyType_CommandResult].Changed -= OnCommandResult;
-            Agent[PropertyType.PropertyType_CommandState].Changed -= OnCommandStateChanged;
+            Agent[PropertyType.CommandResult].Changed -= OnCommandResult;
+            Agent[PropertyType.CommandState].Changed -= OnCommandStateChanged;
             GC.SuppressFinalize(this);
             _disposed = true;
         }
@@ -307,7 +307,7 @@ namespace VELRENIA.Model
             }
 
             // Writing the request data to the agent is what starts execution.
-            Agent.Set(PropertyType.PropertyType_DeviceCommandData, Command, quality : Quality.Historical);
+            Agent.Set(PropertyType.Command, Command, quality : Quality.Historical);
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace VELRENIA.Model
         {
             get 
             { 
-                return Agent.Get(PropertyType.PropertyType_CommandState, String.Empty);
+                return Agent.Get(PropertyType.CommandState, String.Empty);
             }
             // The setter is empty; only overrides store state.
             protected set

@@ -20,7 +20,7 @@ namespace VELRENIA.Model
             {
                 return new[] { "RootObject is null." };
             }
-            var dataProperty = RootObject[PropertyType.PropertyType_Data];
+            var dataProperty = RootObject[PropertyType.Data];
             if (dataProperty == null)
             {
                 return new[] { "dataProperty is null." };

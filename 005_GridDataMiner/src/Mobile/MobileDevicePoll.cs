@@ -131,7 +131,7 @@ namespace Grid.DataMiner.Mobile
 			Tasks.Clear();
 			// Only channels that have a logical channel child are polled. Their meter agents
 			// become tasks.
-			var logChannels = channels.Where(channel => channel.Children().FirstOrDefault(child=> child.IsType(ObjectConsts.Type.LogicalChannel)) != null).ToList();
+			var logChannels = channels.Where(channel => channel.Children().FirstOrDefault(child=> child.IsLogicalChannel()) != null).ToList();
 			var meterAgents = logChannels.SelectMany(channel => channel.Children().Where(child => child.IsMeterAgent())).ToList();
 			_channels = logChannels;
 			_logger.Info("Обнаруженно {0} агентов счётчиков в {1} мобильных каналах", meterAgents.Count(), _channels.Count);

@@ -51,6 +51,17 @@ namespace Grid.Commands
       /// <summary>
       /// Highest code in the 7000xx block; the declaration fixes the value only.
       /// </summary>
-      FakeHolesKiller = 709999
+      FakeHolesKiller = 709999,
+
+      // Другие имена тех же команд (в имени ..._7000xx указан код команды)
+      Scan = QueryNetMap,
+      SET_METER_TIME = SyncTime,
+      QoS10Command = QueryCurrentData,
+      CheckTimeSynchronization_700011 = SyncTime,
+      SetTimeSynchronization_700012 = QueryEventsLog,
+      ReadEvents_700013 = QueryEventsLogByInterval,
+      ReadProperties_700015 = QueryByInterval,
+      GetTimeSynchronization_700014 = 700014,
+      QoS_Time = 700039          // Запрос/установка времени пакетом DLMS
   };
 }
