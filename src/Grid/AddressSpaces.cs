@@ -13,6 +13,8 @@ namespace Grid
         IDictionary Dictionary { get; }
         IEnumerable<IObjectBase> Roots { get; }
         IObjectBase ObjectById(int id);
+        /// <summary>The root of that type; with create, made when missing.</summary>
+        IObjectBase Root(ObjectConsts typeId, bool create = false);
         /// <summary>Adds an object of the type under parent; a null parent makes a root.</summary>
         IObjectBase AddObject(IObjectBase parent, IObjectDefinition definition);
         IObjectBase AddObject(IObjectBase parent, int definitionId);
