@@ -17,7 +17,7 @@ namespace VELRENIA.Model
 		/// </summary>
 		public IDictionary Dictionary { get; private set; }
 
-		private VirtualProperties _virtProps;
+		private RightLogic.VirtualProperties _virtProps;
 
 		public ObjectFactory(IDictionary dictionary)
 		{
@@ -65,7 +65,7 @@ namespace VELRENIA.Model
 			// Built lazily from the address space of the first agent. Agents from later address
 			// spaces reuse this instance.
 			if (_virtProps == null)
-				_virtProps = new VirtualProperties(addressSpace as IAddressSpaceCommon);
+				_virtProps = new RightLogic.VirtualProperties(addressSpace as IAddressSpaceCommon);
 
 			var property = _virtProps.CreateProperty(Grid.TagValues.VirtualProperty.ScheduleCheck, "Последнее подходящее расписание", "Проверка расписания", -1);
 			// Added through AddProperty, so the Object's own property handling also applies to

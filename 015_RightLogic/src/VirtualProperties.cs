@@ -4,6 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
+using IObjectDefinition = Grid.IObjectDefinition;
+using IProperty = Grid.IProperty;
+using IPropertyDefinition = Grid.IPropertyDefinition;
 
 namespace RightLogic
 {

@@ -14,6 +14,19 @@ namespace Grid
 			return FinderObject<IObject, TagID>.Find(Object, tagid, new FinderObject<IObject, TagID>.TEnumerator(ChildrensObject), (IObject o, TagID tag) => o.CheckTag(tag), depth - 1);
 		}
 
+		public static IObject FindChild(this IObject Object, Predicate<IObject> condition, int depth = 0)
+		{
+			return FinderObject<IObject, Predicate<IObject>>.Find(Object, condition, new FinderObject<IObject, Predicate<IObject>>.TEnumerator(ChildrensObject), (IObject o, Predicate<IObject> expect) => expect(o), depth - 1);
+		}
+
+		/// <summary>
+		/// FnFinders.FindAnalog for objects of both generations.
+		/// </summary>
+		public static IObject FindAnalog(this IObject owner, IObject childSample)
+		{
+			return FnFinders.FindAnalog((IObjectBase)owner, (IObjectBase)childSample) as IObject;
+		}
+
 		public static IObjectBase FindChildByTagPath(this IObjectBase Object, TagID[] tags, int depth = 0)
 		{
 			IObjectBase o = Object;

@@ -73,7 +73,7 @@ namespace TalriVex
 			return null;
 		}
 
-		public static IObject GetEquipmentSet(IObject controller)
+		public static IObject GetEquipmentSet(this IObject controller)
 		{
 			return controller.FindChildByTag(TagID.СсылкаНаСостав);
 		}

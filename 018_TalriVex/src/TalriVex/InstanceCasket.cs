@@ -7,7 +7,7 @@ namespace TalriVex
     /// </summary>
     public static class InstanceCasket
     {
-        private static Casket FCasket = new TalriVex.Model.Casket();
+        private static Casket FCasket = new global::TalriVex.Model.Casket();
 
         internal static Casket GetInstance()
         {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using System.IO;
-using OPCBase;
-using OPCBase.Constants;
 using Obj = Grid.IObject;
 using Def = Grid.IObjectDefinition;
 using Prop = Grid.IProperty;
@@ -570,7 +568,7 @@ namespace TalriVex {
 
             FAddressSpace = talsatorAddressSpace;
 
-            new VirtualProperties(FAddressSpace);
+            new RightLogic.VirtualProperties(FAddressSpace);
 
             Model.Casket casket = InstanceCasket.GetInstance();
             casket.addressSpace = FAddressSpace;

@@ -52,7 +52,7 @@ namespace TalriVex.Model
 				if (isAllowed == skipEnumGroupPorts.Contains(typeGroup))
 					filteredValues.Add(enumPort);
 			}
-			return Grid.Helpers.VirtualProperties.CreateEnum(filteredValues);
+			return RightLogic.VirtualProperties.CreateEnum(filteredValues);
 		}
 
 		private int PortProperty(int value, out EGroups typePort)

@@ -1,5 +1,4 @@
 using Grid;
-using TalriVex.Common;
 
 namespace TalriVex.Model
 {
@@ -9,7 +8,7 @@ namespace TalriVex.Model
 		/// These are shared state handed to every model object built from the same instance.
 		/// </summary>
 		internal IAddressSpaceCommon addressSpace;
-		internal TalriVex.Internal.General errors;
+		internal global::TalriVex.Internal.General errors;
 		internal string serverName;
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Grid;
-using OPCBase;
 using TalriVex.Model.Internal;
 
 namespace TalriVex.Model

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using OPCBase;
-using TalriVex.Common.Json;
 using TalriVex.Static;
 using TalriVex.Model.Internal;
 
@@ -54,7 +52,7 @@ namespace TalriVex.Model
 			}
 		}
 
-		public IEnumDefinition PortsEnumDefinition()
+		public OPCBase.IEnumDefinition PortsEnumDefinition()
 		{
 			var propPorts = PhysicalSafe.PropertyStaticByType(PropertyType.PortUsedEnum);
 			// A controller without a device (the stub) has no port property, so null is returned.

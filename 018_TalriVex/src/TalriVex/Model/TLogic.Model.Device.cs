@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using OPCBase;
-using TalriVex.Common.Json;
 using TalriVex.Static;
 using TalriVex.Model.Internal;
 

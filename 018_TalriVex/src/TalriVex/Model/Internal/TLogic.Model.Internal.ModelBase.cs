@@ -1,5 +1,4 @@
 using Grid;
-using OPCBase;
 using TalriVex.Static;
 using System;
 using System.Collections.Generic;
