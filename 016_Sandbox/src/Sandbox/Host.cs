@@ -201,7 +201,7 @@ namespace Sandbox
                     FSandboxServer.PushObjectCommand(objectCommand);
                     // Any failure while building or pushing the command is reported to the caller
                     // as an execution error rather than thrown.
-                    return objectCommand.Result;
+                    return (CommandResult)objectCommand.Result;
                 }
                 catch (Exception)
                 {
