@@ -327,7 +327,7 @@ namespace Grid.DataMiner
 
         public DeviceDataDownloader(IObjectBase channel, IMiner miner, IMeteringsStorage meteringsStorage, SandboxConnectionEx sandboxConnection)
         {
-            _logger = LogManager.GetCurrentClassLogger();
+            _logger = NLog.LogManager.GetCurrentClassLogger();
 
             MeteringsStorage = meteringsStorage;
             SandboxConnection = sandboxConnection;

@@ -460,7 +460,7 @@ namespace Grid.DataMiner
         {
             // Runs from the constructor task and on every sandbox restart, so concurrent runs can
             // happen. Each run queues scan commands again.
-            var logger = LogManager.GetCurrentClassLogger();
+            var logger = NLog.LogManager.GetCurrentClassLogger();
             try
             {
                 using (new UpgradeableReadSync(_addressSpaceSync))

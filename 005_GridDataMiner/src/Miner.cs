@@ -121,7 +121,7 @@ namespace Grid.DataMiner
             _eventStorage = eventStorage;
             PluginsSearchPath = GetPluginsSearchPath();
             PluginsLogsPath = GetPluginsLogsPath();
-            _logger = LogManager.GetCurrentClassLogger();
+            _logger = NLog.LogManager.GetCurrentClassLogger();
             _plugins = new List<IPlugin>();
             _badAgents = new HashSet<IObjectBase>();
         }
@@ -155,7 +155,7 @@ namespace Grid.DataMiner
                 _badAgents.Clear();
             }
 
-            var logger = LogManager.GetCurrentClassLogger();
+            var logger = NLog.LogManager.GetCurrentClassLogger();
             try
             {
                 NotifyStateChanged();

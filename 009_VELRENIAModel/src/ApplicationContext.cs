@@ -142,7 +142,7 @@ namespace VELRENIA.Model
 
             if (File.Exists(mLocalDictionaryBase))
                 dictionaryBase = mLocalDictionaryBase;
-            LogManager.GetCurrentClassLogger().Info("Файл справочника: " + dictionaryBase);
+            NLog.LogManager.GetCurrentClassLogger().Info("Файл справочника: " + dictionaryBase);
 
             if (Debugger.IsAttached)
                 dictionaryBase = mDictionaryBase;
@@ -196,7 +196,7 @@ namespace VELRENIA.Model
                 }
                 catch (Exception ex)
                 {
-                    LogManager.GetCurrentClassLogger().Error(ex, "Сбой при создании адресного пространства");
+                    NLog.LogManager.GetCurrentClassLogger().Error(ex, "Сбой при создании адресного пространства");
                     throw;
                 }
             });
@@ -242,7 +242,7 @@ namespace VELRENIA.Model
                 }
                 catch (Exception ex)
                 {
-                    LogManager.GetCurrentClassLogger().Error(ex, "Сбой при загрузке справочника");
+                    NLog.LogManager.GetCurrentClassLogger().Error(ex, "Сбой при загрузке справочника");
                     throw;
                 }
             });
@@ -269,7 +269,7 @@ namespace VELRENIA.Model
                 }
                 catch (Exception ex)
                 {
-                    LogManager.GetCurrentClassLogger().Error(ex, "Сбой при генерации пространства плагинов");
+                    NLog.LogManager.GetCurrentClassLogger().Error(ex, "Сбой при генерации пространства плагинов");
                     throw;
                 }
             });

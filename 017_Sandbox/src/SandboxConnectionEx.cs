@@ -79,14 +79,15 @@ namespace Sandbox
                     objectCommand.SetResult(result);
                 }
 
-                // After this, the command stays registered only if its Result is not
-                // CompletedWithError, InProgress or CommandQueued; only registered commands are
-                // seen by GetCommands and CancelCommand(int).
+                // After this, the command stays registered only while its Result is InProgress or
+                // CommandQueued; only registered commands are seen by GetCommands and
+                // CancelCommand(int), and only their results are taken.
                 switch (objectCommand.Result)
                 {
-                    case CommandResult.CompletedWithError:
                     case CommandResult.InProgress:
                     case CommandResult.CommandQueued:
+                        break;
+                    default:
                         RemoveCommand(objectCommand);
                         break;
                 }
@@ -222,7 +223,7 @@ namespace Sandbox
                 catch (Exception ex)
                 {
                     // Оборачиваем исключение клиентской библиотеки и завершаем команду. Иначе будет перезапуск подсистемы.
-                    LogManager.GetCurrentClassLogger().Error(ex, string.Format("Сбой при вызове уведомления о заверншении команды id={0}", command.Id));
+                    NLog.LogManager.GetCurrentClassLogger().Error(ex, string.Format("Сбой при вызове уведомления о заверншении команды id={0}", command.Id));
                 }
             }
         }
@@ -238,7 +239,7 @@ namespace Sandbox
             PluginsSearchPath = pluginsSearchPath;
             PluginsLogsPath = pluginsLogsPath;
             _commands = new Dictionary<int, IObjectCommand>();
-            _logger = LogManager.GetCurrentClassLogger();
+            _logger = NLog.LogManager.GetCurrentClassLogger();
             _channelDescription = channelDescription;
             // инициализацуия Журнала
             InitJournal();
@@ -301,7 +302,7 @@ namespace Sandbox
 
                 Sandbox.Start(PluginsAddressSpace, PluginsSearchPath, PluginsLogsPath);
 
-                var logger = LogManager.GetCurrentClassLogger();
+                var logger = NLog.LogManager.GetCurrentClassLogger();
                 // The stopwatch measures only SubscribeAll, for the trace message below.
                 var sw = new Stopwatch();
                 sw.Start();
@@ -485,7 +486,7 @@ namespace Sandbox
             // Проверять тут надо кэшированную команду!
             if (!CheckCommandResult(cachedCommand, result))
             {
-                cachedCommand.SetState(CommandResult.CompletedWithError, "Неверный формат результата");
+                cachedCommand.SetState(CommandResult.CompletedWithError, "Неверный формат результата", 1.0);
                 cachedCommand.Complete();
                 RemoveCommand(cachedCommand);
                 return null;
@@ -540,7 +541,7 @@ namespace Sandbox
                 return true;
             }
 
-            IObjectDefinition resultDefinition = command.ResultData.Definition;
+            Grid.IObjectDefinition resultDefinition = command.ResultData.Definition;
             // State-only results carry no result data, so the definition and argument checks apply
             // only to other result types.
             if (result.ResultType != (int)ResultType.CommandState && resultDefinition.ID != result.ResultType)
@@ -582,7 +583,7 @@ namespace Sandbox
                         command.Id, command.Type, progress));
                 }
 
-                command.SetState(CommandResult.CompletedWithError, "Неверный формат значения прогресса");
+                command.SetState(CommandResult.CompletedWithError, "Неверный формат значения прогресса", 1.0);
                 command.Complete();
                 return null;
             }
@@ -601,12 +602,12 @@ namespace Sandbox
         }
 
         /// <summary>
-        /// True for every result except CompletedOk and Cancelled; for example, InProgress returns
-        /// true.
+        /// True for every result except InProgress and CommandQueued: a finished command leaves the
+        /// registry.
         /// </summary>
         private static bool NeedRemoveCommand(IObjectCommand command, CommandResult result)
         {
-            return result != CommandResult.CompletedOk && result != CommandResult.Cancelled;
+            return result != CommandResult.InProgress && result != CommandResult.CommandQueued;
         }
 
         private void OnEventsRecieved(object sender, ObjectEventsArgs e)
@@ -633,7 +634,7 @@ namespace Sandbox
             }
             catch(Exception ex)
             {
-                LogManager.GetCurrentClassLogger().Error(ex, "Сбой при обработке события объекта");
+                NLog.LogManager.GetCurrentClassLogger().Error(ex, "Сбой при обработке события объекта");
             }
         }
 
@@ -720,16 +721,14 @@ namespace Sandbox
         {
             switch (code)
             {
-                case SelfDiagnosticCode.CommError:
-                case SelfDiagnosticCode.Timeout:
+                case SelfDiagnosticCode.sdcTimerProcHangs:
                     return Code.DeviceError;             // Неисправность устройства
-                case SelfDiagnosticCode.ConfigError:
+                case SelfDiagnosticCode.sdcWindowDetected:
                     return Code.System;                  // Нештатная ситуация
-                case SelfDiagnosticCode.CommandFail:
-                    return Code.FailCommit;              // Не сработала
-                case SelfDiagnosticCode.DeviceError:
+                case SelfDiagnosticCode.sdcHostCrashed:
                     return Code.Failure;
-                case SelfDiagnosticCode.InternalError:
+                case SelfDiagnosticCode.sdcException:
+                case SelfDiagnosticCode.sdcStdException:
                     return Code.System;                  // Нештатная ситуация
                 // Any code not listed is recorded as a device error.
                 default:

@@ -89,6 +89,11 @@ namespace OPCSandboxLib
             return _types[(int)Index];
         }
 
+        public string PluginsPath
+        {
+            get { return _pluginsPath; }
+        }
+
         /// <summary>
         /// The created objects, by their sandbox handle.
         /// </summary>

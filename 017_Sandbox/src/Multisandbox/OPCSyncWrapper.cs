@@ -67,7 +67,7 @@ namespace Sandbox.Multisandbox
     public OPCSyncWrapper(IAddressSpace addressSpace,
       ObjectConsts communicationRootTypeId, int maxSandboxCount)
     {
-      _logger = LogManager.GetCurrentClassLogger();
+      _logger = NLog.LogManager.GetCurrentClassLogger();
 
       _maxSandboxCount = maxSandboxCount;
 
@@ -273,7 +273,7 @@ namespace Sandbox.Multisandbox
       {
         JournalWriter.Put("Grid.DataMiner", DataMinerJournalCode.UnexpectedError,
             string.Format("{0}.{1}", e.Property.Owner.FullName(), e.Property.Definition.Name), ex.Message);
-        Logger logger = LogManager.GetCurrentClassLogger();
+        Logger logger = NLog.LogManager.GetCurrentClassLogger();
         logger.Error(ex, "Сбой при попытке записи свойства {0}.{1} в песочницу", e.Property.Owner.FullName(),
          e.Property.Definition.Name);
       }

@@ -122,7 +122,7 @@ namespace Sandbox.Multisandbox
             // than failing the whole build.
             if (!CanCreateInOpc(@object))
             {
-                LogManager.GetCurrentClassLogger().Info(string.Format("Пропускаем создание объекта '{0}', Id = {1}",
+                NLog.LogManager.GetCurrentClassLogger().Info(string.Format("Пропускаем создание объекта '{0}', Id = {1}",
                     @object.FullName(), @object.Id));
                 return;
             }

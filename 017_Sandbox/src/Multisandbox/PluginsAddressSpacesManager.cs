@@ -72,7 +72,7 @@ namespace Sandbox.Multisandbox
       ObjectConsts communicationRootTypeId,
       int maxSandboxCount, EventHandler<PropertyChangedArg> pluginsPropertyHandler)
     {
-      _logger = LogManager.GetCurrentClassLogger();
+      _logger = NLog.LogManager.GetCurrentClassLogger();
 
       _addressSpace = addressSpace;
       _communicationRootTypeId = communicationRootTypeId;
@@ -258,7 +258,7 @@ namespace Sandbox.Multisandbox
         // channel creates a new copy.
         if (needed.CountAddedChannels == 0)
         {
-          _sharedObjectsContext.RemoveAddressSpaceObjects(deletedObj.Id);
+          _sharedObjectsContext.RemoveAddressSpaceObjects(needed.PluginsAddressSpaceId);
                     bool removed = false;
                     lock (_guard)
                     {

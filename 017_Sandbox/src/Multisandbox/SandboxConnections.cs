@@ -115,7 +115,7 @@ namespace Sandbox.Multisandbox
             // event can reach a null dictionary during construction.
             _sandboxConnections = new Dictionary<int, SandboxConnectionEx>();
 
-            _logger = LogManager.GetCurrentClassLogger();
+            _logger = NLog.LogManager.GetCurrentClassLogger();
 
             _opcSync.ChannelAdded += _opcSync_ChannelAdded;
             _opcSync.SandboxRemoved += _opcSync_SandboxRemoved;

@@ -32,7 +32,7 @@ namespace Sandbox.Multisandbox
         public SharedObjectsContext(Grid.IAddressSpace addressSpace, ObjectConsts communicationRootTypeId, List<PluginsAddressSpaceContext> pluginsAddressSpaces) 
         {
             _guard = new object();
-            _logger = LogManager.GetCurrentClassLogger();
+            _logger = NLog.LogManager.GetCurrentClassLogger();
             SharedObjects = new Dictionary<IObject, List<SharedObjectItem>>();
             _communicationRootTypeId = communicationRootTypeId;
             _addressSpace = addressSpace;
