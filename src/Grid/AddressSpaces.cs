@@ -116,6 +116,12 @@ namespace Grid
     {
         /// <summary>Attaches the engine to the space; policy null is the default policy.</summary>
         void Init(IAddressSpaceCommon addressSpace, ITLCommonPolicy policy = null);
+        /// <summary>
+        /// Numbers and names a new object of def under owner (null for a root). It may create the
+        /// physical device elsewhere and turn def into the agent definition to insert here.
+        /// </summary>
+        /// <returns>The number; -1 for none, -2 when no more may be made, -3 when no rule allows it.</returns>
+        int InsertNewNode(IObject owner, ref IObjectDefinition def, int number, TLTypeInsert typeInsert, out string name, out string error, out Relation relType);
     }
 
     /// <summary>
