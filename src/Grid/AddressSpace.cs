@@ -180,6 +180,7 @@ namespace Grid
                 IObjectRelation rule = parent.Definition.Relations.FirstOrDefault(r => r.Object.ID == definition.ID);
                 link = AttachLink(parent, obj, Relation.Contains, rule?.ForOPC ?? true);
             }
+            obj.SetInsertLink(link);
             _storageStrategy.ObjectAdded(obj);
             new ObjectBaseCreatedEventArg(obj).Raise(this, ref ObjectCreated);
             foreach (IPropertyBase property in obj.Properties)

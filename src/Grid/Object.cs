@@ -20,6 +20,8 @@ namespace Grid
         private string _description;
         private int _id;
         private AddressSpace _space;
+        private bool _inserted;
+        private Link _insertLink;
 
         public Object(ISyncFactory sync, int id, int handle, IObjectDefinition definition, Source source)
         {
@@ -163,15 +165,32 @@ namespace Grid
             get { return _incomingLinks.ToArray(); }
         }
 
-        /// <summary>The object the first link into this one comes from: where it was inserted.</summary>
         IObject IObject.Parent
         {
             get { return ParentObject; }
         }
 
+        /// <summary>
+        /// The object it was inserted under while that link stands; none for a root; else the
+        /// first object linking to it.
+        /// </summary>
         internal Object ParentObject
         {
-            get { return _incomingLinks.FirstOrDefault()?.From; }
+            get
+            {
+                if (_inserted && _insertLink == null)
+                    return null;
+                if (_insertLink != null && !_insertLink.IsDeleted())
+                    return _insertLink.From;
+                return _incomingLinks.FirstOrDefault()?.From;
+            }
+        }
+
+        /// <summary>Records where the space inserted the object: the link from its parent, or null for a root.</summary>
+        internal void SetInsertLink(Link link)
+        {
+            _inserted = true;
+            _insertLink = link;
         }
 
         IEnumerable<IObject> IObject.Owners
