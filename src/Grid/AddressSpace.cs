@@ -145,8 +145,8 @@ namespace Grid
 
         /// <summary>
         /// Numbers and names the object (through the logic, if set), makes it with its default
-        /// properties, links it under parent, reports it, then makes the children its type
-        /// requires. Null when the logic forbids it.
+        /// properties (the number goes to its Number property), links it under parent, reports
+        /// it, then makes the children its type requires. Null when the logic forbids it.
         /// </summary>
         private Object Insert(Object parent, IObjectDefinition definition, int number, TLTypeInsert typeInsert, Source source)
         {
@@ -166,9 +166,9 @@ namespace Grid
 
             var obj = (Object)_objectFactory.CreateInstance(this, definition, source);
             obj.Name = name;
-            obj.Number = number;
             foreach (IPropertyDefinition propertyDefinition in definition.Properties)
                 obj.AddProperty(_propertyFactory.CreateInstance(propertyDefinition, source));
+            obj[PropertyType.Number]?.Set(number, DateTime.Now, Quality.Good);
             obj.SetAddressSpaceInternals(this);
             _objects[obj.Id] = obj;
 

@@ -55,9 +55,6 @@ namespace Grid
         public int? OPCID { get; set; }
         public string OPCTag { get; set; }
 
-        /// <summary>The number the object got when it was inserted (the rule engine's numbering).</summary>
-        public int Number { get; set; }
-
         public virtual string Name
         {
             get { return _name; }
