@@ -69,7 +69,11 @@ namespace Grid
         Channel = 1001,
         Owner = 1002,
         OwnerLink = 1003,
-        OwnedBy = 1004,
+        /// <summary>
+        /// TalriVex's name of the container relation (0): the link by which a new object hangs
+        /// under its parent, and by which a device hangs under the external devices.
+        /// </summary>
+        OwnedBy = Contains,
         OwnedByAgent = 1005,
         OwnedByRequirePropagate = 1006,
         OwnedByToCreate = 1007,

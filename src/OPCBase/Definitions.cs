@@ -52,7 +52,7 @@ namespace OPCBase
     /// <summary>
     /// What a property means to one protocol, e.g. its DLMS code under "DLMS".
     /// </summary>
-    public class ProtocolSpecification
+    public class ProtocolSpecification : Grid.IProtocolSpecification
     {
         public ProtocolSpecification(string protocol, string specification)
         {

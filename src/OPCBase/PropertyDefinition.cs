@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Grid;
 
 namespace OPCBase
 {
     /// <summary>
-    /// A property type of the dictionary. An OPCPropertyID of -1 means the property is not in OPC.
+    /// A property type of the dictionary, for both the OPC side and the model's side (Grid). An
+    /// OPCPropertyID of -1 means the property is not in OPC.
     /// </summary>
-    public class PropertyDefinition : IPropertyDefinition
+    public class PropertyDefinition : IPropertyDefinition, Grid.IPropertyDefinition
     {
         private readonly List<IValueRange> _ranges = new List<IValueRange>();
 
@@ -58,6 +60,57 @@ namespace OPCBase
         public int OPCPropertyID { get; }
         public IEnumerable<ProtocolSpecification> ProtocolSpecifications { get; }
         public IEnumerable<IValueRange> Ranges => _ranges;
+        /// <summary>The dictionary's tags of the property.</summary>
+        public IList<TagID> Tags { get; } = new List<TagID>();
+
+        IEnumerable<IProtocolSpecification> Grid.IPropertyDefinition.ProtocolSpecifications => ProtocolSpecifications;
+
+        /// <summary>
+        /// The specification of the property in the protocol ("DLMS", "DLMS_META"…), or null.
+        /// </summary>
+        public string ProtocolSpecification(string protocol)
+        {
+            return ProtocolSpecifications.FirstOrDefault(p => p.Protocol == protocol)?.Specification;
+        }
+
+        public bool LinkedWithEnum()
+        {
+            return ValueEnum != null;
+        }
+
+        public bool IsNumberic()
+        {
+            switch (ValueType)
+            {
+                case PropertyValueType.I1: case PropertyValueType.I2: case PropertyValueType.I4:
+                case PropertyValueType.UI1: case PropertyValueType.UI2: case PropertyValueType.UI4:
+                case PropertyValueType.R4: case PropertyValueType.R8: case PropertyValueType.Currency:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>The pattern a text value must match: the constraint set, when one is given.</summary>
+        public string RegularExpression()
+        {
+            return ConstraintSet;
+        }
+
+        public int MinLength()
+        {
+            return 0;
+        }
+
+        public int MaxLength()
+        {
+            return int.MaxValue;
+        }
+
+        public bool CheckTag(TagID tag)
+        {
+            return Tags.Contains(tag);
+        }
 
         public void AddRange(ValueRange range)
         {
