@@ -107,8 +107,9 @@ namespace Grid
 
         private string FilePath()
         {
+            // CodeBase is where the assembly was loaded from, also when it runs from a shadow copy.
             if (string.IsNullOrEmpty(ConnectionString))
-                return Path.Combine(Path.GetDirectoryName(typeof(Dictionary).Assembly.Location), DefaultFileName);
+                return Path.Combine(Path.GetDirectoryName(new Uri(typeof(Dictionary).Assembly.CodeBase).LocalPath), DefaultFileName);
             var builder = new DbConnectionStringBuilder { ConnectionString = ConnectionString };
             return (string)builder["Data Source"];
         }
