@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using AddressSpaceStorage.DAL;
-using AddressSpaceStorage.DAL.DbObjects;
+using static AddressSpaceStorage.DAL.DbObjects;
 using Grid;
 using NLog;
 

@@ -23,7 +23,7 @@ namespace AddressSpaceStorage.DAL
                 t);
         }
 
-        public static MyColumnAttribute GetMyColumnAttribute(PropertyInfo p)
+        public static MyColumnAttribute GetMyColumnAttribute(this PropertyInfo p)
         {
             return GetAttributeValue(p, (MyColumnAttribute c)=>c);
         }

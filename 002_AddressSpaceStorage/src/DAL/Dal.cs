@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using AddressSpaceStorageInterfaces;
 using Common.Strings.Properties;
-using DbObjects;
+using static AddressSpaceStorage.DAL.DbObjects;
 using Valnevia.Journal;
 
 namespace AddressSpaceStorage.DAL
