@@ -183,6 +183,9 @@ namespace Grid.Measures
         public IEnumerable<IObjectBase> Objects { get; }
         public IEnumerable<ChannelDescription> Channels { get; }
         public Aggregation AggregationByChannels { get; set; }
+        /// <summary>The interval the meterings end in, both ends included; open where null.</summary>
+        public DateTime? Begin { get; set; }
+        public DateTime? End { get; set; }
     }
 
     /// <summary>

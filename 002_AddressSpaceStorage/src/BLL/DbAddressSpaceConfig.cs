@@ -29,7 +29,8 @@ namespace AddressSpaceStorage.BLL
                     throw new AssException("База уже существует:" + dbName);
                 }
                 _dbWrapper.Exec(CreateDatabaseQuery(dbName));
-                _dbWrapper.Exec(SetCollation(dbName));
+                if (!IsPostgreSql)
+                    _dbWrapper.Exec(SetCollation(dbName));
             }
             catch (Exception e)
             {
@@ -37,8 +38,15 @@ namespace AddressSpaceStorage.BLL
             }
         }
 
+        private bool IsPostgreSql
+        {
+            get { return _dbWrapper != null && _dbWrapper.Provider == EProvider.PostgreSql; }
+        }
+
         public bool IsDatabaseExist(string dbName)
         {
+            if (IsPostgreSql)
+                return _dbWrapper.Query<string>("select datname from pg_database where datname = @name", new { name = dbName ?? string.Empty }).Any();
             // Doubling single quotes keeps the name inside the literal, e.g. O'Neil becomes
             // 'O''Neil'. A null name becomes an empty string.
             string sql = string.Format("select name from [sys].[databases] where name='{0}'",
@@ -49,7 +57,7 @@ namespace AddressSpaceStorage.BLL
 
         public IEnumerable<string> DatabasesList()
         {
-            string sql = "select name from [sys].[databases]";
+            string sql = IsPostgreSql ? "select datname from pg_database where not datistemplate" : "select name from [sys].[databases]";
             return _dbWrapper.Query<string>(sql);
         }
 
@@ -108,8 +116,10 @@ namespace AddressSpaceStorage.BLL
             return string.Format("ALTER DATABASE {0} COLLATE Cyrillic_General_CI_AS", QuoteName(dbName));
         }
 
-        private static string QuoteName(string name)
+        private string QuoteName(string name)
         {
+            if (IsPostgreSql)
+                return "\"" + (name ?? string.Empty).Replace("\"", "\"\"") + "\"";
             // Doubling ] keeps the name as one bracketed identifier, e.g. a]b becomes [a]]b].
             return "[" + (name ?? string.Empty).Replace("]", "]]") + "]";
         }

@@ -38,6 +38,10 @@ namespace AddressSpaceStorage.BLL
             con = new SqlConnection(_connectionString);
             break;
 
+          case EProvider.PostgreSql:
+            con = new Npgsql.NpgsqlConnection(_connectionString);
+            break;
+
           default:
             throw new ArgumentOutOfRangeException();
         }

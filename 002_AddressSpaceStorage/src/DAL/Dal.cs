@@ -271,7 +271,7 @@ namespace AddressSpaceStorage.DAL
             // The row is matched by link id and its current install time, so only one installation
             // period of the link is changed.
             CrudWrapper.Update<TblLinkObjectsTime>(args,
-                String.Format("{0} = {1} and TIME_INSTALL = {2}", table.IdentColumn, linkObjectUpdateArgs.LinkId, linkObjectUpdateArgs.TimeInstall));
+                String.Format("{0} = {1} and TIME_INSTALL = '{2:yyyy-MM-dd HH:mm:ss.fff}'", table.IdentColumn, linkObjectUpdateArgs.LinkId, linkObjectUpdateArgs.TimeInstall));
         }
 
         #region
@@ -584,8 +584,14 @@ namespace AddressSpaceStorage.DAL
             try
             {
                 CrudWrapper.BeginTransaction();
+                var helper = new SqlQueryHelper(Provider);
                 foreach (var meterings in mm)
                 {
+                    if (Provider == EProvider.PostgreSql)
+                    {
+                        CrudWrapper.Execute(helper.GetUpsertQueryWithParameters<TblMeterings>(), helper.GetParameters(meterings));
+                        continue;
+                    }
                     try
                     {
                         string query = GetQueryAddOrUpdateMetering(meterings);
@@ -630,7 +636,7 @@ namespace AddressSpaceStorage.DAL
         {
             // A metering with a nonzero status never matches rows whose status is 0. Updates and
             // deletes made with a nonzero status therefore leave status-0 rows alone.
-            var whereStatus = m.Status == 0 ? "" : "and not (STATUS = 0)";
+            var whereStatus = m.Status == 0 ? "" : " and not (STATUS = 0)";
             return MeteringWhereIdentQuery(m) + whereStatus;
         }
 
@@ -650,10 +656,10 @@ namespace AddressSpaceStorage.DAL
         {
             var args = new Dictionary<string, object>()
                    {
-                       {"TimeBegin", m.TimeBegin.SqlTime()},
+                       {"TimeBegin", m.TimeBegin},
                        {"Status", m.Status},
                        {"ValueMetering", m.ValueMetering},
-                       {"TimeInsert", m.TimeInsert.SqlTime()}
+                       {"TimeInsert", m.TimeInsert}
                    };
             CrudWrapper.Update<TblMeterings>(args, MeteringWhereQuery(m));
         }
@@ -820,7 +826,10 @@ namespace AddressSpaceStorage.DAL
                     {
                         { "BlobValue", value }, { "TimeStamp", timestamp}
                     };
-                CrudWrapper.Update<TblBlobs>(updates, String.Format("{0}={1} and NUM_RECORD=@maxnum", blobTab.IdentColumn, idBlob), prepareMaxNumBlob);
+                if (Provider == EProvider.PostgreSql)
+                    CrudWrapper.Update<TblBlobs>(updates, String.Format("{0}={1} and NUM_RECORD=({2})", blobTab.IdentColumn, idBlob, MaxValueQuery<TblBlobs>("NUM_RECORD", idBlob)));
+                else
+                    CrudWrapper.Update<TblBlobs>(updates, String.Format("{0}={1} and NUM_RECORD=@maxnum", blobTab.IdentColumn, idBlob), prepareMaxNumBlob);
                 return;
             }
             AddBlob(idBlob, value, timestamp);
@@ -840,6 +849,13 @@ namespace AddressSpaceStorage.DAL
                 IdBlob = idBlob,
                 TimeStamp = timestamp
             };
+            if (Provider == EProvider.PostgreSql)
+            {
+                var helper = new SqlQueryHelper(Provider);
+                CrudWrapper.Execute(helper.GetInsertQueryWithParameters<TblBlobs>().Replace("@NumRecord",
+                    string.Format("coalesce(({0}),0)+1", MaxValueQuery<TblBlobs>("NUM_RECORD"))), helper.GetParameters(blobRecord));
+                return;
+            }
             CrudWrapper.Insert(blobRecord, exprParam, prepareMaxNumBlob);
         }
 
@@ -849,7 +865,7 @@ namespace AddressSpaceStorage.DAL
             // is none.
             if (idBlob <= 0) throw new AssException("idBlob isn't correct:" + idBlob);
             var blobTab = GetTableAttribute<TblBlobs>();
-            var blobRes = CrudWrapper.Select<TblBlobs>(String.Format("where {0}={1}", blobTab.IdentColumn, idBlob));
+            var blobRes = CrudWrapper.Select<TblBlobs>(String.Format("where {0}={1} order by NUM_RECORD desc", blobTab.IdentColumn, idBlob));
             return blobRes.FirstOrDefault();
         }
 
@@ -858,7 +874,9 @@ namespace AddressSpaceStorage.DAL
             foreach (var idBlob in idBlobs)
                 if (idBlob <= 0) throw new AssException("idBlob isn't correct:" + idBlob);
             var blobTab = GetTableAttribute<TblBlobs>();
-            var blobRes = CrudWrapper.Select<TblBlobs>("");
+            // The latest record of each blob, as GetBlob gives it.
+            var blobRes = CrudWrapper.Select<TblBlobs>(String.Format("where {0} in {1} and NUM_RECORD = (select max(b.NUM_RECORD) from {2} b where b.{0} = {2}.{0})",
+                blobTab.IdentColumn, GetIn(idBlobs), blobTab.TableName));
             return blobRes;
         }
 
@@ -948,18 +966,17 @@ namespace AddressSpaceStorage.DAL
 
             args["ValueFormula"] = e.ValueFormula;
             args["PrevValueFormula"] = e.PrevValueFormula;
-            args["TimeReceipt"] = e.TimeReceipt.SqlTime();
+            args["TimeReceipt"] = e.TimeReceipt;
             args["Severity"] = e.Severity;
             args["Ack"] = e.Ack;
-            args["AckTime"] = e.AckTime.SqlTime();
+            args["AckTime"] = e.AckTime;
             args["AckFamily"] = e.AckFamily;
             args["Comment"] = e.Comment;
-            args["TimeInsert"] = e.TimeInsert.SqlTime();
+            args["TimeInsert"] = e.TimeInsert;
             
             // An event row is identified by its object, event time and event code, and every
             // listed field is overwritten.
-            CrudWrapper.Update<TblEvents>(args, string.Format("IDOBJECT = {0} and TIME_EVENT = '{1}' and IDOBJECT_CODE_EVENT = {2}",
-                e.IdObject, e.TimeEvent.SqlTime(), e.IdCodeEvent));
+            CrudWrapper.Update<TblEvents>(args, EventsKey(new[] { e }));
         }
         public IEnumerable<TblEvents> GetEvents(IEnumerable<int> objects, DateTime timeBegin, DateTime timeEnd)
         {
@@ -1028,39 +1045,50 @@ namespace AddressSpaceStorage.DAL
         public void AckEvents(IEnumerable<TblEvents> events, DateTime time, string ackFamily, string comment)
         {
             // A null comment leaves the stored comment unchanged.
-            var args = new Dictionary<string, object> { { "ACK_TIME", time }, { "ACK_FAMILY_NAME", ackFamily } };
+            var args = new Dictionary<string, object> { { "Ack", 1 }, { "AckTime", time }, { "AckFamily", ackFamily } };
             if (comment != null)
-                args.Add("COMMENT", comment);
-            CrudWrapper.Update<TblEvents>(
-                args, string.Format("IDOBJECT in {0} and TIME_EVENT in {1} and IDOBJECT_CODE_EVENT in {2}",
-                GetIn(events.Select(e => e.IdObject)),
-                GetIn(events.Select(e => "'" + e.TimeEvent.SqlTime() + "'")),
-                GetIn(events.Select(e => e.IdCodeEvent))));
+                args.Add("Comment", comment);
+            CrudWrapper.Update<TblEvents>(args, EventsKey(events));
+        }
+
+        /// <summary>
+        /// Matches each event by its object, time (to the millisecond, as AddEvents stores it)
+        /// and code.
+        /// </summary>
+        private string EventsKey(IEnumerable<TblEvents> events)
+        {
+            if (events == null || !events.Any()) throw new AssException("Вызов EventsKey c пустым списком!");
+            return string.Join(" or ", events.Select(e => string.Format("(IDOBJECT = {0} and TIME_EVENT = '{1:yyyy-MM-dd HH:mm:ss.fff}' and IDOBJECT_CODE_EVENT = {2})",
+                e.IdObject, e.TimeEvent, e.IdCodeEvent)));
         }
 
         public void CommentEvents(IEnumerable<TblEvents> events, string comment)
         {
             var args = new Dictionary<string, object>();
             if (comment != null)
-                args.Add("COMMENT", comment);
-            CrudWrapper.Update<TblEvents>(
-                args, string.Format("IDOBJECT in {0} and TIME_EVENT in {1} and IDOBJECT_CODE_EVENT in {2}",
-                GetIn(events.Select(e => e.IdObject)),
-                GetIn(events.Select(e => "'" + e.TimeEvent.SqlTime() + "'")),
-                GetIn(events.Select(e => e.IdCodeEvent))));
+                args.Add("Comment", comment);
+            CrudWrapper.Update<TblEvents>(args, EventsKey(events));
         }
 
         public int GetEventsCount(EventsRequestParams request)
         {
-            var query = request.ToSqlSelect("COUNT(*) AS RowsCount");
+            var query = ForProvider(request.ToSqlSelect("COUNT(*) AS RowsCount"));
             var eventsCount = CrudWrapper.Get<TblRowsCount>(query).FirstOrDefault();
             // Returns 0 when the count query returns no row.
             return eventsCount == null ? 0 : eventsCount.RowsCount;
         }
 
+        /// <summary>
+        /// PostgreSQL takes the bracketed names of the event queries bare.
+        /// </summary>
+        private string ForProvider(string query)
+        {
+            return Provider == EProvider.PostgreSql ? query.Replace("[", "").Replace("]", "") : query;
+        }
+
         public IEnumerable<TblEvents2> GetEvents(EventsRequestParamsFull request)
         {
-            var query = request.ToSqlSelect();
+            var query = ForProvider(request.ToSqlSelect());
 
             LogManager.GetCurrentClassLogger().Trace(query);
 

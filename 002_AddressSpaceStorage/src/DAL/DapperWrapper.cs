@@ -128,7 +128,7 @@ namespace AddressSpaceStorage.DAL
             }
         }
 
-        public IEnumerable<T> Query<T>(string sql)
+        public IEnumerable<T> Query<T>(string sql, object param = null)
         {
             lock (_sync)
             {
@@ -136,7 +136,7 @@ namespace AddressSpaceStorage.DAL
                 try
                 {
                     // The timeout is in seconds: 600 allows ten minutes per query.
-                    return SqlMapper.Query<T>(_connection, sql, transaction: _currentTransaction, commandTimeout: 600);
+                    return SqlMapper.Query<T>(_connection, sql, param, transaction: _currentTransaction, commandTimeout: 600);
                 }
                 catch (Exception e)
                 {
@@ -198,10 +198,15 @@ namespace AddressSpaceStorage.DAL
 
         public void Exec(string sql)
         {
+            Execute(sql, null);
+        }
+
+        public int Execute(string sql, object param)
+        {
             CheckConnection();
             try
             {
-                SqlMapper.Execute(_connection, sql, transaction: _currentTransaction, commandTimeout: 600);
+                return SqlMapper.Execute(_connection, sql, param, transaction: _currentTransaction, commandTimeout: 600);
             }
             catch (Exception e)
             {

@@ -44,6 +44,10 @@ namespace AddressSpaceStorage.DAL
 
     void Exec(string query);
 
+    IEnumerable<T> Get<T>(string query, object param);
+
+    int Execute(string query, object param);
+
     void Write<T>(T obj);
   }
 }

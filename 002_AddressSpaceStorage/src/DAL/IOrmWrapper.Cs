@@ -18,9 +18,12 @@ namespace AddressSpaceStorage.DAL
 
     IDbCommand CreateCommand();
 
-    IEnumerable<T> Query<T>(string sql);
+    IEnumerable<T> Query<T>(string sql, object param = null);
 
     void Exec(string sql);
+
+    /// <summary> Runs sql with its parameters; gives the number of rows it changed </summary>
+    int Execute(string sql, object param);
     void Write<T>(string table, Dictionary<string, object> fields);
   }
 }

@@ -48,6 +48,11 @@ namespace AddressSpaceStorage.DAL
 
         public void Insert<T>(T obj)
         {
+            if (Provider == EProvider.PostgreSql)
+            {
+                _ormWrapper.Execute(_helper.GetInsertQueryWithParameters<T>(), _helper.GetParameters(obj));
+                return;
+            }
             var query = _helper.GetInsertDirectQuery(obj);
             _ormWrapper.Exec(query);
         }
@@ -95,6 +100,8 @@ namespace AddressSpaceStorage.DAL
             {
                 query += string.Format(" where {0}", restrictions);
             }
+            if (Provider == EProvider.PostgreSql)
+                return _ormWrapper.Execute(query, null);
             // Runs in the same batch so @@ROWCOUNT reports the delete's count.
             query += ";select @@ROWCOUNT";
             var rowcount = _ormWrapper.Query<int>(query);
@@ -118,6 +125,12 @@ namespace AddressSpaceStorage.DAL
             // Keys are property names and are mapped to column names. An unknown property throws.
             // Two properties mapped to the same column make ToDictionary throw.
             var fieldsRules = updates.ToDictionary(upd => _helper.GetMyColumnAttribute<T>(upd.Key)?.Name ?? upd.Key, upd => upd.Value);
+            if (Provider == EProvider.PostgreSql)
+            {
+                var parameters = new Dapper.DynamicParameters();
+                _ormWrapper.Execute(AddQueryToBegin(prepareQuery, _helper.GetUpdateQueryWithParameters<T>(fieldsRules, restrictions, parameters)), parameters);
+                return;
+            }
 
             _ormWrapper.Exec(AddQueryToBegin(prepareQuery,_helper.GetUpdateQuery<T>(fieldsRules, restrictions)));
         }
@@ -140,6 +153,16 @@ namespace AddressSpaceStorage.DAL
         public void Exec(string query)
         {
             _ormWrapper.Exec(query);
+        }
+
+        public IEnumerable<T> Get<T>(string query, object param)
+        {
+            return _ormWrapper.Query<T>(query, param);
+        }
+
+        public int Execute(string query, object param)
+        {
+            return _ormWrapper.Execute(query, param);
         }
 
         public void Insert<T>(T obj, Dictionary<string, string> replaces, string prepareQuery)

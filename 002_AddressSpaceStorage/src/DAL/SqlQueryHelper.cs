@@ -12,7 +12,7 @@ namespace AddressSpaceStorage.DAL
     /// MyTableAttribute. The caches are static, so all instances and providers share them, and each
     /// cache is locked on itself.
     /// </summary>
-    public class SqlQueryHelper
+    public partial class SqlQueryHelper
     {
         private static Dictionary<Type, string> _insertQueryForCommandCache = new Dictionary<Type, string>();
 
