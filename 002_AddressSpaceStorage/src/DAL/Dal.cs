@@ -224,31 +224,21 @@ namespace AddressSpaceStorage.DAL
         }
 
         /// <summary>
-        /// Deletes the history rows first and then the link rows. Both deletes commit or roll back
-        /// together, and any failure, including an empty id list, is rethrown after rollback.
+        /// Deletes the history rows first and then the link rows, in the caller's transaction (the
+        /// storage runs every removal in one), so both commit or roll back together. An empty id
+        /// list throws.
         /// </summary>
         public void RemoveLinksForever(IEnumerable<int> linksIds)
         {
-            CrudWrapper.BeginTransaction();
-            try
-            {
-                var table = GetTableAttribute<TblLinkObjectsTime>();
+            var table = GetTableAttribute<TblLinkObjectsTime>();
 
-                // Materialised once because the same ids are formatted for two statements, and a
-                // lazy sequence would otherwise be enumerated twice.
-                var ids = linksIds is IList<int> ? (IList<int>)linksIds : linksIds.ToList();
-                CrudWrapper.Delete<TblLinkObjectsTime>(String.Format("{0} in {1}", table.IdentColumn, GetIn(ids)));
+            // Materialised once because the same ids are formatted for two statements, and a
+            // lazy sequence would otherwise be enumerated twice.
+            var ids = linksIds is IList<int> ? (IList<int>)linksIds : linksIds.ToList();
+            CrudWrapper.Delete<TblLinkObjectsTime>(String.Format("{0} in {1}", table.IdentColumn, GetIn(ids)));
 
-                var linksTab = GetTableAttribute<TblLinkObjects>();
-                CrudWrapper.Delete<TblLinkObjects>(String.Format("{0} in {1}", linksTab.IdentColumn, GetIn(ids)));
-
-                CrudWrapper.CommitTransaction();
-            }
-            catch (Exception)
-            {
-                CrudWrapper.RollbackTransaction();
-                throw;
-            }
+            var linksTab = GetTableAttribute<TblLinkObjects>();
+            CrudWrapper.Delete<TblLinkObjects>(String.Format("{0} in {1}", linksTab.IdentColumn, GetIn(ids)));
         }
 
         /// <summary>
