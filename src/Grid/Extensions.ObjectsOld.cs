@@ -97,12 +97,6 @@ namespace Grid
             return obj.Children.FirstOrDefault(predicate);
         }
 
-        /// <summary>The child like the sample (FnFinders.FindAnalog), or null.</summary>
-        public static IObject FindAnalog(this IObject owner, IObject sample)
-        {
-            return FnFinders.FindAnalog((IObjectBase)owner, (IObjectBase)sample) as IObject;
-        }
-
         public static ILink GetIncomingLinkFrom(this IObject obj, IObject from)
         {
             return obj.IncomingLinks.FirstOrDefault(l => l.From == from && !l.IsDeleted());
