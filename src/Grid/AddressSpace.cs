@@ -12,9 +12,11 @@ namespace Grid
     /// storage strategy. Callers lock it through ISynchronizable.
     /// </summary>
     /// <remarks>
-    /// Links get a Source: Проводник for the application's calls (IAddressSpace), Base for the
-    /// logic's own calls (IAddressSpaceCommon). TalriVex reacts to Проводник and Load links only,
-    /// so the temporary link it makes to a new physical device does not make a second agent.
+    /// Links get a Source: Проводник for the application's calls (IAddressSpace); the logic's own
+    /// calls (IAddressSpaceCommon) get the Source of the link it is reacting to, else Base.
+    /// TalriVex reacts to Проводник and Load links only, so the temporary link it makes to a new
+    /// physical device does not make a second agent, while the agent it pairs with the device
+    /// gets the device's folder and children.
     /// </remarks>
     public class AddressSpace : IAddressSpace, IAddressSpaceInternals, IAddressSpaceCommon, IAddressSpaceEventsOld, IAddressSpace2, ISynchronizable
     {
@@ -26,6 +28,7 @@ namespace Grid
         private readonly List<Object> _roots = new List<Object>();
         private readonly HashSet<Object> _removing = new HashSet<Object>();
         private ITalriVex _logic;
+        private Source _reactingTo = Source.Base;
 
         public AddressSpace(IDictionary dictionary, IObjectFactory objectFactory, IPropertyFactory propertyFactory,
             IAddressSpaceStorage storage, IAddressSpaceStorageStrategy<IObjectBase, IPropertyBase, ILinkBase> storageStrategy)
@@ -252,7 +255,7 @@ namespace Grid
 
         public void AddLink(IObject from, IObject to, Relation relation, bool forOpc = true)
         {
-            MakeLink((Object)from, (Object)to, relation, forOpc, Source.Base);
+            MakeLink((Object)from, (Object)to, relation, forOpc, _reactingTo);
         }
 
         internal Link MakeLink(Object from, Object to, Relation relation, bool forOpc, Source source)
@@ -274,7 +277,16 @@ namespace Grid
         private void RaiseLinkCreated(Link link, Source source)
         {
             new LinkBaseCreatedEventArg(link).Raise(this, ref LinkCreated);
-            new LinkCreatedArg(link, source).Raise(this, ref _linkCreatedOld);
+            Source outer = _reactingTo;
+            _reactingTo = source;
+            try
+            {
+                new LinkCreatedArg(link, source).Raise(this, ref _linkCreatedOld);
+            }
+            finally
+            {
+                _reactingTo = outer;
+            }
         }
 
         /// <summary>Takes the link off both ends; a link already removed is left alone.</summary>
