@@ -4,6 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using OPCBase;
 using IObjectDefinition = OPCBase.IObjectDefinition;
+using IDictionary = Grid.IDictionary;
+using IAddressSpace = OPCBase.IAddressSpace;
+using IObject = OPCBase.IObject;
+using ObjectType = OPCBase.ObjectType;
 
 namespace OPCSync
 {
@@ -398,7 +402,7 @@ namespace OPCSync
 
             // After a generated number is used, the server-assigned number is written back to the
             // model object, except for energy-system objects, which keep -1.
-            if (generateNumber && !obj.Definition.IsEnergoSystemObject())
+            if (generateNumber && !obj.Definition.IsLogicalObject())
             {
                 obj.SetNumber((int)obj.OpcObject.Number);
             }

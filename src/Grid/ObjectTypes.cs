@@ -2,7 +2,7 @@ namespace Grid
 {
     /// <summary>
     /// Kind of a dictionary object type (IObjectDefinition.Type). GROUP and Group are one kind
-    /// under two spellings.
+    /// under two spellings, as are Channel and Worker (a logical channel, which a sandbox works).
     /// </summary>
     public enum ObjectType
     {
@@ -24,7 +24,10 @@ namespace Grid
         Conf,
         DeviceController,
         BaseOfElem,
-        ChannelRequestServer
+        ChannelRequestServer,
+        Worker = Channel,
+        KANAL,
+        Invisible
     }
 
     /// <summary>

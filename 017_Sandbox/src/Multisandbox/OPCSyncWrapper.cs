@@ -10,6 +10,9 @@ using NLog;
 using OPCBase;
 using OPCSync;
 using Thread.Utils;
+using IAddressSpace = Grid.IAddressSpace;
+using IPropertyDefinition = Grid.IPropertyDefinition;
+using ObjectType = Grid.ObjectType;
 
 namespace Sandbox.Multisandbox
 {
@@ -267,7 +270,7 @@ namespace Sandbox.Multisandbox
       try
       {
         // запись во все экземпляры свойства
-        e.Property.Owner.SetPropertiesValue(e.Property);
+        SimpleSync.SetPropertiesValue(e.Property.Owner, e.Property);
       }
       catch (Exception ex)
       {

@@ -5,6 +5,10 @@ using Grid;
 using NLog;
 using OPCBase;
 using OPCSync;
+using IDictionary = Grid.IDictionary;
+using IAddressSpace = OPCBase.IAddressSpace;
+using IObject = OPCBase.IObject;
+using ObjectType = Grid.ObjectType;
 
 namespace Sandbox.Multisandbox
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Grid;
 using OPCBase;
+using IDictionary = Grid.IDictionary;
 
 namespace Sandbox.Multisandbox
 {

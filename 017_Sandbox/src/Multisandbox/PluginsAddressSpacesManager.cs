@@ -7,6 +7,8 @@ using NLog;
 using OPCBase;
 using OPCSync;
 using Thread.Utils;
+using IAddressSpace = Grid.IAddressSpace;
+using IProperty = OPCBase.IProperty;
 
 namespace Sandbox.Multisandbox
 {

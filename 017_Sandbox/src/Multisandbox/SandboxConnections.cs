@@ -12,6 +12,7 @@ using OPCSync;
 using Grid.Commands;
 using Thread.Utils;
 using Valnevia.Journal.Client;
+using ObjectType = Grid.ObjectType;
 
 namespace Sandbox.Multisandbox
 {

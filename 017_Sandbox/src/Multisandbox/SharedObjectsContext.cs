@@ -5,6 +5,7 @@ using System.Linq;
 using Grid;
 using NLog;
 using OPCBase;
+using IObject = OPCBase.IObject;
 
 namespace Sandbox.Multisandbox
 {
