@@ -307,10 +307,14 @@ namespace Grid
                 new PropertyCreatedArg(old, owner.Source).Raise(this, ref PropertyCreated);
         }
 
-        internal void OnPropertyChanged(PropertyBaseChangedEventArg e)
+        /// <summary>
+        /// Reports a change with the sender that set the value, so that a subscriber that sets
+        /// values itself knows its own changes.
+        /// </summary>
+        internal void OnPropertyChanged(object sender, PropertyBaseChangedEventArg e)
         {
             _storageStrategy.PropertyChanged(e.Property);
-            e.Raise(this, ref PropertyChanged);
+            e.Raise(sender, ref PropertyChanged);
         }
         #endregion
 

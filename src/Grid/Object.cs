@@ -134,7 +134,7 @@ namespace Grid
 
         private void Property_Changed(object sender, PropertyBaseChangedEventArg e)
         {
-            _space?.OnPropertyChanged(e);
+            _space?.OnPropertyChanged(sender, e);
         }
 
         public virtual void SetAddressSpaceInternals(IAddressSpaceInternals addressSpaceInternals)

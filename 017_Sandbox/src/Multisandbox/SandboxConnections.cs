@@ -83,15 +83,15 @@ namespace Sandbox.Multisandbox
         }
 
         /// <summary>
-        /// Routes to the first connection whose plugins address space holds the command's OPC
-        /// object id; returns false when none does.
+        /// Routes to the connection whose plugins address space holds the command's OPC object (ids
+        /// repeat between spaces); returns false when none does.
         /// </summary>
         public bool PushCommand(IObjectCommand command)
         {
             bool result = false;
             foreach (var connection in _sandboxConnections.Values)
             {
-                if (connection.PluginsAddressSpace.ObjectByID(command.Object.OpcObject.ID) != null)
+                if (connection.PluginsAddressSpace.ObjectByID(command.Object.OpcObject.ID) == command.Object.OpcObject)
                     return connection.PushCommand(command);
             }
             return result;

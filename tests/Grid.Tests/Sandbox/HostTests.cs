@@ -50,7 +50,7 @@ namespace Grid.Tests.Sandbox
             return host;
         }
 
-        private static void Until(Func<bool> condition)
+        internal static void Until(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
