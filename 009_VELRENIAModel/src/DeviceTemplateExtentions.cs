@@ -54,7 +54,7 @@ namespace VELRENIA.Model
                 {
                     continue;
                 }
-                if (p.Definition.AccessRight!=AccessRight.Write)
+                if (p.Definition.AccessRight!=OPCBase.AccessRight.Write)
                 {
                     continue;
                 }

@@ -1,9 +1,7 @@
-using VELRENIA.Model.IEC61107;
 using VELRENIA.Model.RelayConfig;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VELRENIA.Model.ActivityManagement;
 using VELRENIA.Model.DLMS;
 using Grid;
 using VELRENIA.Model.Schedule;

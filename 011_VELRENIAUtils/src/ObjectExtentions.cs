@@ -27,7 +27,7 @@ namespace VELRENIA.Utils
 		/// </summary>
 		/// <param name="object">IObjectBase to iterate through and collect IPropertyBase properties.</param>
 		/// <param name="recursive">Should iteration go deep through underlying objects.</param>
-		public static IEnumerable<IPropertyBase> DLMSProperties(this IObjectBase @object, bool recursive)
+		public static IEnumerable<IPropertyBase> DLMSProperties(this IObjectBase @object, bool recursive = true)
 		{
 			// Yields the object's own properties before any child's, so callers see them first.
 			foreach (IPropertyBase property in @object.Properties.Where(p => !string.IsNullOrEmpty(p.DLMSSpecs())))
@@ -172,7 +172,7 @@ namespace VELRENIA.Utils
 		/// <param name="object">IObjectBase to extend and do search upon.</param>
 		/// <param name="dlmsCode">DLMS code to find property with.</param>
 		/// <param name="recursive">Should search continue deep beyond current object or not.</param>
-		public static IPropertyBase PropertyWithDLMSCode(this IObjectBase @object, string dlmsCode, bool recursive)
+		public static IPropertyBase PropertyWithDLMSCode(this IObjectBase @object, string dlmsCode, bool recursive = true)
 		{
 			IPropertyBase dlms = @object.Properties.PropertyWithDLMSCode(dlmsCode);
 			// Own properties win over children's; children are not searched when recursive is

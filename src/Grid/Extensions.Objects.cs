@@ -190,6 +190,12 @@ namespace Grid
             obj.Set((PropertyType)typeId, value, timestamp, quality);
         }
 
+        /// <summary>Whether two values are equal, arrays by their items.</summary>
+        public static bool ValueEquals(this object value, object other)
+        {
+            return System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(value, other);
+        }
+
         public static bool ReadOnly(this IPropertyBase property)
         {
             return !property.Definition.AllowSetPropertyValue();

@@ -133,6 +133,21 @@ namespace Grid
             return property.Definition.CheckTag(tag);
         }
 
+        /// <summary>Whether the property's values are read against an enumeration.</summary>
+        public static bool LinkedWithEnum(this IProperty property)
+        {
+            return property.ValueEnum != null;
+        }
+
+        /// <summary>
+        /// The device the object belongs to; an object under no device (a free one) stands for
+        /// itself.
+        /// </summary>
+        public static IObject GetDeviceOrFree(this IObject obj)
+        {
+            return obj.GetDevice() ?? obj;
+        }
+
         /// <summary>
         /// The object itself, then its parents up to the root. A null object (TalriVex's ObjectStub)
         /// is its own parent, which ends the walk.

@@ -53,6 +53,8 @@ namespace Grid
         DateTime Timestamp { get; }
         /// <summary>The enumeration the value is read against, when it differs from the definition's.</summary>
         OPCBase.IEnumDefinition ValueEnum { get; set; }
+        /// <summary>The text of the value's member in ValueEnum; the value itself when none matches.</summary>
+        string ValueDescription { get; }
         event EventHandler<PropertyValueChangedArg> ValueChanged;
     }
 

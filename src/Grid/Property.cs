@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -91,6 +90,16 @@ namespace Grid
             set { _valueEnum = value; }
         }
 
+        public string ValueDescription
+        {
+            get
+            {
+                var text = Convert.ToString(Value, CultureInfo.InvariantCulture);
+                var member = ValueEnum?.Values.FirstOrDefault(v => v.Value == text);
+                return member != null ? member.Text : text;
+            }
+        }
+
         public void Set(object value)
         {
             Value = value;
@@ -122,7 +131,7 @@ namespace Grid
             _sync.BeginWrite();
             try
             {
-                valueChanged = !ValuesEqual(_value, value);
+                valueChanged = !_value.ValueEquals(value);
                 changed = valueChanged || _timestamp != timestamp || _quality != quality;
                 _value = value;
                 _timestamp = timestamp;
@@ -170,12 +179,7 @@ namespace Grid
 
         public bool ValueEquals(IPropertyBase other)
         {
-            return other != null && ValuesEqual(Value, other.Value);
-        }
-
-        private static bool ValuesEqual(object a, object b)
-        {
-            return StructuralComparisons.StructuralEqualityComparer.Equals(a, b);
+            return other != null && Value.ValueEquals(other.Value);
         }
 
         public bool IsGood()

@@ -6,7 +6,7 @@ using Grid;
 using VELRENIA.Model.DLMS;
 using VELRENIA.Model.DLMS.Codes;
 using VELRENIA.Utils;
-using OPCBase;
+using TalriVex;
 using GalaSoft.MvvmLight.Command;
 using NLog;
 

@@ -8,10 +8,8 @@ using System.Xml;
 using System.Xml.XPath;
 using Grid;
 using VELRENIA.Model.DLMS.Schedule;
-using VELRENIA.Model.Log;
-using VELRENIA.TOU.Schedule;
 using VELRENIA.Utils;
-using Xni;
+using TalriVex;
 
 namespace VELRENIA.Model.DLMS
 {

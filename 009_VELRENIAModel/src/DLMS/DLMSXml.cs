@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Common.Strings.Properties;
-using VELRENIA.Model.DLMS.Contracts;
-using VELRENIA.Model.DLMS.Contracts.Actions;
-using VELRENIA.Model.Specifications;
 
 namespace VELRENIA.Model.DLMS
 {
