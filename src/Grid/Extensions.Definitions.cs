@@ -107,5 +107,11 @@ namespace Grid
         {
             return ((int)quality & (int)Quality.Mask) == (int)Quality.Uncertain;
         }
+
+        /// <summary>Whether the command has a result: neither queued nor in progress.</summary>
+        public static bool IsCompleted(this IObjectCommand command)
+        {
+            return command.Result != CommandResult.Queued && command.Result != CommandResult.Processing;
+        }
     }
 }

@@ -30,13 +30,5 @@ namespace Grid.Commands
         {
             ((IObjectCommandInternals)command).Complete();
         }
-
-        /// <summary>
-        /// True once the command has a final result: neither queued nor in progress.
-        /// </summary>
-        public static bool IsCompleted(this IObjectCommand command)
-        {
-            return command.Result != CommandResult.Queued && command.Result != CommandResult.Processing;
-        }
     }
 }
