@@ -64,6 +64,14 @@ namespace Grid.DataMiner
             PushQueryCommand(device, CommandType.ReadEvents_700013, startTime, endTime);
         }
 
+        public void ProcessDevice(IEnumerable<IObjectBase> devices)
+        {
+            foreach (var device in devices)
+            {
+                ProcessDevice(device);
+            }
+        }
+
         public void ProcessDeviceEvents(IObjectBase device, DateTime startTime, DateTime endTime)
         {
             PushQueryCommand(device, CommandType.ReadEvents_700013, startTime, endTime);
@@ -86,6 +94,15 @@ namespace Grid.DataMiner
                                           DateTime endTime)
         {
             PushProfileQueryCommand(device, interval, startTime, endTime);
+        }
+
+        /// <summary>
+        /// Enqueue device task (pull out the profile of the interval from the first day of the previous month to now).
+        /// </summary>
+        public void ProcessDeviceProfiles(IObjectBase device, IntervalType interval)
+        {
+            var startTime = DateTime.Today.AddDays(-DateTime.Today.Day + 1);
+            PushProfileQueryCommand(device, interval, startTime.AddMonths(-1), DateTime.Now);
         }
 
         /// <summary>
@@ -188,6 +205,31 @@ namespace Grid.DataMiner
         public IDictionary<IObjectBase, CommandResult> CheckDevicesStatus(IEnumerable<IObjectBase> devices)
         {
             return devices.ToDictionary(device => device, CheckDeviceStatus);
+        }
+
+        /// <summary>
+        /// The devices of the tracked commands whose joint result (CheckDeviceStatus) gives the status:
+        /// a success is Good, a failure, cancel or timeout Bad, any other Unknown.
+        /// </summary>
+        public IEnumerable<IObjectBase> GetDeviceWithStatus(DeviceDataDownloadStatus status)
+        {
+            return PushedCommands.Select(command => command.Object).GroupBy(device => device.Id).Select(group => group.First())
+                .Where(device => ToDownloadStatus(CheckDeviceStatus(device)) == status).ToList();
+        }
+
+        private static DeviceDataDownloadStatus ToDownloadStatus(CommandResult result)
+        {
+            switch (result)
+            {
+                case CommandResult.Successed:
+                    return DeviceDataDownloadStatus.Good;
+                case CommandResult.Failed:
+                case CommandResult.Canceled:
+                case CommandResult.Timeout:
+                    return DeviceDataDownloadStatus.Bad;
+                default:
+                    return DeviceDataDownloadStatus.Unknown;
+            }
         }
 
         private void PushQueryCommand(IObjectBase meter, CommandType type, DateTime startTime, DateTime endTime)

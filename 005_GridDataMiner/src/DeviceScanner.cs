@@ -254,7 +254,7 @@ namespace Grid.DataMiner
                 if (netMapDevice != null)
                 {
                     netMapDevice[PropertyType.Scan]
-                    ?.Set(PropertyType.Scan, Encoding.UTF8.GetBytes(netMapContent), null,
+                    ?.Set(PropertyType.Scan, Encoding.UTF8.GetBytes(netMapContent), DateTime.Now,
                             command.Result == CommandResult.Complete ? Quality.Good : Quality.Bad);
                 }
 
@@ -263,7 +263,7 @@ namespace Grid.DataMiner
                 if (commDevice != null)
                 {
                     commDevice[PropertyType.Scan]
-                    ?.Set(PropertyType.Scan, Encoding.UTF8.GetBytes(netMapContent), null,
+                    ?.Set(PropertyType.Scan, Encoding.UTF8.GetBytes(netMapContent), DateTime.Now,
                             command.Result == CommandResult.Complete ? Quality.Good : Quality.Bad);
                 }
             }

@@ -537,7 +537,7 @@ namespace Grid.DataMiner
         {
             if (_logger.IsTraceEnabled)
             {
-                foreach (ObjectMeasure measure in e.Measures)
+                foreach (Grid.Measures.ObjectMeasure measure in e.Measures)
                 {
                     _logger.Trace(string.Format("Получено измерение от объекта '{0}': тип: {1}, значение: {2}, вид: {3}, усреднение: {4}, метка времени: {5} (utc), достоверность: {6}, источник: {7}, время начала: {8} (utc)",
                         RemoveHighPart(measure.Object.FullName()),

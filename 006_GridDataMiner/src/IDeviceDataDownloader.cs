@@ -17,12 +17,22 @@ namespace Grid.DataMiner
         Excluded
     }
 
+    /// <summary>
+    /// Started is a poll still going on; the names after it are the same statuses under the names
+    /// 005 uses.
+    /// </summary>
     public enum DevicePollStatus
     {
         Unknown,
         Good,
         Bad,
-        Chanceled
+        Chanceled,
+        Started,
+
+        NotStarted = Unknown,
+        Completed = Good,
+        Failure = Bad,
+        TimeSyncError = Bad
     }
 
     /// <summary>

@@ -20,11 +20,16 @@ namespace Grid.DataMiner
         [EnumMember]
         Working,
         [EnumMember]
-        Stopping
+        Stopping,
+        [EnumMember]
+        OperatorOnLine,
+
+        Started = Working
     }
 
     /// <summary>
-    /// NeedToRun is 0, so new task fields start as needing to run.
+    /// NeedToRun is 0, so new task fields start as needing to run. The names after Disabled are
+    /// the same states under the names 005 uses.
     /// </summary>
     [Serializable]
     [DataContract]
@@ -39,7 +44,12 @@ namespace Grid.DataMiner
         [EnumMember]
         Failed,
         [EnumMember]
-        Disabled
+        Disabled,
+
+        Ready = NeedToRun,
+        Work = Running,
+        CompletedWithErrors = Failed,
+        Deactivated = Disabled
     }
 
     public interface IMiner

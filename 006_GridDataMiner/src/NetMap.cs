@@ -141,7 +141,11 @@ namespace Grid.DataMiner
             [Description("Отличная связь")]
             Excellent = 2,
             [Description("Неизвестно")]
-            Unknown = 255
+            Unknown = 255,
+
+            // The same values under the names 005 uses.
+            CommunicatesPassively = Good,
+            CommunicatesActively = Excellent
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Grid.Commands;
 using OPCBase;
 
 namespace Grid
@@ -106,12 +105,6 @@ namespace Grid
         public static bool IsUncertain(this Quality quality)
         {
             return ((int)quality & (int)Quality.Mask) == (int)Quality.Uncertain;
-        }
-
-        /// <summary>Whether the command has a result: neither queued nor in progress.</summary>
-        public static bool IsCompleted(this IObjectCommand command)
-        {
-            return command.Result != CommandResult.Queued && command.Result != CommandResult.Processing;
         }
     }
 }

@@ -83,9 +83,9 @@ namespace Grid.DataMiner.Mobile
 		private IList<IObjectBase> _channels = new List<IObjectBase>();
 		private Config _config = new Config();
 
-		private readonly IMiner _dataMiner;
+		private readonly Grid.DataMiner.IMiner _dataMiner;
 		private Logger _logger;
-		public MobileDevicePoll(IMiner dataMiner)
+		public MobileDevicePoll(Grid.DataMiner.IMiner dataMiner)
 		{
 			_logger = LogManager.GetCurrentClassLogger();
 			_dataMiner = dataMiner;
@@ -290,7 +290,7 @@ namespace Grid.DataMiner.Mobile
 				}
 			}
 		}
-		void dataMiner_StateChanged(object sender, MinerStateChangedArgs minerStateChangedArgs)
+		void dataMiner_StateChanged(object sender, Grid.DataMiner.MinerStateChangedArgs minerStateChangedArgs)
 		{
 			// Only the operator-online state of the wrapped miner is mirrored here.
 			if (minerStateChangedArgs.State == State.OperatorOnLine)
@@ -343,7 +343,7 @@ namespace Grid.DataMiner.Mobile
 		{
 			// Events count as read once the device's last event date reaches the end of the
 			// configured period.
-			return device.Get<DateTime>(Props.DateEvents) >= _config.End;
+			return device.Get(Props.DateEvents, default(DateTime)) >= _config.End;
 		}
 		
 		public bool CheckDeviceProfiles(IObjectBase device, IntervalType interval, DateTime startTime, DateTime endTime)

@@ -17,7 +17,11 @@ namespace Grid.DataMiner.Mobile
         [EnumMember]
         Waiting,
         [EnumMember]
-        Completed
+        Completed,
+
+        // The same values under the names 005 uses.
+        Working = Mining,
+        Paused = Scanning
     }
 
     /// <summary>

@@ -64,7 +64,13 @@ namespace Grid.DataMiner.Mobile
             ExcludedByErrorCounter,
             [EnumMember]
             [Description("Исключён по причине отсутствия в дереве ZigBee")]
-            ExcludedByBlankTree
+            ExcludedByBlankTree,
+
+            // The same values under the names 005 uses.
+            Ignored = ExcludedByUser,
+            TimerOut = ExcludedByError,
+            Error = ExcludedByErrorCounter,
+            Disconnected = ExcludedByBlankTree
         }
 
         #region Private fields
