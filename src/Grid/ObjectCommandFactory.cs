@@ -1,52 +1,95 @@
 using System;
+using System.Linq;
+using Grid.Measures;
 using Thread.Utils;
 
 namespace Grid.Commands
 {
     /// <summary>
-    /// Makes the commands a command manager runs for an object of the model.
+    /// The kind of data a QueryByInterval command asks for (its ResultCode argument).
+    /// </summary>
+    public enum QueryByIntervalType
+    {
+        Instant,
+        HalfHour,
+        Hour,
+        Day,
+        Month
+    }
+
+    /// <summary>
+    /// Makes the commands pushed to the objects. A command type is a dictionary object type (its id
+    /// is the command code): its properties are the command's arguments, and the type it relates to
+    /// is the type of its result. The command's id is also the id and the handle of its data, since
+    /// the sandbox host pushes a command by the handle, cancels it by the id, and its results come
+    /// back under that number.
     /// </summary>
     public static class ObjectCommandFactory
     {
-        /// <summary>
-        /// A new command of the type for the object, queued. Its data is an object of the
-        /// dictionary's command type (the type's id), with its default properties; the command's id
-        /// is also the data's id and handle, which the sandbox knows the command by.
-        /// </summary>
-        public static IObjectCommand Create(IAddressSpace addressSpace, IObjectBase obj, CommandType type)
+        public static IObjectCommand Create(IAddressSpace space, IObjectBase obj, CommandType type)
         {
-            IObjectDefinition definition = addressSpace.Dictionary.GetObjectByID((int)type);
+            var definition = space.Dictionary.GetObjectByID((int)type);
             if (definition == null)
-                throw new ArgumentException(string.Format("В словаре нет команды {0}", type), nameof(type));
+                throw new ArgumentException(string.Format("В словаре нет типа команды {0} ({1})", type, (int)type), nameof(type));
+
             int id = ObjectIdGenerator.GetId();
+            var resultDefinition = definition.Relations.Select(r => r.Object).FirstOrDefault();
+            return new ObjectCommand(id, obj, type, NewData(id, definition),
+                resultDefinition == null ? null : NewData(ObjectIdGenerator.GetId(), resultDefinition));
+        }
+
+        public static QueryByIntervalType ToQueryByIntervalType(IntervalType interval)
+        {
+            switch (interval)
+            {
+                case IntervalType.Heh30Min:
+                case IntervalType.HalfHourV1:
+                    return QueryByIntervalType.HalfHour;
+                case IntervalType.HourV1:
+                    return QueryByIntervalType.Hour;
+                case IntervalType.NightV1:
+                case IntervalType.Day:
+                case IntervalType.T_1DAY:
+                    return QueryByIntervalType.Day;
+                case IntervalType.Month:
+                case IntervalType.CurrentMonth:
+                case IntervalType.T_1MON:
+                    return QueryByIntervalType.Month;
+                default:
+                    return QueryByIntervalType.Instant;
+            }
+        }
+
+        private static IObjectBase NewData(int id, IObjectDefinition definition)
+        {
             var data = new Object(new SlimSyncFactory(), id, id, definition, Source.Base);
             var properties = new PropertyFactory();
-            foreach (IPropertyDefinition property in definition.Properties)
-                data.AddProperty(properties.CreateInstance(property, Source.Base));
-            return new ObjectCommand(id, obj, data, type);
+            foreach (var propertyDefinition in definition.Properties)
+                data.AddProperty(properties.CreateInstance(propertyDefinition, Source.Base));
+            return data;
         }
     }
 
     /// <summary>
-    /// A command for an object: its state changes through IObjectCommandInternals, which the
-    /// command manager calls.
+    /// A command to an object: it starts queued, and its owner (the command manager) moves it on
+    /// through IObjectCommandInternals. Every change raises StateChanged; Complete raises Completed.
     /// </summary>
     public class ObjectCommand : IObjectCommand, IObjectCommandInternals
     {
-        public ObjectCommand(int id, IObjectBase obj, IObjectBase commandData, CommandType type)
+        public ObjectCommand(int id, IObjectBase obj, CommandType type, IObjectBase commandData, IObjectBase resultData)
         {
             Id = id;
             Object = obj;
-            CommandData = commandData;
             Type = type;
-            Result = CommandResult.Queued;
+            CommandData = commandData;
+            ResultData = resultData;
         }
 
         public int Id { get; private set; }
         public IObjectBase Object { get; }
         public IObjectBase CommandData { get; }
-        public CommandResult Result { get; private set; }
-        public IObjectBase ResultData { get; set; }
+        public CommandResult Result { get; private set; } = CommandResult.Queued;
+        public IObjectBase ResultData { get; }
         public string State { get; private set; }
         public CommandType Type { get; }
         public int Period { get; private set; }
@@ -63,13 +106,13 @@ namespace Grid.Commands
         public void SetResult(CommandResult result)
         {
             Result = result;
-            new ObjectCommandStateChangedEventArgs(this).Raise(this, ref StateChanged);
+            OnStateChanged();
         }
 
         public void SetState(string state)
         {
             State = state;
-            new ObjectCommandStateChangedEventArgs(this).Raise(this, ref StateChanged);
+            OnStateChanged();
         }
 
         public void SetPeriod(int period)
@@ -80,7 +123,7 @@ namespace Grid.Commands
         public void SetProgress(double progress)
         {
             Progress = progress;
-            new ObjectCommandStateChangedEventArgs(this).Raise(this, ref StateChanged);
+            OnStateChanged();
         }
 
         public void SetState(CommandResult result, string state, double progress)
@@ -88,12 +131,17 @@ namespace Grid.Commands
             Result = result;
             State = state;
             Progress = progress;
-            new ObjectCommandStateChangedEventArgs(this).Raise(this, ref StateChanged);
+            OnStateChanged();
         }
 
         public void Complete()
         {
             new ObjectCommandCompleteEventArgs(this).Raise(this, ref Completed);
+        }
+
+        private void OnStateChanged()
+        {
+            new ObjectCommandStateChangedEventArgs(this).Raise(this, ref StateChanged);
         }
     }
 }
