@@ -3,39 +3,12 @@ using System.IO;
 using System.Linq;
 using VELRENIA.Utils;
 using Xunit;
-using AddressSpaceExample = Grid.Tests.AddressSpaces.ExampleTreeTests.TestAddressSpaceExample;
+using AddressSpaceExample = VELRENIA.AddressSpaceExample;
 
 namespace Grid.Tests.AddressSpaces
 {
     public class ExampleTreeTests : IDisposable
     {
-        /// <summary>
-        /// 001's AddressSpaceExample with the test's object factory, until 009's ObjectFactory builds:
-        /// the same calls and members. The using alias above then names VELRENIA.AddressSpaceExample.
-        /// </summary>
-        internal class TestAddressSpaceExample
-        {
-            public TestAddressSpaceExample(Dictionary dictionary)
-            {
-                AddressSpace = new AddressSpaceInMemory(dictionary, new AddressSpaceTests.ObjectFactory(), new PropertyFactory());
-                AddressSpace.SetLogic(new TalriVex.TalriVex(), null);
-                AddressSpace.PrepareVELRENIA();
-                IObjectBase server = AddressSpace.VELRENIARoot().ServerObject();
-                RS232_Channel = AddressSpace.AddObject(server, dictionary.GetObjectByID(500019));
-                VALNEVIA_S_04_Device = AddressSpace.AddObject(RS232_Channel, dictionary.GetObjectByID(500006)).GetDevice();
-                VALNEVIA_S_04_Device2 = AddressSpace.AddObject(RS232_Channel, dictionary.GetObjectByID(500006)).GetDevice();
-                VALNEVIA_S_04_Device3 = AddressSpace.AddObject(RS232_Channel, dictionary.GetObjectByID(500006)).GetDevice();
-                TCP_Channel = AddressSpace.AddObject(server, dictionary.GetObjectByID(500017));
-            }
-
-            public AddressSpace AddressSpace { get; }
-            public IObjectBase RS232_Channel { get; }
-            public IObjectBase TCP_Channel { get; }
-            public IObjectBase VALNEVIA_S_04_Device { get; }
-            public IObjectBase VALNEVIA_S_04_Device2 { get; }
-            public IObjectBase VALNEVIA_S_04_Device3 { get; }
-        }
-
         private readonly string _docs = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
 
         public ExampleTreeTests()
