@@ -13,6 +13,10 @@ using Valnevia.Journal.Viewer.Model.Configuration.ConnectionsConfiguration;
 using Valnevia.Journal.Viewer.ViewModel;
 using Xunit;
 
+// The journal writer is one per process: tests whose code writes records (the sandbox ones) must not run
+// beside the test that reads them back.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Grid.Tests.Journal
 {
     [CollectionDefinition("Journal")]
@@ -65,26 +69,30 @@ namespace Grid.Tests.Journal
                 JournalWriter.Host = "127.0.0.1";
                 JournalWriter.Port = service.Port;
                 JournalWriter.Init("Test product");
+                // Records that other tests' code left queued in the writer go out first, in order.
+                bool arrived = false;
+                probe.RecordsLoaded += (s, e) => arrived |= e.LastRecords.Any(r => Equals(r.Value, "first"));
                 JournalWriter.Put("Module", Code.DeviceError, "Meter 1", "first");
-                WaitFor(() => { probe.GetRecordsConuntAsync(); return probe.TotalCountRecords == 1; });
+                WaitFor(() => { probe.LoadRecordsAsync(DateTime.Today.AddDays(-1), DateTime.Today.AddDays(2)); return arrived; });
 
                 ConnectionsConfig.AddConnection("test", "127.0.0.1", service.Port);
                 ConnectionsConfig.SetCurrentConnection(ConnectionsConfig.ConnectionsParams.Last());
                 ConnectionsConfig.CurrentConnection.NeedConnect = true;
                 var vm = new MainViewModel();
-                WaitFor(() => vm.Records.Count == 1 && vm.ConnectionStatus == "Подключено");
-                var loaded = vm.Records[0];
+                WaitFor(() => vm.Records.Any(r => Equals(r.Value, "first")) && vm.ConnectionStatus == "Подключено");
+                int count = vm.Records.Count;
+                var loaded = vm.Records[count - 1];
                 Assert.Equal(new object[] { "Test product", "Module", "Meter 1", "first", "Неисправность устройства" },
                     new object[] { loaded.Product, loaded.Module, loaded.Parameter, loaded.Value, loaded.Code });
-                Assert.Equal(1, vm.CountAllRecords);
-                Assert.Equal(1, vm.CountCurrentRecords);
+                Assert.Equal(count, vm.CountAllRecords);
+                Assert.Equal(count, vm.CountCurrentRecords);
 
                 JournalWriter.Put("Module", Code.System, "Meter 2", 42);
-                WaitFor(() => vm.Records.Count == 2);
-                Assert.Equal("42", vm.Records[1].Value);
-                Assert.True(vm.Records[1].IsAddedFromUpdate);
-                Assert.Equal(2, vm.CountAllRecords);
-                Assert.Equal(2, vm.CountCurrentRecords);
+                WaitFor(() => vm.Records.Count == count + 1);
+                Assert.Equal("42", vm.Records[count].Value);
+                Assert.True(vm.Records[count].IsAddedFromUpdate);
+                Assert.Equal(count + 1, vm.CountAllRecords);
+                Assert.Equal(count + 1, vm.CountCurrentRecords);
             }
         }
 
