@@ -25,6 +25,11 @@ namespace OPCSandboxLib
     /// </summary>
     public delegate bool CommandHandler(OPCSandBoxServer server, SandboxCommand command);
 
+    /// <summary>
+    /// Hears a property write to a created object, after the value is stored and echoed.
+    /// </summary>
+    public delegate void PropertyWriteHandler(OPCSandBoxServer server, SandboxObject target, uint propertyId, object value);
+
     public class OPCSandBoxServer : ObjectsFactory
     {
         private const uint CancelCommandTypeId = 700003;
@@ -48,6 +53,12 @@ namespace OPCSandboxLib
         /// caller can play the devices behind it.
         /// </summary>
         public static event EventHandler Started;
+
+        /// <summary>
+        /// Raised on the event thread for every property write, so that a simulated device answers
+        /// what its client writes; the DLMS meters of SimulatedMeter listen from the start.
+        /// </summary>
+        public static event PropertyWriteHandler PropertyWritten = SimulatedMeter.Write;
 
         public event _IOPCSandBoxServerEvents_GetObjectOPCTagEventHandler GetObjectOPCTag;
         public event _IOPCSandBoxServerEvents_OnChangePropertyDataEventHandler OnChangePropertyData;
@@ -171,6 +182,7 @@ namespace OPCSandboxLib
             }
             Error = string.Empty;
             Report(target, Data.ID, Data.Value, Data.Timestamp, Data.Quality, FlagValue | FlagQuality | FlagTimestamp);
+            Post(() => PropertyWritten?.Invoke(this, target, Data.ID, Data.Value));
         }
 
         /// <summary>

@@ -768,8 +768,9 @@ namespace VELRENIA.Model.DLMS
       XmlDocument output;
       XmlElement root;
       CreateDocument(id, commandType, out output, out root);
-      // The correction value is not written into the command.
+      // The correction value is the command's text.
       XmlElement cmdinf = output.CreateElement(commandType.Description());
+      cmdinf.InnerText = correctionValue.ToString(CultureInfo.InvariantCulture);
       return FinishDocument(root, cmdinf, output);
     }
 
