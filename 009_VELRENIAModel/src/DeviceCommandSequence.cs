@@ -72,6 +72,9 @@ namespace VELRENIA.Model
 				{
 					CurrentCommandIndex++;
 					CurrentCommand = _commands[CurrentCommandIndex];
+                    // A command appended after the constructor is hooked here, once.
+                    CurrentCommand.Completed -= command_Completed;
+                    CurrentCommand.Completed += command_Completed;
                     CurrentCommand.StateChanged += command_StateChanged;
 					// Init runs before Run so that Command matches the running step.
 					Init(CurrentCommand.Command);

@@ -31,5 +31,16 @@ namespace VELRENIA.Model
                 return base.Command;
             }
         }
+
+        /// <summary>
+        /// With the predicate false nothing is sent and the command completes at once.
+        /// </summary>
+        public override void Run()
+        {
+            if (Command == null)
+                RaiseCommandCompleted();
+            else
+                base.Run();
+        }
     }
 }

@@ -142,6 +142,13 @@ namespace OPCSandboxLib
                 _clockShift = clock.AsDateTime - DateTime.Now;
                 return;
             }
+            if (key == Schedule)
+            {
+                _schedule.Clear();
+                foreach (ScheduleTableEntry entry in new ScheduleTable(Bytes(value)).Items)
+                    _schedule[entry.Number] = entry;
+                return;
+            }
             _values[key] = value;
             if (key == ResetEnergy)
             {

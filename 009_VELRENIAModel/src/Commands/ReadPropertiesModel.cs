@@ -196,7 +196,7 @@ namespace VELRENIA.Model.Commands
             // properties that were serialized.
             properties.Clear();
             foreach (var p in newProps) properties.Add(p);
-            return CommandSerializer.Write(id, properties, CommandSerializer.CommandType.SET);
+            return CommandSerializer.Write(id, properties, CommandSerializer.CommandType.GET);
         }
 
         public string Title

@@ -39,10 +39,10 @@ namespace VELRENIA.Model.DLMS.Schedule
                 throw new FormatException(string.Format("Количество элементов структуры не равно {0}", ItemCount));
             }
             UInt16 index = 0;
-            // Both indices are read big-endian, the byte order DLMS uses for integers.
-            ms.Read(ref index, ByteOrder.HiLo);
+            // Both indices are typed UInt16 values, as Serialize writes them (big-endian).
+            ms.Deserialize(ref index);
             FirstIndex = index;
-            ms.Read(ref index, ByteOrder.HiLo);
+            ms.Deserialize(ref index);
             LastIndex = index;
             // Returns the bytes consumed from offset.
             return ms.Position - offset;
