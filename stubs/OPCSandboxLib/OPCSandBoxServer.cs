@@ -7,7 +7,9 @@
 // when asked (the methods under "Device side"). Its plug-ins drive every object type of the plug-ins
 // dictionary it is handed. Device commands are answered in one place, AnswerCommand: by the handler
 // registered for the target's object type (a simulated meter), else by the plain answer (a cancel
-// cancels the pending command, any other command is accepted and done). Events are raised from one
+// cancels the pending command, any other command is accepted and done). A property write is also
+// handed to PropertyWritten, where the simulated DLMS meters (SimulatedMeter) answer the command
+// packets the configurator writes into its agents. Events are raised from one
 // thread at a time, in order. ProcessID is 0, since there is no process of its own: the id never
 // names a running process, so Host.Kill kills nothing. After Crash() every call throws, as calls to
 // a dead COM server do, and nothing more is raised.
