@@ -7,7 +7,9 @@
 // when asked (the methods under "Device side"). Its plug-ins drive every object type of the plug-ins
 // dictionary it is handed. Device commands are answered in one place, AnswerCommand: by the handler
 // registered for the target's object type (a simulated meter), else by the plain answer (a cancel
-// cancels the pending command, any other command is accepted and done). Events are raised from one
+// cancels the pending command, any other command is accepted and done). A property write is also
+// handed to PropertyWritten, where the simulated DLMS meters (SimulatedMeter) answer the command
+// packets the configurator writes into its agents. Events are raised from one
 // thread at a time, in order. ProcessID is 0, since there is no process of its own: the id never
 // names a running process, so Host.Kill kills nothing. After Crash() every call throws, as calls to
 // a dead COM server do, and nothing more is raised.
@@ -24,6 +26,11 @@ namespace OPCSandboxLib
     /// plain answer. It may answer later through server.Answer, or leave the command pending.
     /// </summary>
     public delegate bool CommandHandler(OPCSandBoxServer server, SandboxCommand command);
+
+    /// <summary>
+    /// Hears a property write to a created object, after the value is stored and echoed.
+    /// </summary>
+    public delegate void PropertyWriteHandler(OPCSandBoxServer server, SandboxObject target, uint propertyId, object value);
 
     public class OPCSandBoxServer : ObjectsFactory
     {
@@ -48,6 +55,12 @@ namespace OPCSandboxLib
         /// caller can play the devices behind it.
         /// </summary>
         public static event EventHandler Started;
+
+        /// <summary>
+        /// Raised on the event thread for every property write, so that a simulated device answers
+        /// what its client writes; the DLMS meters of SimulatedMeter listen from the start.
+        /// </summary>
+        public static event PropertyWriteHandler PropertyWritten = SimulatedMeter.Write;
 
         public event _IOPCSandBoxServerEvents_GetObjectOPCTagEventHandler GetObjectOPCTag;
         public event _IOPCSandBoxServerEvents_OnChangePropertyDataEventHandler OnChangePropertyData;
@@ -171,6 +184,7 @@ namespace OPCSandboxLib
             }
             Error = string.Empty;
             Report(target, Data.ID, Data.Value, Data.Timestamp, Data.Quality, FlagValue | FlagQuality | FlagTimestamp);
+            Post(() => PropertyWritten?.Invoke(this, target, Data.ID, Data.Value));
         }
 
         /// <summary>
