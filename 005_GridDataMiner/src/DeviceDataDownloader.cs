@@ -257,9 +257,11 @@ namespace Grid.DataMiner
             switch (interval)
             {
                 case IntervalType.T_1DAY:
+                case IntervalType.Day:
                     value = 2;
                     break;
                 case IntervalType.T_1MON:
+                case IntervalType.Month:
                     value = 3;
                     break;
                 default:
@@ -344,7 +346,7 @@ namespace Grid.DataMiner
 
         private bool CheckDeviceTime(IObjectBase device)
         {
-            var meteringRequstParms = new MeteringRequestParams(new[] {device},
+            var meteringRequstParms = new MeteringRequestParams(new[] {device.GetDevice() ?? device},
                                                                  new[]
                                                                  {
                                                                      new ChannelDescription(Grid.Measures.Type.T_1200902,

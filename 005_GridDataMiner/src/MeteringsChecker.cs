@@ -14,9 +14,15 @@ namespace Grid.DataMiner
 
         public IEnumerable<MeteringGetInterval> CheckMeter(IObjectBase meter, IntervalType interval, System.DateTime startTime, System.DateTime endTime)
         {
+            // Readings are stored under the meter's device; one that has none in the period misses
+            // all of it (the holes lie only between readings).
+            var device = meter.GetDevice() ?? meter;
+            var channel = new ChannelDescription(Grid.Measures.Type.CommonEnergyPlus, interval, ValueInterpretation.Cumulative);
+            if (!_storage.GetMeterings(new MeteringRequestParams(new[] { device }, new[] { channel }) { AggregationByChannels = Aggregation.Avarage, Begin = startTime, End = endTime }).Any())
+                return new[] { new MeteringGetInterval(meter, startTime, endTime) };
             var requestParams = new MeteringHolesRequestParams(
-                meter.Id,
-                new ChannelDescription(Grid.Measures.Type.CommonEnergyPlus, interval, ValueInterpretation.Cumulative),
+                device.Id,
+                channel,
                 startTime,
                 endTime);
             // ToArray runs the storage query at once. The Select that follows is lazy.

@@ -509,12 +509,14 @@ namespace Grid.DataMiner
             }
 
             // Events are re-pointed from the agent to its device before storage. This changes the
-            // event objects themselves, so the trace above must run first to show the agent name.
-            foreach (var evt in e.Events)
+            // event objects themselves (taken once, as e.Events makes new ones on each pass), so the
+            // trace above must run first to show the agent name.
+            var events = e.Events.ToList();
+            foreach (var evt in events)
             {
                 evt.Source = evt.Source.GetDevice();
             }
-            _eventStorage.PutEvents(e.Events);
+            _eventStorage.PutEvents(events);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace Grid.Measures
         CommonEnergyPlus = 1200900,
         DIFFERENCE_OF_TIME = 1200901,
         T_1200902 = 1200902,
-        DevicesCurrentTimeDifference = 1200903,
+        DevicesCurrentTimeDifference = T_1200902,
         PowerSM230LNB = 1200904,
         PowerSM230PlusMSL = 1200905
     }

@@ -43,6 +43,11 @@ namespace OPCSandboxLib
         private volatile bool _crashed;
         private string _pluginsPath = string.Empty;
 
+        static OPCSandBoxServer()
+        {
+            MinerDevices.Register();
+        }
+
         /// <summary>
         /// Raised by every server once its plug-ins are loaded (sender: the server), so that a
         /// caller can play the devices behind it.
@@ -259,6 +264,18 @@ namespace OPCSandboxLib
             FindByClientId(SMObjectHandle);
             Post(() => OnMeasures?.Invoke(new[] { SMObjectHandle }, new[] { Type }, new[] { IntervalType }, new[] { Value }, new[] { Interpretation },
                 new[] { TimeBegin.ToOADate() }, new[] { TimeEnd.ToOADate() }, new[] { Validity }, new[] { Source }));
+        }
+
+        /// <summary>
+        /// Measures of one type of the object in one batch: each reading is (begin, end, value).
+        /// </summary>
+        public void RaiseMeasures(uint SMObjectHandle, uint Type, uint IntervalType, uint Interpretation, IList<Tuple<DateTime, DateTime, double>> Readings)
+        {
+            FindByClientId(SMObjectHandle);
+            int n = Readings.Count;
+            Post(() => OnMeasures?.Invoke(Enumerable.Repeat(SMObjectHandle, n).ToArray(), Enumerable.Repeat(Type, n).ToArray(),
+                Enumerable.Repeat(IntervalType, n).ToArray(), Readings.Select(r => r.Item3).ToArray(), Enumerable.Repeat(Interpretation, n).ToArray(),
+                Readings.Select(r => r.Item1.ToOADate()).ToArray(), Readings.Select(r => r.Item2.ToOADate()).ToArray(), new byte[n], new byte[n]));
         }
 
         public void RaiseObjectEvent(uint SMObjectHandle, int EventCode, double Data, DateTime Timestamp)

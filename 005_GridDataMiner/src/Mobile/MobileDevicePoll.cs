@@ -127,9 +127,9 @@ namespace Grid.DataMiner.Mobile
 		{
 			_logger.Info("Старт мобильного опроса.");
 			Tasks.Clear();
-			// Only channels that have a logical channel child are polled. Their meter agents
-			// become tasks.
-			var logChannels = channels.Where(channel => channel.Children().FirstOrDefault(child=> child.IsLogicalChannel()) != null).ToList();
+			// Only mobile channels (those with a Statistics child, as the miner tells them) are
+			// polled. Their meter agents become tasks.
+			var logChannels = channels.Where(channel => channel.Children().FirstOrDefault(child=> child.IsType(ObjectConsts.Statistics)) != null).ToList();
 			var meterAgents = logChannels.SelectMany(channel => channel.Children().Where(child => child.IsMeterAgent())).ToList();
 			_channels = logChannels;
 			_logger.Info("Обнаруженно {0} агентов счётчиков в {1} мобильных каналах", meterAgents.Count(), _channels.Count);
@@ -358,7 +358,7 @@ namespace Grid.DataMiner.Mobile
 		}
 		public double? GetDeviceDifTime(IObjectBase device)
 		{
-			var value = _dataMiner.MeteringStorage.GetMeterings(new MeteringRequestParams(new[] {device},
+			var value = _dataMiner.MeteringStorage.GetMeterings(new MeteringRequestParams(new[] {device.GetDevice() ?? device},
 				new[] {new ChannelDescription(Measures.Type.DevicesCurrentTimeDifference)})
 			{
 				AggregationByChannels = Aggregation.Last
