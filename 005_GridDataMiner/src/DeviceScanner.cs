@@ -242,8 +242,7 @@ namespace Grid.DataMiner
             // left unchanged.
             if (string.IsNullOrEmpty(netMapContent)) return;
 
-            // The owner can be null. The map is then not written to device properties, but NetMaps
-            // still uses null as a key, and Dictionary throws on a null key.
+            // The owner can be null. The map is then not written to device properties.
             var ownerDevice = command.Object.DeviceForAgent();
 
             //  Установка свойства сетевой карты устройства
@@ -268,10 +267,10 @@ namespace Grid.DataMiner
                 }
             }
 
-            // Only the latest map per owner device is kept. A new map replaces the old one.
+            // Only the latest map per owner device (the map's source when it has none, as a mobile
+            // channel's coordinator) is kept. A new map replaces the old one.
             var netmap = new NetMap(netMapContent);
-            if (NetMaps.ContainsKey(ownerDevice)) NetMaps[ownerDevice] = netmap;
-            else NetMaps.Add(ownerDevice, netmap);
+            NetMaps[ownerDevice ?? command.Object] = netmap;
 
             //  Проверяем настройку, нужно ли выполнять обработку карты сети
             if (!command.Object.Get(PropertyType.DetectNewDevices, true)) return;

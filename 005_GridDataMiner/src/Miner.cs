@@ -453,7 +453,9 @@ namespace Grid.DataMiner
         {
             // Gives a per-application folder under the shared documents folder, for example
             // "...\VALNEVIA\Logs\<entry exe name>\Plugins".
-            string logfileBaseName = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location);
+            // A host without an entry assembly (the miner started in another program's domain) names
+            // the folder after this library.
+            string logfileBaseName = Path.GetFileNameWithoutExtension((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location);
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "VALNEVIA", "Logs", logfileBaseName, "Plugins");
         }
 
