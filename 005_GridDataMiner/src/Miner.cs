@@ -453,7 +453,9 @@ namespace Grid.DataMiner
         {
             // Gives a per-application folder under the shared documents folder, for example
             // "...\VALNEVIA\Logs\<entry exe name>\Plugins".
-            string logfileBaseName = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location);
+            // A host without an entry assembly (the miner started in another program's domain) names
+            // the folder after this library.
+            string logfileBaseName = Path.GetFileNameWithoutExtension((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location);
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "VALNEVIA", "Logs", logfileBaseName, "Plugins");
         }
 
@@ -509,12 +511,14 @@ namespace Grid.DataMiner
             }
 
             // Events are re-pointed from the agent to its device before storage. This changes the
-            // event objects themselves, so the trace above must run first to show the agent name.
-            foreach (var evt in e.Events)
+            // event objects themselves (taken once, as e.Events makes new ones on each pass), so the
+            // trace above must run first to show the agent name.
+            var events = e.Events.ToList();
+            foreach (var evt in events)
             {
                 evt.Source = evt.Source.GetDevice();
             }
-            _eventStorage.PutEvents(e.Events);
+            _eventStorage.PutEvents(events);
         }
 
         /// <summary>
