@@ -95,8 +95,7 @@ namespace VELRENIA.Model
                 return DeviceAccessLevel.Guest;
             }
 
-            // Cast through uint, so the value must be boxed as uint or this throws
-            // InvalidCastException.
+            // The value is stored as uint (SetAccessLevel).
             return (DeviceAccessLevel) (uint) property.Value;
         }
 
@@ -111,9 +110,7 @@ namespace VELRENIA.Model
                 return;
             }
 
-            // Stores the enum itself rather than a uint; AccessLevel reads the value back with a
-            // cast through uint.
-            property.Value = access;
+            property.Value = (uint) access;
         }
     }
 }

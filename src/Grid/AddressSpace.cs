@@ -38,6 +38,63 @@ namespace Grid
             _propertyFactory = propertyFactory;
             Storage = storage;
             _storageStrategy = storageStrategy;
+            Load();
+        }
+
+        /// <summary>
+        /// Makes the stored objects, reached from the stored roots through the links still
+        /// installed, with their stored property values. Nothing goes back to the storage, and no
+        /// event but LoadingBegin and LoadingCompleted is raised.
+        /// </summary>
+        private void Load()
+        {
+            EventArgs.Empty.Raise(this, ref LoadingBegin);
+            var loaded = new Dictionary<int, Object>();
+            List<int> level = LoadObjects(Storage.RootObjects(), loaded);
+            foreach (int id in level)
+                _roots.Add(loaded[id]);
+            while (level.Count > 0)
+            {
+                List<LinkObjectFullInfo> links = Storage.GetLinks(level, null).Where(l => l.TimeUninstall == null).ToList();
+                level = LoadObjects(Storage.GetObjects(links.Select(l => l.ObjectId).Distinct().Where(id => !loaded.ContainsKey(id)).ToList()), loaded);
+                foreach (LinkObjectFullInfo info in links.Where(l => loaded.ContainsKey(l.FromId) && loaded.ContainsKey(l.ObjectId)))
+                {
+                    Object from = loaded[info.FromId], to = loaded[info.ObjectId];
+                    IObjectRelation rule = from.Definition.Relations.FirstOrDefault(r => r.Object.ID == to.Definition.ID);
+                    Link link = AttachLink(from, to, info.Relation, rule?.ForOPC ?? true);
+                    link.Id = info.LinkId;
+                    if (info.Relation == Relation.Contains)
+                        to.SetInsertLink(link);
+                }
+            }
+            foreach (Object obj in loaded.Values)
+            {
+                obj.SetAddressSpaceInternals(this);
+                _objects[obj.Id] = obj;
+            }
+            EventArgs.Empty.Raise(this, ref LoadingCompleted);
+        }
+
+        private List<int> LoadObjects(IEnumerable<ObjectInfo> infos, Dictionary<int, Object> loaded)
+        {
+            var ids = new List<int>();
+            foreach (ObjectInfo info in infos.Where(i => !i.IsDeleted))
+            {
+                IObjectDefinition definition = Dictionary.GetObjectByID(info.DefinitionId);
+                if (definition == null)
+                    continue;
+                var obj = (Object)_objectFactory.CreateInstance(this, definition, Source.Load);
+                obj.Id = info.Id;
+                obj.Name = info.Name;
+                foreach (IPropertyDefinition propertyDefinition in definition.Properties)
+                    obj.AddProperty(_propertyFactory.CreateInstance(propertyDefinition, Source.Load));
+                obj.SetInsertLink(null);
+                loaded[info.Id] = obj;
+                ids.Add(info.Id);
+            }
+            foreach (ObjectProperty stored in Storage.GetProperties(ids))
+                loaded[stored.OwnerId].Properties.FirstOrDefault(p => p.Definition.ID == stored.DefinitionId)?.Set(stored.Value, stored.Timestamp, stored.Quality);
+            return ids;
         }
 
         public IDictionary Dictionary { get; }
@@ -173,7 +230,6 @@ namespace Grid
                 obj.AddProperty(_propertyFactory.CreateInstance(propertyDefinition, source));
             obj[PropertyType.Number]?.Set(number, DateTime.Now, Quality.Good);
             obj.SetAddressSpaceInternals(this);
-            _objects[obj.Id] = obj;
 
             Link link = null;
             if (parent == null)
@@ -185,6 +241,7 @@ namespace Grid
             }
             obj.SetInsertLink(link);
             _storageStrategy.ObjectAdded(obj);
+            _objects[obj.Id] = obj;
             new ObjectBaseCreatedEventArg(obj).Raise(this, ref ObjectCreated);
             foreach (IPropertyBase property in obj.Properties)
                 OnPropertyAdded(obj, property);
@@ -242,7 +299,7 @@ namespace Grid
 
         internal void OnIdChanged(Object obj, int oldId)
         {
-            if (_objects.Remove(oldId))
+            if (ObjectById(oldId) == obj && _objects.Remove(oldId))
                 _objects[obj.Id] = obj;
         }
         #endregion

@@ -51,7 +51,9 @@ namespace Grid
 
         public void Load()
         {
-            var document = XDocument.Load(FilePath());
+            XDocument document;
+            using (var stream = File.OpenRead(FilePath()))
+                document = XDocument.Load(stream);
             var plugins = new PluginsDictionary();
             var opcObjects = new Dictionary<int, OPCBase.ObjectDefinition>();
             foreach (var e in document.Root.Elements("OpcObject"))

@@ -66,11 +66,11 @@ namespace OPCBase
         IEnumerable<IProtocolSpecification> Grid.IPropertyDefinition.ProtocolSpecifications => ProtocolSpecifications;
 
         /// <summary>
-        /// The specification of the property in the protocol ("DLMS", "DLMS_META"…), or null.
+        /// The specification of the property in the protocol ("DLMS", "DLMS_META"…), or empty (callers test it with Contains).
         /// </summary>
         public string ProtocolSpecification(string protocol)
         {
-            return ProtocolSpecifications.FirstOrDefault(p => p.Protocol == protocol)?.Specification;
+            return ProtocolSpecifications.FirstOrDefault(p => p.Protocol == protocol)?.Specification ?? string.Empty;
         }
 
         public bool LinkedWithEnum()

@@ -483,9 +483,7 @@ namespace VELRENIA.Model.DLMS
       if (cmdNodes.Count == 0)
       {
         errorList = new[] { String.Format(Properties.Resources.CommandNodeNotFound, commandType) };
-        // When the command node is missing, the result is null, not an empty list. Callers must
-        // handle both.
-        return null;
+        return tables;
       }
       else
       {

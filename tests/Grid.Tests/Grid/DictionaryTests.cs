@@ -44,7 +44,7 @@ namespace Grid.Tests.Core
 
             var activation = meter.Properties.Single(p => p.Type == PropertyType.TariffActivationTime);
             Assert.Equal("CID=20;LN=0.0.13.0.0.255;Att=10", activation.ProtocolSpecification("DLMS"));
-            Assert.Null(activation.ProtocolSpecification("DLMS_META"));
+            Assert.Empty(activation.ProtocolSpecification("DLMS_META"));
 
             // The OPC side: the server's OPC type is the root the plug-ins space loads.
             Assert.Same(dictionary.PluginsDictionary.Root, server.OPCObject);
