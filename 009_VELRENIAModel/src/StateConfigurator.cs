@@ -162,14 +162,12 @@ namespace VELRENIA.Model
             }
             else
             {
+                // The object first: taking it deselects the previous one, which clears the tag.
+                SelectedLevel3Object = @object;
                 // The tag is the first tag of the object's definition that appears in
                 // _possibleLevel3Tags. If none matches, EmptyLevel3Tag is used.
                 var tag = @object.Definition.Tags.FirstOrDefault(t => _possibleLevel3Tags.Contains(t.ID));
                 SelectedLevel3Tag = tag == null ? EmptyLevel3Tag : tag.ID;
-            }
-            if (newSelectedValue)
-            {
-                SelectedLevel3Object = @object;
             }
         }
 
