@@ -179,7 +179,7 @@ namespace Grid.Tests.Model
             Assert.Equal("500006000042", agent[PropertyType.SerialNumber].Value);
             Assert.Equal(DeviceAccessLevel.Admin, agent.AccessLevel());
             Assert.Equal(Device(1).Id, agent.DeviceForAgent().Id);
-            Assert.Equal(2, agent.DeviceForAgent().FindChild(TagID.VELRENIACommunicationConfig).Children().Count());
+            Assert.Equal(5, agent.DeviceForAgent().FindChild(TagID.VELRENIACommunicationConfig).Children().Count());
             Assert.Equal(_f.Space.VELRENIARoot().Id, loaded.VELRENIARoot().Id);
 
             IObjectBase channel = loaded.AddObject(loaded.VELRENIARoot().ServerObject(), 500017);
