@@ -53,7 +53,11 @@ namespace AddressSpaceStorage.Xml
                 _lastId = 0;
                 if (!File.Exists(_path))
                     return;
-                var root = XDocument.Load(_path).Root;
+                XElement root;
+                // Read as a file: XDocument.Load(string) takes the path as a URI, and a backslash in it
+                // as a separator.
+                using (var stream = File.OpenRead(_path))
+                    root = XDocument.Load(stream).Root;
                 _lastId = (int)root.Attribute("lastId");
                 _objects.AddRange(root.Elements("Object").Select(e => new StoredObject
                 {
