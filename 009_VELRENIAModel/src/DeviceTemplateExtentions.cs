@@ -54,7 +54,7 @@ namespace VELRENIA.Model
                 {
                     continue;
                 }
-                if (p.Definition.AccessRight!=OPCBase.AccessRight.Write)
+                if ((p.Definition.AccessRight & OPCBase.AccessRight.Write) == 0)
                 {
                     continue;
                 }
@@ -76,7 +76,7 @@ namespace VELRENIA.Model
         {
             IObjectBase localObj = menuObjectBase;
             bool isLowestCondition = false;
-            while (!((localObj.IsType(ObjectConsts.TYPE_Object_Device))|| isLowestCondition))
+            while (localObj == null || !((localObj.IsType(ObjectConsts.TYPE_Object_Device))|| isLowestCondition))
             {
                 // Reaching a null parent ends the walk with the flag found so far.
                 if (localObj == null) return isLowestCondition;

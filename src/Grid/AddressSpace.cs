@@ -191,14 +191,15 @@ namespace Grid
         }
 
         /// <summary>
-        /// An object of source's type under parent, with source's property values.
+        /// An object of source's type under parent, with source's values of the properties that may
+        /// be set and copied (its own number stays).
         /// </summary>
         public IObjectBase AddObjectClone(IObjectBase parent, IObjectBase source)
         {
             IObjectBase clone = AddObject(parent, source.Definition);
             if (clone == null)
                 return null;
-            foreach (IPropertyBase property in source.Properties)
+            foreach (IPropertyBase property in source.Properties.Where(p => p.Definition.AllowSetAndCopyPropertyValue()))
                 clone[property.Definition.Type]?.Set(property.Value, property.Timestamp, property.Quality);
             return clone;
         }

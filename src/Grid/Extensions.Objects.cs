@@ -107,9 +107,10 @@ namespace Grid
             return obj.ChildrenOfType(type).FirstOrDefault(condition ?? (c => true));
         }
 
+        /// <summary>The first object of the type linked from this one by any relation (an agent's device too).</summary>
         public static IObjectBase ChildOfType(this IObjectBase obj, int definitionId)
         {
-            return obj.Children().FirstOrDefault(c => c.IsType(definitionId));
+            return obj.Children(Relation.Any).FirstOrDefault(c => c.IsType(definitionId));
         }
 
         public static IEnumerable<IObjectBase> ChildrenOfType(this IObjectBase obj, ObjectConsts type)

@@ -6,6 +6,7 @@ using GalaSoft.MvvmLight.Messaging;
 using VELRENIA.Model;
 using VELRENIA.Model.AddressSpaceExtentions;
 using VELRENIA.Model.Config;
+using VELRENIA.Model.DLMS;
 using VELRENIA.Model.Messages;
 using VELRENIA.Utils;
 using Xunit;
@@ -179,7 +180,7 @@ namespace Grid.Tests.Model
             Assert.Equal("500006000042", agent[PropertyType.SerialNumber].Value);
             Assert.Equal(DeviceAccessLevel.Admin, agent.AccessLevel());
             Assert.Equal(Device(1).Id, agent.DeviceForAgent().Id);
-            Assert.Equal(5, agent.DeviceForAgent().FindChild(TagID.VELRENIACommunicationConfig).Children().Count());
+            Assert.Equal(6, agent.DeviceForAgent().FindChild(TagID.VELRENIACommunicationConfig).Children().Count());
             Assert.Equal(_f.Space.VELRENIARoot().Id, loaded.VELRENIARoot().Id);
 
             IObjectBase channel = loaded.AddObject(loaded.VELRENIARoot().ServerObject(), 500017);
@@ -188,6 +189,91 @@ namespace Grid.Tests.Model
             Assert.Equal(500017, again.ObjectById(channel.Id).Definition.ID);
             Assert.Equal("500006000043", again.ObjectById(agent.Id)[PropertyType.SerialNumber].Value);
             File.Delete(copy);
+        }
+
+        [Fact]
+        public void ATemplateListsTheWritableSettingsOfItsScriptObjectThatTheUserMayEdit()
+        {
+            IObjectBase template = _f.Space.AddObject(_f.Space.AddObject(_f.Space.VELRENIARoot().ServerObject(), Consts.TemplatesChannelID), 601014);
+            IObjectBase script = template.FindChild((TagID)VELRENIATags.ScriptDevice);
+            Assert.True(template.IsTemplate());
+            Assert.False(Device(0).IsTemplate());
+
+            // The read-only version is never listed; the user password needs a user's access level.
+            Assert.Equal(new[] { script[PropertyType.TimeZone], script[PropertyType.PropertyType_UserLevelAccess] }, template.TemplateProperties(null));
+            Assert.Equal(new[] { script[PropertyType.TimeZone] }, template.TemplateProperties(_f.Agents[0]));
+        }
+
+        [Fact]
+        public void AMonitorSlotIsChosenForAValueAndItsThresholdAndActionsAreWrittenBack()
+        {
+            IObjectBase monitors = _f.Space.AddObject(Device(0).FindChild(TagID.VELRENIACommunicationConfig), 500120);
+            IObjectBase[] slots = monitors.Children().ToArray();
+            for (int i = 0; i < slots.Length; i++)
+                slots[i].Set(PropertyType.MonitorNumber, slots.Length - i);
+            var energy = new ValueDefinition("CID=3;LN=1.0.1.8.0.255;Att=2");
+            var actions = new[] { new ActionSet("0.0.10.0.106.255", 1, "0.0.10.0.106.255", 2) };
+            var helpers = new RegisterMonitorHelpers(monitors, v => actions);
+
+            // All slots are free: the lowest monitor number wins, unless black-listed.
+            Assert.Same(slots[2], helpers.FindRegisterMonitorObject(energy, new IObjectBase[0]));
+            Assert.Same(slots[1], helpers.FindRegisterMonitorObject(energy, new[] { slots[2] }));
+
+            var wrapper = new RegisterMonitorWrapper((IObject)slots[1], energy, GuruxDLMS2.DLMS_DATA_TYPE.UINT16, -1, actions);
+            Assert.False(wrapper.Enabled);
+            wrapper.SetThreshold(0, 230.04);
+            wrapper.Enabled = true;
+            wrapper.Apply();
+            Assert.Equal(0.1, wrapper.Increment, 10);
+            Assert.Equal(230.0, wrapper.Threshold(0), 6);
+            Assert.True(new RegisterMonitor(slots[1]).Enabled);
+            Assert.Same(slots[1], helpers.FindRegisterMonitorObject(energy, new[] { slots[1] }));
+
+            // Disabled through the properties: the wrapper follows, and the slot is kept for the value.
+            var stored = new RegisterMonitorEx(slots[1][PropertyType.MonitoredValue], slots[1][PropertyType.Thresholds], slots[1][PropertyType.Actions]);
+            Assert.Equal(230.0, stored.GetThreshold(0, wrapper.Increment), 6);
+            stored.ResetActions();
+            stored.SaveToProperties();
+            Assert.False(wrapper.Enabled);
+            Assert.Same(slots[1], helpers.FindConfiguredDisabledRegisterMonitorObject(energy, new IObjectBase[0]));
+            Assert.Same(slots[1], helpers.FindRegisterMonitorObject(energy, new IObjectBase[0]));
+        }
+
+        [Fact]
+        public void TheSerialNumberBringsTheInterfacesAndRelayScriptsInStepWithTheDeviceCode()
+        {
+            string codes = Path.GetTempFileName();
+            File.WriteAllText(codes, "<ArrayOfDeviceCodeInfo><DeviceCodeInfo><HasPLC>true</HasPLC><RelayCount>1</RelayCount><HopeCode>123456</HopeCode></DeviceCodeInfo></ArrayOfDeviceCodeInfo>");
+            HopeToDevice.Init(codes);
+            File.Delete(codes);
+            IObjectBase config = Device(0).FindChild(TagID.VELRENIACommunicationConfig);
+            IObjectBase interfaces = config.FindChild(TagID.VELRENIAConfigInterfaces);
+            Assert.Empty(interfaces.Children());
+
+            _f.Agents[0].Set(PropertyType.SerialNumber, "123456000001");
+            Assert.True(interfaces.Children().Single().CheckTag(TagIDs.Config.InterfacePLC));
+            Assert.NotNull(config.FindChild(TagIDs.Config.FactoryScript).FindChild(TagIDs.Dict.ScriptArch1));
+
+            // The codes the configurator ships say a МИР С-04 has neither.
+            HopeToDevice.Init(Path.Combine(Path.GetDirectoryName(new Uri(typeof(HopeToDevice).Assembly.CodeBase).LocalPath),
+                VELRENIA.Model.Properties.Settings.Default.DictionariesFolder, "HopeToDevice.xml"));
+            _f.Agents[0].Set(PropertyType.SerialNumber, "500006000001");
+            Assert.Empty(interfaces.Children());
+            Assert.Null(config.FindChild(TagIDs.Config.FactoryScript));
+        }
+
+        [Fact]
+        public void AChannelIsClonedWithItsMetersAndTheirSettings()
+        {
+            TimeZone(1).Set(240, DateTime.Now, Quality.Good);
+            IObjectBase clone = _f.Space.AddChannelClone(_f.Space.VELRENIARoot().ServerObject(), _f.Channel, true);
+
+            IObjectBase[] agents = clone.Children().Where(c => c.IsAgent()).ToArray();
+            Assert.Equal(500019, clone.Definition.ID);
+            Assert.NotEqual(_f.Channel.GetNumber(), clone.GetNumber());
+            Assert.Equal(3, agents.Length);
+            Assert.DoesNotContain(agents[1].DeviceForAgent(), _f.Agents.Select(a => a.DeviceForAgent()));
+            Assert.Equal(240, agents[1].DeviceForAgent().PropertyWithDLMSCode("CID=8;LN=0.0.1.0.0.255;Att=3", true).Value);
         }
     }
 }
