@@ -15,12 +15,13 @@ namespace AddressSpaceStorage.DAL
     {
         private static readonly Dictionary<Type, DbType> ParameterTypes = new Dictionary<Type, DbType>
         {
-            { typeof(int), DbType.Int32 }, { typeof(short), DbType.Int16 }, { typeof(double), DbType.Double },
+            { typeof(int), DbType.Int32 }, { typeof(long), DbType.Int64 }, { typeof(short), DbType.Int16 }, { typeof(double), DbType.Double },
             { typeof(DateTime), DbType.DateTime }, { typeof(string), DbType.String }, { typeof(byte[]), DbType.Binary }
         };
 
         /// <summary>
-        /// Adds one value; a bool goes as 1/0 and an enum as its int. A null object value goes as
+        /// Adds one value; a bool goes as 1/0, an enum as its int and a uint (which the server
+        /// lacks) as a long. A null object value goes as
         /// a null string.
         /// </summary>
         internal static void AddParameter(DynamicParameters parameters, string name, Type type, object value)
@@ -37,6 +38,11 @@ namespace AddressSpaceStorage.DAL
             {
                 type = typeof(int);
                 value = value == null ? (object)null : Convert.ToInt32(value);
+            }
+            else if (type == typeof(uint))
+            {
+                type = typeof(long);
+                value = value == null ? (object)null : Convert.ToInt64(value);
             }
             DbType dbType;
             parameters.Add(name, value, ParameterTypes.TryGetValue(type, out dbType) ? dbType : (DbType?)null);

@@ -17,15 +17,15 @@ namespace Sandbox
         public readonly Dictionary<Grid.PropertyType, object> Args = new Dictionary<Grid.PropertyType, object>();
 
         /// <summary>
-        /// The stored value is converted to the runtime type of the default, so the default must
-        /// not be null; a value that cannot convert throws.
+        /// The stored value is converted to the runtime type of the default (taken as it is when the
+        /// default is null); a value that cannot convert throws.
         /// </summary>
         public T Get<T>(Grid.PropertyType arg, T defalt)
         {
             object obj;
 
             if(Args.TryGetValue(arg, out obj))
-                return (T)(Convert.ChangeType(obj, defalt.GetType()));
+                return defalt == null ? (T)obj : (T)(Convert.ChangeType(obj, defalt.GetType()));
 
             return defalt;
         }

@@ -47,15 +47,19 @@ namespace Grid.Tests.DataMiner
                 : new AddressSpace(_dictionary, factory, new PropertyFactory(), storage, new InstantStoreStrategy(storage));
         }
 
-        /// <summary>The channel with its coordinator and the meters' agents, each with its serial number.</summary>
+        /// <summary>
+        /// The channel with its coordinator and the meters' agents, each with its serial number and
+        /// a number after the coordinator's 1 (the channel's modules share one numbering).
+        /// </summary>
         private static IObjectBase[] MobileChannel(AddressSpace space, params string[] serials)
         {
             var channel = space.AddObject(space.AddObject(null, (int)ObjectConsts.Communication), 500019);
             space.AddObject(channel, (int)ObjectConsts.Statistics);
             var external = space.AddObject(null, 502000);
-            return serials.Select(serial =>
+            return serials.Select((serial, i) =>
             {
                 var agent = space.AddObject(channel, 900020);
+                agent.SetNumber(i + 2);
                 agent.Name = "СПОДЭС " + serial;
                 agent.Set(PropertyType.SerialNumber, serial);
                 space.AddLink(agent, space.AddObject(external, 900016), Relation.OwnedByAgent);
@@ -137,6 +141,55 @@ namespace Grid.Tests.DataMiner
             Assert.Equal(new object[] { agent, CommandType.QueryByInterval, t0.AddMinutes(60), t0.AddMinutes(120), (int)QueryByIntervalType.HalfHour },
                 new object[] { command.Object, command.Type, command.CommandData.Get(PropertyType.OptionalData, DateTime.MinValue),
                     command.CommandData.Get(PropertyType.AdditionalData, DateTime.MinValue), command.CommandData.Get(PropertyType.ResultCode, -1) });
+        }
+
+        [Fact]
+        public void TheServiceScansDownloadsBothMetersAndStopsThroughItsStates()
+        {
+            var devices = MobileChannel(Space(_db.Storage), "1001", "1002").Select(a => a.DeviceForAgent().Id).ToArray();
+            var service = MinerService.Start(new NpgsqlConnectionStringBuilder(PostgresDatabase.ServerConnectionString) { Database = _db.Name }.ToString());
+            var states = new ConcurrentQueue<State>();
+            service.Miner.StateChanged += (s, e) => states.Enqueue(e.State);
+            Assert.Equal(State.Working, service.Miner.State);
+
+            Until(() => service.Miner.MobilePoll.MiningState == Grid.DataMiner.Mobile.MiningState.Completed, 60);
+            Assert.All(service.Miner.MobilePoll.ObjectsState(service.Miner.MobilePoll.QueryPlan),
+                task => Assert.Equal(new[] { TaskState.Completed }, task.StatesArray.Distinct().ToArray()));
+            var stored = string.Join(",", devices);
+            Assert.Equal(2, Count("select count(distinct IDOBJECT) from METERINGS where IDTYPE_OBJECT = 1200900 and IDOBJECT in (" + stored + ")"));
+            Assert.Equal(2, Count("select count(distinct IDOBJECT) from PROTOCOL where IDOBJECT in (" + stored + ")"));
+
+            service.Stop();
+            Assert.Equal(new[] { State.Stopping, State.Stopped }, states.ToArray());
+        }
+
+        [Fact]
+        public void TheAutoTimeSetterCorrectsAMeterPastTheThresholdAndLeavesOneUnderIt()
+        {
+            var space = Space(null);
+            var agents = MobileChannel(space, "1001", "1002");
+            var pluginsPath = Guid.NewGuid().ToString();
+            var servers = new ConcurrentQueue<OPCSandBoxServer>();
+            EventHandler started = (s, e) => { if (((OPCSandBoxServer)s).PluginsPath == pluginsPath) servers.Enqueue((OPCSandBoxServer)s); };
+            OPCSandBoxServer.Started += started;
+            _connections = new SandboxConnections(space, ObjectConsts.Communication, pluginsPath, "logs", 1);
+            _connections.Run();
+            OPCSandBoxServer.Started -= started;
+            var meters = agents.Select(a => servers.Single().Objects.Single(o => o.SMHandle == (uint)a.OpcObject.ID && o.SubType == 900020)).ToArray();
+            MinerDevices.ClockDifference(meters[0], -10000);
+            MinerDevices.ClockDifference(meters[1], -1000);
+            var storage = new Mock<IMeteringsStorage>();
+            var plugin = new AutomaticTimeSetterPlugin(storage.Object, space, space, _connections);
+            plugin.StartAsync().Wait();
+
+            storage.Raise(s => s.MeteringsAdded += null, new MeteringsAddedArgs(agents.Select((a, i) => new Metering
+            {
+                IdObject = a.DeviceForAgent().Id, Channel = new ChannelDescription(Measures.Type.PowerSM230PlusMSL), Value = MinerDevices.ClockDifference(meters[i]),
+                TimeBegin = DateTime.Now, TimeEnd = DateTime.Now
+            }).ToList()));
+            Until(() => MinerDevices.ClockDifference(meters[0]) == 0);
+            Assert.Equal(-1000, MinerDevices.ClockDifference(meters[1]));
+            plugin.StopAsync().Wait();
         }
     }
 }
