@@ -144,7 +144,7 @@ namespace Grid.Tests.DataMiner
         }
 
         [Fact]
-        public void TheServiceScansDownloadsBothMetersAndStopsThroughItsStates()
+        public void TheServiceScansPlansAndDownloadsBothMetersThenStopsThroughItsStates()
         {
             var devices = MobileChannel(Space(_db.Storage), "1001", "1002").Select(a => a.DeviceForAgent().Id).ToArray();
             var service = MinerService.Start(new NpgsqlConnectionStringBuilder(PostgresDatabase.ServerConnectionString) { Database = _db.Name }.ToString());
@@ -153,8 +153,9 @@ namespace Grid.Tests.DataMiner
             Assert.Equal(State.Working, service.Miner.State);
 
             Until(() => service.Miner.MobilePoll.MiningState == Grid.DataMiner.Mobile.MiningState.Completed, 60);
-            Assert.All(service.Miner.MobilePoll.ObjectsState(service.Miner.MobilePoll.QueryPlan),
-                task => Assert.Equal(new[] { TaskState.Completed }, task.StatesArray.Distinct().ToArray()));
+            var plan = service.Miner.MobilePoll.ObjectsState(service.Miner.MobilePoll.QueryPlan).ToList();
+            Assert.Equal(new[] { "1001", "1002" }, plan.Select(task => task.TaskObject.Get(PropertyType.SerialNumber, "")).OrderBy(s => s).ToArray());
+            Assert.All(plan, task => Assert.Equal(new[] { TaskState.Completed }, task.StatesArray.Distinct().ToArray()));
             var stored = string.Join(",", devices);
             Assert.Equal(2, Count("select count(distinct IDOBJECT) from METERINGS where IDTYPE_OBJECT = 1200900 and IDOBJECT in (" + stored + ")"));
             Assert.Equal(2, Count("select count(distinct IDOBJECT) from PROTOCOL where IDOBJECT in (" + stored + ")"));
