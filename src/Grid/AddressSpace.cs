@@ -56,7 +56,8 @@ namespace Grid
             while (level.Count > 0)
             {
                 List<LinkObjectFullInfo> links = Storage.GetLinks(level, null).Where(l => l.TimeUninstall == null).ToList();
-                level = LoadObjects(Storage.GetObjects(links.Select(l => l.ObjectId).Distinct().Where(id => !loaded.ContainsKey(id)).ToList()), loaded);
+                List<int> next = links.Select(l => l.ObjectId).Distinct().Where(id => !loaded.ContainsKey(id)).ToList();
+                level = next.Count > 0 ? LoadObjects(Storage.GetObjects(next), loaded) : new List<int>();
                 foreach (LinkObjectFullInfo info in links.Where(l => loaded.ContainsKey(l.FromId) && loaded.ContainsKey(l.ObjectId)))
                 {
                     Object from = loaded[info.FromId], to = loaded[info.ObjectId];
@@ -92,7 +93,7 @@ namespace Grid
                 loaded[info.Id] = obj;
                 ids.Add(info.Id);
             }
-            foreach (ObjectProperty stored in Storage.GetProperties(ids))
+            foreach (ObjectProperty stored in ids.Count > 0 ? Storage.GetProperties(ids) : new List<ObjectProperty>())
                 loaded[stored.OwnerId].Properties.FirstOrDefault(p => p.Definition.ID == stored.DefinitionId)?.Set(stored.Value, stored.Timestamp, stored.Quality);
             return ids;
         }
