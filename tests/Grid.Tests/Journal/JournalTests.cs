@@ -93,6 +93,8 @@ namespace Grid.Tests.Journal
                 Assert.True(vm.Records[count].IsAddedFromUpdate);
                 Assert.Equal(count + 1, vm.CountAllRecords);
                 Assert.Equal(count + 1, vm.CountCurrentRecords);
+                // Disconnected while the service still runs, so the reader's own loss of it does not race this.
+                ConnectionsConfig.Disconnect();
             }
         }
 
