@@ -61,6 +61,13 @@ namespace Grid.Tests.AddressSpaces
             Assert.Equal(agents, devices.Select(d => d.AgentForDevice()));
             // Pairing gave each device its folder (one name with backslashes on Linux).
             Assert.Equal(3, Directory.GetFileSystemEntries(_docs, "*", SearchOption.AllDirectories).Count(d => d.Contains("МИР С-04_00")));
+
+            // The empty example stops after PrepareVELRENIA: the root and its server, no channels.
+            var dictionary = new Dictionary();
+            dictionary.Load();
+            var empty = new VELRENIA.AddressSpaceExampleEmpty(dictionary).AddressSpace;
+            Assert.Equal(new[] { "Сервер" }, empty.VELRENIARoot().Children().Select(c => c.Name));
+            Assert.Empty(empty.VELRENIARoot().ServerObject().Children());
         }
     
         [Fact]
