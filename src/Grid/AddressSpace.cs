@@ -61,8 +61,7 @@ namespace Grid
                 foreach (LinkObjectFullInfo info in links.Where(l => loaded.ContainsKey(l.FromId) && loaded.ContainsKey(l.ObjectId)))
                 {
                     Object from = loaded[info.FromId], to = loaded[info.ObjectId];
-                    IObjectRelation rule = from.Definition.Relations.FirstOrDefault(r => r.Object.ID == to.Definition.ID);
-                    Link link = AttachLink(from, to, info.Relation, rule?.ForOPC ?? true);
+                    Link link = Link.Attach(from, to, info.Relation, ForOpc(from.Definition, to.Definition));
                     link.Id = info.LinkId;
                     if (info.Relation == Relation.Contains)
                         to.SetInsertLink(link);
@@ -84,11 +83,9 @@ namespace Grid
                 IObjectDefinition definition = Dictionary.GetObjectByID(info.DefinitionId);
                 if (definition == null)
                     continue;
-                var obj = (Object)_objectFactory.CreateInstance(this, definition, Source.Load);
+                Object obj = Make(definition, Source.Load);
                 obj.Id = info.Id;
                 obj.Name = info.Name;
-                foreach (IPropertyDefinition propertyDefinition in definition.Properties)
-                    obj.AddProperty(_propertyFactory.CreateInstance(propertyDefinition, Source.Load));
                 obj.SetInsertLink(null);
                 loaded[info.Id] = obj;
                 ids.Add(info.Id);
@@ -226,10 +223,8 @@ namespace Grid
                 number = parent == null ? 1 : ((IObject)parent).Children.Count(c => c.Definition.ID == definition.ID) + 1;
             }
 
-            var obj = (Object)_objectFactory.CreateInstance(this, definition, source);
+            Object obj = Make(definition, source);
             obj.Name = name;
-            foreach (IPropertyDefinition propertyDefinition in definition.Properties)
-                obj.AddProperty(_propertyFactory.CreateInstance(propertyDefinition, source));
             obj[PropertyType.Number]?.Set(number, DateTime.Now, Quality.Good);
             obj.SetAddressSpaceInternals(this);
 
@@ -237,10 +232,7 @@ namespace Grid
             if (parent == null)
                 _roots.Add(obj);
             else
-            {
-                IObjectRelation rule = parent.Definition.Relations.FirstOrDefault(r => r.Object.ID == definition.ID);
-                link = AttachLink(parent, obj, Relation.Contains, rule?.ForOPC ?? true);
-            }
+                link = Link.Attach(parent, obj, Relation.Contains, ForOpc(parent.Definition, definition));
             obj.SetInsertLink(link);
             _storageStrategy.ObjectAdded(obj);
             _objects[obj.Id] = obj;
@@ -254,6 +246,21 @@ namespace Grid
                 for (int i = 1; i <= required.RequiredCount; i++)
                     Insert(obj, required.Object, i, TLTypeInsert.PushBack, source);
             return obj;
+        }
+
+        /// <summary>An object of the type, made by the object factory, with its type's properties.</summary>
+        private Object Make(IObjectDefinition definition, Source source)
+        {
+            var obj = (Object)_objectFactory.CreateInstance(this, definition, source);
+            foreach (IPropertyDefinition propertyDefinition in definition.Properties)
+                obj.AddProperty(_propertyFactory.CreateInstance(propertyDefinition, source));
+            return obj;
+        }
+
+        /// <summary>Whether a link from an object of one type to one of the other goes to OPC, as their rule says.</summary>
+        private bool ForOpc(IObjectDefinition from, IObjectDefinition to)
+        {
+            return Dictionary.RelationBetweenObjects(from, to)?.ForOPC ?? true;
         }
 
         public void RemoveObject(IObjectBase obj)
@@ -319,17 +326,9 @@ namespace Grid
 
         internal Link MakeLink(Object from, Object to, Relation relation, bool forOpc, Source source)
         {
-            Link link = AttachLink(from, to, relation, forOpc);
+            Link link = Link.Attach(from, to, relation, forOpc);
             _storageStrategy.LinkAdded(link);
             RaiseLinkCreated(link, source);
-            return link;
-        }
-
-        private static Link AttachLink(Object from, Object to, Relation relation, bool forOpc)
-        {
-            var link = new Link(from, to, relation, forOpc);
-            from.AddLink(link);
-            to.AddIncomingLink(link);
             return link;
         }
 
@@ -354,9 +353,7 @@ namespace Grid
             var removed = (Link)link;
             if (removed.IsDeleted())
                 return;
-            removed.MarkDeleted();
-            removed.From.RemoveLink(removed);
-            removed.To.RemoveIncomingLink(removed);
+            removed.Detach();
             _storageStrategy.LinkRemoved(removed);
             new LinkBaseRemovedEventArg(removed).Raise(this, ref LinkRemoved);
         }

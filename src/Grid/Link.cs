@@ -33,9 +33,21 @@ namespace Grid
             return _deleted;
         }
 
-        internal void MarkDeleted()
+        /// <summary>A new link, kept on both ends.</summary>
+        internal static Link Attach(Object from, Object to, Relation relation, bool forOpc)
+        {
+            var link = new Link(from, to, relation, forOpc);
+            from.AddLink(link);
+            to.AddIncomingLink(link);
+            return link;
+        }
+
+        /// <summary>Marks the link deleted and takes it off both ends.</summary>
+        internal void Detach()
         {
             _deleted = true;
+            From.RemoveLink(this);
+            To.RemoveIncomingLink(this);
         }
 
         public override string ToString()

@@ -226,10 +226,7 @@ namespace Grid
         {
             if (_space != null)
                 return _space.MakeLink(this, (Object)child, relation, true, Source.Base);
-            var link = new Link(this, (Object)child, relation, true);
-            AddLink(link);
-            ((Object)child).AddIncomingLink(link);
-            return link;
+            return Link.Attach(this, (Object)child, relation, true);
         }
 
         public void AddChildren(IEnumerable<IObject> children)
@@ -260,13 +257,9 @@ namespace Grid
         private void Unlink(Link link)
         {
             if (_space != null)
-            {
                 _space.RemoveLink(link);
-                return;
-            }
-            link.From.RemoveLink(link);
-            link.To.RemoveIncomingLink(link);
-            link.MarkDeleted();
+            else
+                link.Detach();
         }
 
         public IProperty PropertyByType(PropertyType type)
@@ -282,8 +275,7 @@ namespace Grid
 
         public T GetPropertyValue<T>(PropertyType type, T defaultValue)
         {
-            IPropertyBase property = this[type];
-            return property == null ? defaultValue : property.Get(defaultValue);
+            return this.Get(type, defaultValue);
         }
 
         public SetValueResult SetPropertyValue(PropertyType type, object value)
