@@ -14,11 +14,11 @@ namespace OPCSandboxLib
     using System.Collections.Generic;
     using System.Globalization;
     using System.IO;
-    using System.IO.Compression;
     using System.Linq;
     using System.Text;
     using System.Threading.Tasks;
     using System.Xml.Linq;
+    using CompressionUtils;
     using IntervalType = global::Grid.Measures.IntervalType;
 
     public static class MinerDevices
@@ -151,9 +151,7 @@ namespace OPCSandboxLib
         /// </summary>
         private static bool AnswerDlms(OPCSandBoxServer server, SandboxCommand command)
         {
-            XDocument packet;
-            using (var input = new GZipStream(new MemoryStream((byte[])Arg(command, RawCommandData)), CompressionMode.Decompress))
-                packet = XDocument.Load(input);
+            XDocument packet = XDocument.Load(new MemoryStream(((byte[])Arg(command, RawCommandData)).Inflate()));
             var get = packet.Root.Element("GET");
             if (get == null)
             {
@@ -170,14 +168,9 @@ namespace OPCSandboxLib
                 item.SetAttributeValue("TimeStamp", DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
                 item.Value = string.Join(" ", clock.Select(b => b.ToString("X2")));
             }
-            var reply = new MemoryStream();
-            reply.Write(new byte[4], 0, 4);
-            using (var gzip = new GZipStream(reply, CompressionMode.Compress, true))
-            {
-                var xml = Encoding.GetEncoding(1251).GetBytes(packet.Declaration + packet.ToString(SaveOptions.DisableFormatting));
-                gzip.Write(xml, 0, xml.Length);
-            }
-            server.Answer(command, ObjectCommandResult.ocrSuccessed, (int)DlmsResult, new Dictionary<uint, object> { { ReadData, reply.ToArray() } });
+            var xml = Encoding.GetEncoding(1251).GetBytes(packet.Declaration + packet.ToString(SaveOptions.DisableFormatting));
+            var reply = new byte[4].Concat(xml.Deflate()).ToArray();
+            server.Answer(command, ObjectCommandResult.ocrSuccessed, (int)DlmsResult, new Dictionary<uint, object> { { ReadData, reply } });
             return true;
         }
 
