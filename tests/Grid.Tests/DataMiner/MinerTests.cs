@@ -114,6 +114,10 @@ namespace Grid.Tests.DataMiner
             Assert.Equal(new object[] { 900020, "2002", 6u, true }, new object[] { added.Definition.ID, added.Get(PropertyType.SerialNumber, ""),
                 added.Get(PropertyType.NetworkAddress, 0u), added.Get(PropertyType.IsNew, false) });
             Assert.Equal(2, channel.Children().Count(c => c.IsAgent()));
+            var device = added.DeviceForAgent();
+            Assert.NotNull(device);
+            Assert.Equal(new object[] { 900016, 502000, (int)ObjectConsts.Communication },
+                new object[] { device.Definition.ID, device.Parent().Definition.ID, device.Parent().Parent().Definition.ID });
             scanner.Dispose();
         }
 
