@@ -50,7 +50,7 @@ namespace AddressSpaceStorage.DAL
         /// </summary>
         public void Flush()
         {
-            if (_query.Length > 0)
+            if (_query.Length > (_beginOfNewQuery == null ? 0 : _beginOfNewQuery.Length))
                 _flushAction(_query.ToString());
             _query.Clear(); //освобождаем память
         }
