@@ -480,6 +480,8 @@ namespace AddressSpaceStorage.DAL
 
             if (filters.Channels == null)
                 throw new ArgumentNullException("Channels");
+            if (!filters.Channels.Any())
+                return new List<TblMeteringHole>(0);
 
             return CrudWrapper.Get<TblMeteringHole>(filters.ToSql());
         }

@@ -37,7 +37,7 @@ namespace AddressSpaceStorage.DAL
 
         private string GetObjCondition()
         {
-            if (Channels == null)
+            if (Channels == null || !Channels.Any())
             {
                 return null;
             }
@@ -68,7 +68,7 @@ namespace AddressSpaceStorage.DAL
             {
                 return null;
             }
-            return "Status in (" + string.Join(", ", Statuses) + ")";
+            return (IsInStatuses ? "Status in (" : "Status not in (") + string.Join(", ", Statuses) + ")";
         }
 
         private String GetTimeBeginCondition()
