@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Common.Strings.Properties;
@@ -261,7 +262,7 @@ namespace AddressSpaceStorage.DAL
             // The row is matched by link id and its current install time, so only one installation
             // period of the link is changed.
             CrudWrapper.Update<TblLinkObjectsTime>(args,
-                String.Format("{0} = {1} and TIME_INSTALL = '{2:yyyy-MM-dd HH:mm:ss.fff}'", table.IdentColumn, linkObjectUpdateArgs.LinkId, linkObjectUpdateArgs.TimeInstall));
+                String.Format(CultureInfo.InvariantCulture, "{0} = {1} and TIME_INSTALL = '{2:yyyy-MM-dd HH:mm:ss.fff}'", table.IdentColumn, linkObjectUpdateArgs.LinkId, linkObjectUpdateArgs.TimeInstall));
         }
 
         #region
@@ -639,7 +640,7 @@ namespace AddressSpaceStorage.DAL
             return String.Format("IDOBJECT = {0} and IDTYPE_OBJECT = {1} and TIME_END = '{2}' and IDOBJECT_AGGREGATE = {3} and IDOBJECT_AVERAGE = {4}", 
                 m.Idobject, 
                 m.IdtypeObject, 
-                m.TimeEnd.ToString("yyyy-MM-dd HH:mm:ss.fff"), 
+                m.TimeEnd.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture), 
                 m.IdobjectAggregate, 
                 m.IdobjectAverage);
         }
@@ -1050,7 +1051,7 @@ namespace AddressSpaceStorage.DAL
         private string EventsKey(IEnumerable<TblEvents> events)
         {
             if (events == null || !events.Any()) throw new AssException("Вызов EventsKey c пустым списком!");
-            return string.Join(" or ", events.Select(e => string.Format("(IDOBJECT = {0} and TIME_EVENT = '{1:yyyy-MM-dd HH:mm:ss.fff}' and IDOBJECT_CODE_EVENT = {2})",
+            return string.Join(" or ", events.Select(e => string.Format(CultureInfo.InvariantCulture, "(IDOBJECT = {0} and TIME_EVENT = '{1:yyyy-MM-dd HH:mm:ss.fff}' and IDOBJECT_CODE_EVENT = {2})",
                 e.IdObject, e.TimeEvent, e.IdCodeEvent)));
         }
 

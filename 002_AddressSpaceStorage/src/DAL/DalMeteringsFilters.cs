@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace AddressSpaceStorage.DAL
@@ -109,7 +110,7 @@ namespace AddressSpaceStorage.DAL
         {
             // The date has no separators and the time is to the second. Milliseconds are dropped,
             // unlike PutDatetime.
-            return time.ToString("yyyyMMdd HH:mm:ss");
+            return time.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -201,7 +201,7 @@ namespace AddressSpaceStorage.DAL
         string PutDatetime(DateTime t, bool asString = false)
         {
             // Keeps milliseconds. asString returns the text without surrounding quotes.
-            var s = t.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            var s = t.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             return String.Format(asString ? "{0}" : "'{0}'", s);
         }
 
@@ -352,7 +352,7 @@ namespace AddressSpaceStorage.DAL
             foreach (var prop in obj.GetType().GetProperties())
             {
                 MyColumnAttribute myColumnAttribute = GetMyColumnAttribute(prop); 
-                string columnName = myColumnAttribute.Name;
+                string columnName = myColumnAttribute.Name ?? prop.Name;
                 if (myColumnAttribute.IsPKey)
                 { 
                     if (restrictions != "") restrictions += " AND ";
@@ -387,7 +387,7 @@ namespace AddressSpaceStorage.DAL
                 foreach (var prop in forType.GetProperties())
                 {
                     MyColumnAttribute myColumnAttribute = GetMyColumnAttribute(prop);
-                    string columnName = myColumnAttribute.Name;
+                    string columnName = myColumnAttribute.Name ?? prop.Name;
                     if (myColumnAttribute.IsPKey)
                     {
                         if (restrictions != "") restrictions += " AND ";
