@@ -95,20 +95,22 @@ namespace AddressSpaceStorage
 
         public static IAddressSpaceConfig GetAssConfig(string connectionString, EProvider provider = EProvider.Sql)
         {
-            _container = new SimpleIoc();
+            var container = new SimpleIoc();
 
             if (!string.IsNullOrEmpty(connectionString))
             {
-                _container.Register<IDalFactory>(() => new SqlDalFactory(provider, connectionString));
-                _container.Register<IAddressSpaceConfig>(() =>
-                   new DbAddressSpaceConfig(_container.GetInstance<IDalFactory>().GetOrm()));
+                container.Register<IDalFactory>(() => new SqlDalFactory(provider, connectionString));
+                container.Register<IAddressSpaceConfig>(() =>
+                   new DbAddressSpaceConfig(container.GetInstance<IDalFactory>().GetOrm()));
             }
             else
             {
-                _container.Register<IAddressSpaceConfig>(() =>
+                container.Register<IAddressSpaceConfig>(() =>
                   new DbAddressSpaceConfig(null));
             }
-            return _container.GetInstance<IAddressSpaceConfig>();
+            if (_container == null)
+                _container = container;
+            return container.GetInstance<IAddressSpaceConfig>();
         }
     }
 }
