@@ -291,9 +291,11 @@ namespace Grid.DataMiner
         {
             var progress = GetProgressForMeter(e.Command.Object);
 
-            // The event is invoked without a null check. The progress passed is the device total
+            // The event is raised only when a handler is attached. The progress passed is the device total
             // after this state change.
-            PollProgressChanged(this, new DevicePollProgressChangedArgs() {device = e.Command.Object, Progress = progress});
+            var handler = PollProgressChanged;
+            if (handler != null)
+                handler(this, new DevicePollProgressChangedArgs() {device = e.Command.Object, Progress = progress});
         }
 
         private void PushTimeCommand(IObjectBase meter)
@@ -320,21 +322,26 @@ namespace Grid.DataMiner
             switch (command.Type)
             {
                 case CommandType.ReadEvents_700013:
-                    // The event is raised without a null check, so a handler must be attached
-                    // before any command completes.
-                    EventPollCompleted(this, new DevicePollCompletedArgs(command));
+                    // The event is raised only when a handler is attached.
+                    var eventHandler = EventPollCompleted;
+                    if (eventHandler != null)
+                        eventHandler(this, new DevicePollCompletedArgs(command));
                     break;
 
                 case CommandType.ReadProperties_700015:
                     // All ReadProperties_700015 completions arrive here, whether they come from
                     // profile or property queries.
-                    ProfilePollCompleted(this, new DevicePollCompletedArgs(command));
+                    var profileHandler = ProfilePollCompleted;
+                    if (profileHandler != null)
+                        profileHandler(this, new DevicePollCompletedArgs(command));
                     break;
 
                 case CommandType.CheckTimeSynchronization_700011:
                     // The time check reads the stored drift metering, not the command's own
                     // result. A missing metering also counts as a sync error.
-                    TimeSyncCompleted(this, CheckDeviceTime(e.Command.Object) ? new DevicePollCompletedArgs(command) : new DevicePollCompletedArgs(command, DevicePollStatus.TimeSyncError, command.Object));
+                    var timeHandler = TimeSyncCompleted;
+                    if (timeHandler != null)
+                        timeHandler(this, CheckDeviceTime(e.Command.Object) ? new DevicePollCompletedArgs(command) : new DevicePollCompletedArgs(command, DevicePollStatus.TimeSyncError, command.Object));
                     break;
 
                 // Set and get sync commands raise no completion event.
