@@ -126,6 +126,13 @@ namespace Grid.DataMiner.Mobile
 		public void StartPoll(IEnumerable<IObjectBase> channels)
 		{
 			_logger.Info("Старт мобильного опроса.");
+			DeactivateAll();
+			foreach (var task in Tasks)
+			{
+				task.TaskStateChanged -= TasksStateChanged;
+				task.TaskObject[Props.TimeoutsCount].Changed -= ErrorCounterChanged;
+				task.TaskExcluded -= task_TaskExcluded;
+			}
 			Tasks.Clear();
 			// Only mobile channels (those with a Statistics child, as the miner tells them) are
 			// polled. Their meter agents become tasks.
@@ -166,6 +173,9 @@ namespace Grid.DataMiner.Mobile
 			{
 				foreach (var task in tasksToDelete)
 				{
+					task.TaskStateChanged -= TasksStateChanged;
+					task.TaskObject[Props.TimeoutsCount].Changed -= ErrorCounterChanged;
+					task.TaskExcluded -= task_TaskExcluded;
 					Tasks.Remove(task);
 				}
 				_logger.Trace("Задача для счётчика {0} уже создана, обновляем.", tsk.TaskObject.FullName());
