@@ -401,7 +401,7 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin
                                                             deviation,
                                                             clockStatus));
                     }
-                    catch (NotImplementedException ex)
+                    catch (Exception ex)
                     {
                         _logger.Error(ex, string.Format("Сбой при чтении результата команды запроса времени с устройства {0}", command.Object.Name));
                         IndicateStopSetTimeToDevice(command.Object.Handle);
@@ -438,7 +438,16 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin
                 // Each action runs outside the lock so that an action can queue more work without
                 // deadlock; actions run one at a time in queue order.
                 if (actionInvoker != null)
-                    actionInvoker();
+                {
+                    try
+                    {
+                        actionInvoker();
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Error(ex, "Сбой при обработке команды установки времени");
+                    }
+                }
             }
         }
 
@@ -462,7 +471,16 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin
                     actionInvoker = _callbackQueue.Dequeue();
                 }
                 if (actionInvoker != null)
-                    actionInvoker();
+                {
+                    try
+                    {
+                        actionInvoker();
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Error(ex, "Сбой при обработке колбэка команды установки времени");
+                    }
+                }
             }
         }
 
