@@ -31,6 +31,9 @@ namespace Grid.Tests.DataMiner
             Assert.Equal("0.0.1.0.0.255", (string)item.Attribute("LN"));
             Assert.Equal("Время устройства", (string)item.Attribute("Name"));
             Assert.Equal("09 0C 07 E8 03 05 02 0E 1E 0F 62 FF C4 80", item.Value);
+            // Sunday goes on the wire as weekday 7, not as .NET's 0.
+            var sunday = (byte[])Call("TimeCommandSerializer", "SetTime", 7, new DateTime(2024, 3, 3), (short)0, (byte)0);
+            Assert.Contains(">09 0C 07 E8 03 03 07 ", Encoding.GetEncoding(1251).GetString(sunday));
 
             // The meter answers a GET with the same item; the reply is 4 bytes and then gzip.
             var reply = Encoding.GetEncoding(1251).GetBytes(xml.Replace("<SET", "<GET").Replace("</SET>", "</GET>"));

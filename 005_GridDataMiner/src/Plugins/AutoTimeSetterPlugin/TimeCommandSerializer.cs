@@ -218,8 +218,8 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin {
             ushort year = (ushort)value.Year;
             byte month = (byte)value.Month;
             byte day = (byte)value.Day;
-            // DayOfWeek gives Sunday as 0, so Sunday is written as 0.
-            byte wday = (byte)value.DayOfWeek;
+            // DayOfWeek gives Sunday as 0, so Sunday is written as 7.
+            byte wday = value.DayOfWeek == DayOfWeek.Sunday ? (byte)7 : (byte)value.DayOfWeek;
             byte hours = (byte)value.Hour;
             byte minutes = (byte)value.Minute;
             byte seconds = (byte)value.Second;
