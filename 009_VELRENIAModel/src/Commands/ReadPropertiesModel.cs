@@ -189,7 +189,8 @@ namespace VELRENIA.Model.Commands
         private byte[] AddInterfacesProps(int id, ICollection<IPropertyBase> properties, IObjectBase agent)
         {
             //Добавляет команды из интерфейсов агента
-            var newProps = agent.DeviceForAgent().FindChildByTagPath(new[] { TagsEx.Config, TagsEx.Association }, 1).DLMSProperties();
+            var association = agent.DeviceForAgent().FindChildByTagPath(new[] { TagsEx.Config, TagsEx.Association }, 1);
+            IEnumerable<IPropertyBase> newProps = association == null ? Enumerable.Empty<IPropertyBase>() : association.DLMSProperties();
             if (_skipGoodProps)
                 newProps = newProps.Where(p => !p.IsGood());
             // The passed collection is replaced in place, so the caller sees the association
