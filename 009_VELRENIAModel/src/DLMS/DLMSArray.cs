@@ -151,9 +151,9 @@ namespace VELRENIA.Model.DLMS
         /// </summary>
         override protected void ClearItems()
         {
-            // A new collection replaces the old one rather than being cleared, so anyone who held
-            // the previous Items instance keeps the old elements.
-            _items = new ObservableCollection<T>();
+            // The same collection is cleared in place, so anyone bound to Items is notified and
+            // sees the new elements.
+            _items.Clear();
         }
 
         public override IList<T> Items
