@@ -57,9 +57,8 @@ namespace VELRENIA.Model.DLMS
 
 
 
-            // This only checks that two bytes remain after offset, not after the tag and length,
-            // so a short buffer can still make ReadByte return -1, which is stored as 0xFF.
-            if (buffer.Length - offset < _length)
+            // Checks that both payload bytes remain after the tag and length.
+            if (buffer.Length - mem.Position < _length)
             {
                 throw new FormatException("Неверный реальный размер структуры");
             }
