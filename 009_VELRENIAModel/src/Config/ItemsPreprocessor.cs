@@ -311,11 +311,10 @@ namespace VELRENIA.Model.Config
                 case 0xFE: return  "Последний";
                 case 0xFD: return  "Предпоследний";
                 default:
-                    // Day of week 1 is mapped to DayNames[0], which is Sunday in .NET. For
-                    // example, 1 gives Sunday and 7 gives Saturday.
+                    // Day of week 1 is Monday and 7 is Sunday, which is DayNames[0] in .NET.
                     if (isWeek && day > 0 && day < 8)
                         {
-                            return CultureInfo.CurrentCulture.DateTimeFormat.DayNames[day - 1];
+                            return CultureInfo.CurrentCulture.DateTimeFormat.DayNames[day % 7];
                         }
                     // Values with no special meaning are shown with two digits, for example 5
                     // becomes "05".

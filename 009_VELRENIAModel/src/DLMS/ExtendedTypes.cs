@@ -330,14 +330,14 @@ namespace VELRENIA.Model.DLMS
                 return new DateTime(Date.Year, Date.Month, Date.DayOfMonth, Time.Hour, Time.Minute, Time.Second, Time.Hunderths * 10);
             }
 
-            // DayOfWeek is stored as the .NET enum value, Sunday 0 to Saturday 6. Deviation and
+            // DayOfWeek is stored as Monday 1 to Sunday 7. Deviation and
             // clock status are left unchanged.
             set
             {
                 Date.Year = Convert.ToUInt16(value.Year);
                 Date.Month = Convert.ToByte(value.Month);
                 Date.DayOfMonth = Convert.ToByte(value.Day);
-                Date.DayOfWeek = Convert.ToByte(value.DayOfWeek);
+                Date.DayOfWeek = Convert.ToByte(value.DayOfWeek == System.DayOfWeek.Sunday ? 7 : (int)value.DayOfWeek);
                 Time.Hour = Convert.ToByte(value.Hour);
                 Time.Minute = Convert.ToByte(value.Minute);
                 Time.Second = Convert.ToByte(value.Second);

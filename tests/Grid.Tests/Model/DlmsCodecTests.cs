@@ -47,6 +47,12 @@ namespace Grid.Tests.Model
             Assert.Equal(65, back.BeginDayOfYear());
         }
 
+        [Fact]
+        public void ASundayIsWeekday7()
+        {
+            Assert.Equal("09 0C 07 E8 03 03 07 00 00 00 00 00 00 00", Hex(new OctetDateTime(new DateTime(2024, 3, 3)).SerializeWithType()));
+        }
+
         [Theory]
         [InlineData("array", "02 00")]                       // structure tag where an array is expected
         [InlineData("entry", "02 0B")]                       // schedule entry with 11 fields instead of 10
