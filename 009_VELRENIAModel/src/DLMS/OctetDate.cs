@@ -233,19 +233,21 @@ namespace VELRENIA.Model.DLMS
                 if (_dayOfWeek == WithoutDay)
                 {
                     // For example, 5 March gives 61 + 5 - 1 = 65.
-                    return date.DayOfYear + DayOfMonth - 1;
+                    var day = _dayOfMonth == LastDayInMonth ? DateTime.DaysInMonth(2000, month)
+                        : _dayOfMonth == PreLastDayInMonth ? DateTime.DaysInMonth(2000, month) - 1 : DayOfMonth;
+                    return date.DayOfYear + day - 1;
                 }
 
                 // Goes into the second week, steps back to its Monday (index 0), then forward by
-                // DayOfWeek days.
+                // DayOfWeek - 1 days.
                 date = date.AddDays(7);
 
                 date -= new TimeSpan(DayOfWeekIndex(date.DayOfWeek), 0, 0, 0);  
-                date += new TimeSpan(DayOfWeek, 0, 0, 0);
+                date += new TimeSpan(DayOfWeek - 1, 0, 0, 0);
 
                 // Steps by weeks past the month's end, then back one week to the last match in the
-                // month. For example, March with DayOfWeek 3 gives 9 March, then 30 March (day
-                // 90), or 23 March (day 83) for second-to-last.
+                // month. For example, March with DayOfWeek 3 gives 8 March, then 29 March (day
+                // 89), or 22 March (day 82) for second-to-last.
                 while (date.Month == month)
                 {
                     date = date.AddDays(7);
@@ -383,7 +385,7 @@ namespace VELRENIA.Model.DLMS
 
         public override bool Equals(object obj)
         {
-            return base.Equals(obj);
+            return obj is OctetDate && Equals((OctetDate)obj);
         }
 
 		/// <summary>
@@ -391,7 +393,7 @@ namespace VELRENIA.Model.DLMS
 		/// </summary>
 		public static bool operator ==(OctetDate date1, OctetDate date2)
 		{
-            return Equals(date1, null) ? Equals(date2, null) : date1.Equals(date2);
+            return Equals(date1, null) ? Equals(date2, null) : !Equals(date2, null) && date1.Equals(date2);
 		}
 
 		public static bool operator !=(OctetDate date1, OctetDate date2)
