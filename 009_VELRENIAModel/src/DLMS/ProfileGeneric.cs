@@ -44,25 +44,24 @@ namespace VELRENIA.Model.DLMS
 
         public byte[] Serialize()
         {
-            // Unlike the other structures, no element count is written after the structure tag
-            // here. Buffer is also appended twice, in positions 2 and 7, so the written fields are
-            // not the same as the ones Deserialize reads.
+            // As in the other structures, the element count is written first and SerializeWithType
+            // adds the tag; the fields follow in the same order Deserialize reads them.
             var stream = new MemoryStream();
+            stream.Append((byte)NumOfFields, ByteOrder.LoHi);
             stream.Append(_logicalName.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(Buffer.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(CaptureObjects.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(CapturePeriond.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(SortingMethod.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(SortObject.SerializeWithType(), ByteOrder.LoHi);
-            stream.Append(Buffer.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(EntriesInUse.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(ProfileEntries.SerializeWithType(), ByteOrder.LoHi);
             return stream.ToArray();
         }
 
         /// <summary>
-        /// Reads the fields in the same order Serialize writes them, with Buffer read a second time
-        /// at position 7. The returned value is the number of bytes consumed.
+        /// Reads the fields in the same order Serialize writes them.
+        /// The returned value is the number of bytes consumed.
         /// </summary>
         public long Deserialize(byte[] buffer, long offset)
         {
@@ -80,7 +79,6 @@ namespace VELRENIA.Model.DLMS
             s.Seek(CapturePeriond.Deserialize(buffer, s.Position), SeekOrigin.Current);
             s.Seek(SortingMethod.Deserialize(buffer, s.Position), SeekOrigin.Current);
             s.Seek(SortObject.Deserialize(buffer, s.Position), SeekOrigin.Current);
-            s.Seek(Buffer.Deserialize(buffer, s.Position), SeekOrigin.Current);
             s.Seek(EntriesInUse.Deserialize(buffer, s.Position), SeekOrigin.Current);
             s.Seek(ProfileEntries.Deserialize(buffer, s.Position), SeekOrigin.Current);
             return s.Position - offset;
