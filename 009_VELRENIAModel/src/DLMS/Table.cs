@@ -170,6 +170,7 @@ namespace VELRENIA.Model.DLMS
         {
             var result = new Row(this, _rows.Count);
             _rows.Add(result);
+            Height = _rows.Count;
             return result;
         }
     }
