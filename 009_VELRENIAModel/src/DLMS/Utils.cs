@@ -14,13 +14,13 @@ namespace VELRENIA.Model.DLMS
         }
 
         /// <summary>
-        /// Both numbers are matched by a single \d, so only one-digit class ids and attribute
-        /// numbers parse; LN takes everything between "LN=" and ";Att=". On no match the ref
+        /// Both numbers may have several digits and the attribute number may be negative;
+        /// LN takes everything between "LN=" and ";Att=". On no match the ref
         /// arguments are left as they were.
         /// </summary>
         public static bool DisassembleDLMSSpec(string dlmsSpec, ref ushort cid, ref string ln, ref sbyte att)
         {
-            var match = Regex.Match(dlmsSpec, @"CID=(\d);LN=(.*);Att=(\d)", RegexOptions.IgnoreCase);
+            var match = Regex.Match(dlmsSpec, @"CID=(\d+);LN=(.*);Att=(-?\d+)", RegexOptions.IgnoreCase);
             if (!match.Success)
                 return false;
             cid = Convert.ToUInt16(match.Groups[1].Value);
