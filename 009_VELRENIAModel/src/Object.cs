@@ -127,7 +127,7 @@ namespace VELRENIA.Model
             var deviceCodeInfo = HopeToDevice.GetDeviceInfo(serialNumber);
             var isStructureChanged = false;
             var configTags = device.FindChildByTag(TagIDs.Config.System, 3); //искать несколько не может, поэтому о нескольких конфигах забываем
-            var interfacesConfig = configTags.FindChildByTag(TagIDs.Config.InterfaceList, 3);
+            var interfacesConfig = configTags != null ? configTags.FindChildByTag(TagIDs.Config.InterfaceList, 3) : null;
 
             if (interfacesConfig != null)
             {
