@@ -219,8 +219,8 @@ namespace VELRENIA.Model
             // template mode.
             if (!SelectLevel3ByTags(GetLevel3Tags())) SelectLevel3ByTags(new[] { DefaultLevel3Tag });
             // In template mode the level 3 object must carry tag 31942, otherwise 31979 is forced.
-            // This relies on SelectedLevel3Object being non-null here.
-            if (this.IsTemplateMode() && !SelectedLevel3Object.CheckTag((TagID) 31942))
+            // The check is skipped when no level 3 object was found.
+            if (this.IsTemplateMode() && SelectedLevel3Object != null && !SelectedLevel3Object.CheckTag((TagID) 31942))
             {
                 SelectLevel3ByTags(new []{(TagID) 31979});
             }
