@@ -61,7 +61,16 @@ namespace RCD.Model
         /// </summary>
         private void port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            if (_dataArrived != null) _dataArrived.Set();
+            var dataArrived = _dataArrived;
+            if (dataArrived == null) return;
+            try
+            {
+                dataArrived.Set();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The watcher was disposed while this event was in flight; nobody is waiting.
+            }
         }
 
         public byte[] WaitForReply(Func<byte[], bool> checkHandler, int millisecondsTimeout, Func<bool> cancelHandler)
