@@ -43,6 +43,7 @@ namespace Grid.Tests.Rcd
             var period = Bytes("CA 00 09 10 02 01 21 00 C0 27 09 00 2D");
             Assert.True(p.IsAnswerOk(period));
             Assert.False(p.IsAnswerOk(Bytes("CA 00 09 10 02 01 21 00 C0 27 09 00 2E")));
+            Assert.True(p.IsAnswerOk(Bytes("00 CA 00 09 10 02 01 21 00 C0 27 09 00 2D")));   // line noise before the start byte
             Assert.Equal(600000, p.GetParamValue(period));
             Assert.True(p.CheckParamValue(period, 600000));
             Assert.False(p.CheckParamValue(period, 60000));

@@ -46,12 +46,13 @@ namespace VELRENIA.RCD.Model
 		#region Проверка корректности ответа
 		/// <summary>
 		/// Drops leading bytes until a start byte is found, then checks the length and CRC. An RF
-		/// answer is checked again from its inner start byte. The list passed in is changed in
-		/// place when leading bytes are dropped.
+		/// answer is checked again from its inner start byte. A writable list passed in is changed
+		/// in place when leading bytes are dropped; a read-only one, such as an array, is copied first.
 		/// </summary>
 		public bool IsAnswerOk(IList<byte> reply)
 		{
 			if (reply == null) return false;
+			if (reply.IsReadOnly) reply = reply.ToList();
 			while(reply.Count >= 6)
 			{
 				if(reply[0] == DT)
@@ -126,7 +127,10 @@ namespace VELRENIA.RCD.Model
 		{
 			int body = AnswerBodyStart(answer);
 			if (!IsAnswerOk(answer) || answer.Length - body != dataLen + 1) return 0;
-			return BitConverter.ToInt32(answer, body);
+			if (dataLen >= 4) return BitConverter.ToInt32(answer, body);
+			byte[] buf = new byte[4];
+			Array.Copy(answer, body, buf, 0, dataLen);
+			return BitConverter.ToInt32(buf, 0);
 		}
 		/// <summary>
 		/// No CRC or length check is made here. The answer must hold at least 4 bytes from the
