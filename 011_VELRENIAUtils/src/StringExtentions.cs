@@ -18,7 +18,7 @@ namespace VELRENIA.Utils
 
             if (Dst)
             {
-                res = input.Replace("DST", "");
+                res = input.Replace("DST", "").Trim();
             }
 
             // The format with an offset is tried first. Without one, the parsed value takes the
