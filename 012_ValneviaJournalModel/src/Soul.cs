@@ -574,6 +574,7 @@ namespace Valnevia.Journal.Model
                         }, cancellation);
                 }
                 _logger.Error("Сбой чтения параметров клиента службы журналирования");
+                return;
             }
 
             // The swap and ApplyConfig are done under the same lock as the scheduling, so handlers
