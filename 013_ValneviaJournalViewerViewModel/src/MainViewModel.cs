@@ -215,7 +215,8 @@ namespace Valnevia.Journal.Viewer.ViewModel
             foreach (var rec in records)
             {
                 var recordVM = new RecordViewModel(rec, addedfromUpdate);
-                Records.Add(recordVM);
+                lock (Records)
+                    Records.Add(recordVM);
                 // Only records pushed by the live update raise a tray notification; a bulk load
                 // never does.
                 if (addedfromUpdate)
@@ -224,8 +225,11 @@ namespace Valnevia.Journal.Viewer.ViewModel
             // Scroll target is the last record, after the whole batch is added.
             if (_isAutoscrollEnabled)
             {
-                if (Records.Any())
-                    ElemToScroll = Records.Last();
+                RecordViewModel last;
+                lock (Records)
+                    last = Records.LastOrDefault();
+                if (last != null)
+                    ElemToScroll = last;
             }
         }
 
@@ -281,7 +285,8 @@ namespace Valnevia.Journal.Viewer.ViewModel
         private void Reader_RecordsLoaded(object sender, RecordsAddedEventArgs e)
         {
             // A load replaces the list, while RecordsAdded appends to it.
-            Records.Clear();
+            lock (Records)
+                Records.Clear();
             AddRecords(e.LastRecords, addedfromUpdate: false);
             RaisePropertyChanged("CountCurrentRecords");
             RaisePropertyChanged("CountAllRecords");
