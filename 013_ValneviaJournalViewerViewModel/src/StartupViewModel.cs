@@ -26,6 +26,7 @@ namespace Valnevia.Journal.Viewer.ViewModel
             _isNew = isNew;
 
             //создаем поток для контрольного прослушивания событий для показа окна. В отдельном потоке, чтобы не нагружать интерфейс пользователя.
+            if (_isNew)
             Task.Run(() =>
             {
                 // Each signal from another copy shows the main window; AutoReset lets every signal
@@ -66,7 +67,7 @@ namespace Valnevia.Journal.Viewer.ViewModel
         }
         private string GetAppGUID()
         {
-            return Assembly.GetExecutingAssembly().GetType().GUID.ToString();
+            return typeof(StartupViewModel).GUID.ToString();
         }
         public MainViewModel MainVm { get; private set; }
     }
