@@ -64,8 +64,11 @@ namespace Sandbox.Multisandbox
                 foreach (var parent in parents)
                 {
                     // FirstOrDefault returns null when the parent's address space has already gone
-                    // from the list, and that ends in a NullReferenceException.
-                    var copyObjectResult = _pluginsAddressSpaces.FirstOrDefault(pa => pa.PluginsAddressSpaceId == parent.AddressSpaceId).AddCopyObject(parent.SharedObject, opcObject);
+                    // from the list; such a parent is skipped.
+                    var parentAddressSpace = _pluginsAddressSpaces.FirstOrDefault(pa => pa.PluginsAddressSpaceId == parent.AddressSpaceId);
+                    if (parentAddressSpace == null)
+                        continue;
+                    var copyObjectResult = parentAddressSpace.AddCopyObject(parent.SharedObject, opcObject);
                     AddLinkToSharedObject(opcObject, copyObjectResult, parent.AddressSpaceId);   
                 }
             }
