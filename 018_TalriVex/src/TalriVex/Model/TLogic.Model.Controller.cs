@@ -45,6 +45,8 @@ namespace TalriVex.Model
 				// links are still as they were.
 				var isMutual = Brothers().Any();
 
+				var oldLink = Object.GetOutgoingLinkTo(oldAgent);
+				if (oldLink != null) RemoveLink(oldLink);
 				SimpleLinkObjects(Object, value, Relation.Owner);
 				// The old device controller is deleted only when no other controller refers to it.
 				if (!isMutual)

@@ -42,6 +42,8 @@ namespace TalriVex.Model
 
 				var isMutual = Brothers().Any();
 
+				var oldLink = Object.GetOutgoingLinkTo(oldDevice);
+				if (oldLink != null) RemoveLink(oldLink);
 				SimpleLinkObjects(Object, value, Relation.Owner);
 				if (!isMutual)
 					RemoveObject(oldDevice);
