@@ -1,40 +1,62 @@
 using System;
+using Thread.Utils;
 
-namespace Grid.Model.Schedule.Relay
-{
-    /// <summary>
-    /// Carries the schedule object an event is about; the source must not be null.
-    /// </summary>
-    public class ScheduleObjectEventArgs : EventArgs
-    {
-        public ScheduleObjectEventArgs(ScheduleObject source)
-        {
-            if (source == null)
-                throw new ArgumentNullException("source");
+namespace Grid.Model.Schedule.Relay {
+    public class ScheduleObject {
+        /// <summary>
+        /// Stays unloaded until Schedule is first read.
+        /// </summary>
+        private Lazy<Schedule> _schedule;
 
-            Source = source;
-        }
-
-        public ScheduleObject Source { get; private set; }
-    }
-
-    /// <summary>
-    /// A schedule object with separate shifts for its switch-off and switch-on times.
-    /// </summary>
-    public class ScheduleObjectWithOffset
-    {
-        public ScheduleObjectWithOffset(ScheduleObject scheduleObject, TimeSpan offTimeShift, TimeSpan onTimeShift)
-        {
-            if (scheduleObject == null)
+        public ScheduleObject(IObjectBase scheduleObject) {
+            if (scheduleObject == null) {
                 throw new ArgumentNullException("scheduleObject");
+            }
 
-            ScheduleObject = scheduleObject;
-            OffTimeShift = offTimeShift;
-            OnTimeShift = onTimeShift;
+            SourceObject = scheduleObject;
+            _schedule = new Lazy<Schedule>(LoadSchedule);
         }
 
-        public ScheduleObject ScheduleObject { get; private set; }
-        public TimeSpan OffTimeShift { get; private set; }
-        public TimeSpan OnTimeShift { get; private set; }
+        public IObjectBase SourceObject { get; }
+
+        public string Name {
+            get { return SourceObject.Name; }
+            set {
+                // Null, empty or whitespace names are ignored without error, and NameChanged is
+                // not raised for them.
+                if (!string.IsNullOrWhiteSpace(value)) {
+                    SourceObject.Name = value;
+                    if (NameChanged != null) {
+                        new ScheduleObjectEventArgs(this).Raise(this, ref NameChanged);
+                    }
+                }
+            }
+        }
+
+        public Schedule Schedule {
+            get { return _schedule.Value; }
+            set {
+                if (value == null) {
+                    throw new ArgumentNullException("value");
+                }
+
+                var stream = new System.IO.MemoryStream();
+                value.Save(stream);
+                SourceObject.Set(PropertyType.Schedule, stream.ToArray());
+                // Rebuilding the lazy makes the next read load the schedule again from the bytes
+                // just saved, rather than keeping the instance passed in.
+                _schedule = new Lazy<Schedule>(LoadSchedule);
+                if (Changed != null) {
+                    new ScheduleObjectEventArgs(this).Raise(this, ref Changed);
+                }
+            }
+        }
+
+        public event EventHandler<ScheduleObjectEventArgs> NameChanged;
+        public event EventHandler<ScheduleObjectEventArgs> Changed;
+
+        private Schedule LoadSchedule() {
+            return Schedule.Load(SourceObject.Get(PropertyType.Schedule, (byte[])null));
+        }
     }
 }
