@@ -3,7 +3,7 @@
 // the device driver plug-ins and talks to the meters; it can't be had here. These are the members
 // Sandbox.Host and Sandbox.Object call, as plain managed interfaces; OPCSandBoxServer.cs beside this
 // file is the in-process server behind them. The delegates and the enums are the first commit's
-// (016_Sandbox/src/OPCSandboxLib).
+// (src/OPCSandboxLib).
 namespace OPCSandboxLib
 {
     using System;
