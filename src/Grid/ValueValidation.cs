@@ -113,16 +113,16 @@ namespace Grid
                 return ValidationResult.Valid;
             try
             {
-                var maxValue = Convert.ToUInt64(value);
+                var bits = Convert.ToUInt64(value);
                 // 64 - количество бит ulong-переменной
-                for (var mask = 0; mask < 64; mask++)
+                for (var bit = 0; bit < 64; bit++)
                 {
                     // Each bit that is set in the value must be an enum value of its own and fall
                     // in a range. Example: value 5 sets bits 1 and 4, so the enum needs both 1 and
                     // 4; a single enum entry equal to 5 is not enough.
-                    var current = (ulong)Math.Pow(2, mask);
+                    var bitMask = (ulong)Math.Pow(2, bit);
                     // Проверка попадания в диапазоны
-                    if ((maxValue & current) != 0 && !IsSupportedMask(current, propertyDefinition.ValueEnum.Values, ranges))
+                    if ((bits & bitMask) != 0 && !IsSupportedMask(bitMask, propertyDefinition.ValueEnum.Values, ranges))
                         return ValidationResult.OutOfRange;
                 }
                 return ValidationResult.Valid;

@@ -41,18 +41,18 @@ namespace Sandbox
             try
             {
                 string ModelID;
-                uint ModelHandle = 0;
+                uint parentHandle = 0;
 
                 // A parent that was not created in the sandbox stops creation, and the object is
                 // then not put into Objects.
                 if (ObjectData.Parent != null && ObjectData.Parent.SandboxObject != null)
                 {
-                    Object Model = ObjectData.Parent.SandboxObject as Object;
+                    Object parent = ObjectData.Parent.SandboxObject as Object;
 
-                    if (!Model.CreatedInSandbox)
+                    if (!parent.CreatedInSandbox)
                         return;
 
-                    ModelHandle = Model.SBHandle;
+                    parentHandle = parent.SBHandle;
                 }
                 // Registered under its model ID before the server call, so it stays in the map
                 // even when creation then fails.
@@ -63,7 +63,7 @@ namespace Sandbox
                 // The four property arrays are built from the same list in the same order, so
                 // index i in each refers to the same property.
                 SandboxServer.CreateObjectFast(ObjectData.Name, (uint)ObjectData.ID, (uint)ObjectData.Definition.Type,
-                    (uint)ObjectData.Definition.UserID, (uint)ObjectData.Number, (uint)ObjectData.ID, ModelHandle,
+                    (uint)ObjectData.Definition.UserID, (uint)ObjectData.Number, (uint)ObjectData.ID, parentHandle,
                     (uint)ObjectData.ID, Logs.GetLogFile(LogName), Logs.LogsPath, Logs.LogsPath, LogName,
                     "Энергетическая система", OPCSandboxLib.ObjectMsgSystem.omsNone,
                     CreatePropIDs(ObjectData.Properties), 
@@ -86,23 +86,23 @@ namespace Sandbox
             if(obj.Parent == null)
                 return typeInfo.DebugFileName;
 
-            var no_node = obj;
+            var node = obj;
 
             // Stops at the first ancestor of type node, or at the root when there is none, and
             // then the root's name is used.
-            while(no_node.Parent != null)
+            while(node.Parent != null)
             {
-                if(no_node.Definition.Type == ObjectType.otNode)
+                if(node.Definition.Type == ObjectType.otNode)
                     break;
-                no_node = no_node.Parent;
+                node = node.Parent;
             }
 
-            if(no_node == obj)
+            if(node == obj)
                 return typeInfo.DebugFileName;
 
             // Node number is padded to two digits: print name "KP", number 3 and debug name "x"
             // give "KP_03.x.log".
-            return string.Format("{0}_{1:D2}.{2}.log", no_node.Definition.PrintName, no_node.Number, typeInfo.DebugFileName);
+            return string.Format("{0}_{1:D2}.{2}.log", node.Definition.PrintName, node.Number, typeInfo.DebugFileName);
         }
 
         public void Clear()

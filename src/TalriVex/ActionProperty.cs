@@ -11,9 +11,9 @@ namespace TalriVex
     protected delegate bool FnPropertySelect(IProperty prop);
     protected delegate void FnPropertyEvent(IProperty prop);
     protected delegate void FnValueChangeProperty(object sender, PropertyValueChangedArg propArg);
-    protected readonly Dictionary<FnPropertySelect, FnPropertyEvent> _сollectionCreaters;
-    protected readonly Dictionary<FnPropertySelect, FnPropertyEvent> _сollectionMethods;
-    protected readonly Dictionary<FnPropertySelect, FnValueChangeProperty> _сollectionReactors;
+    protected readonly Dictionary<FnPropertySelect, FnPropertyEvent> _collectionCreaters;
+    protected readonly Dictionary<FnPropertySelect, FnPropertyEvent> _collectionMethods;
+    protected readonly Dictionary<FnPropertySelect, FnValueChangeProperty> _collectionReactors;
     public interface IOnChangerHandler
     {
       void OnChangeHandler(object sender, PropertyValueChangedArg e);
@@ -202,18 +202,18 @@ namespace TalriVex
       _queueAddReactors = new HashSet<IProperty>();
       _loadingActions = new Dictionary<IProperty, FnPropertyEvent>();
 
-      _сollectionCreaters = new Dictionary<FnPropertySelect, FnPropertyEvent>
+      _collectionCreaters = new Dictionary<FnPropertySelect, FnPropertyEvent>
       {
         { FunctProperty.IsNewGUID, CreateGUID },
       };
 
-      _сollectionMethods = new Dictionary<FnPropertySelect, FnPropertyEvent>
+      _collectionMethods = new Dictionary<FnPropertySelect, FnPropertyEvent>
       {
         { FunctProperty.IsSelectReserveChannel, SetEnumForReserveChannel }, 
         { FunctProperty.IsLogicalTypeChannel, SetLogicalTypeChannel},
       };
 
-      _сollectionReactors = new Dictionary<FnPropertySelect, FnValueChangeProperty>
+      _collectionReactors = new Dictionary<FnPropertySelect, FnValueChangeProperty>
       {
         { FunctProperty.IsSelectReserveChannel, OnChangeReserveChannel }, 
         { FunctProperty.IsNameChannelServer, OnChangeNameChannelServer },
@@ -305,7 +305,7 @@ namespace TalriVex
 
     public void Reactor(IProperty prop)
     {
-      foreach (var itFn in _сollectionMethods.Where(it => it.Key(prop)))
+      foreach (var itFn in _collectionMethods.Where(it => it.Key(prop)))
       {
         if (LoadingCompleted) RunActor(itFn.Value, prop);
         else lock (_loadingActions) _loadingActions[prop] = itFn.Value;
@@ -318,13 +318,13 @@ namespace TalriVex
       Reactor(prop);
       // Creators run at once, even during loading, so a missing GUID is assigned as soon as the
       // property appears.
-      foreach (var itFn in _сollectionCreaters.Where(it => it.Key(prop)))
+      foreach (var itFn in _collectionCreaters.Where(it => it.Key(prop)))
       {
         RunActor(itFn.Value, prop);
       }
       // Properties with no reactor get no subscription. Ones that do are queued until loading
       // completes.
-      if (!_сollectionReactors.Any(it => it.Key(prop))) return;
+      if (!_collectionReactors.Any(it => it.Key(prop))) return;
       if (LoadingCompleted) AddReactors(prop);
       else lock(_queueAddReactors) _queueAddReactors.Add(prop);
     }
@@ -346,10 +346,10 @@ namespace TalriVex
 
     protected void AddReactors(IProperty prop)
     {
-      var keyItem = _сollectionReactors.Keys.FirstOrDefault(fn => fn(prop));
+      var keyItem = _collectionReactors.Keys.FirstOrDefault(fn => fn(prop));
       if (keyItem == null) return;
       EventHandler<PropertyValueChangedArg> handler;
-      var action = _сollectionReactors[keyItem];
+      var action = _collectionReactors[keyItem];
       lock (_delegatesEventHandleValueChange)
       {
         if (_delegatesEventHandleValueChange.ContainsKey(action)) handler = _delegatesEventHandleValueChange[action];

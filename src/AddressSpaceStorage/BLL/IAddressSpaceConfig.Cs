@@ -7,7 +7,7 @@ namespace AddressSpaceStorage.BLL
     void CreateDatabase(string dbName);
     IEnumerable<string> DatabasesList();
     IEnumerable<string> AvailableServers(EProvider provider);
-    void DropDatabase(string pknewTestTestcreatedb);
+    void DropDatabase(string dbName);
     bool IsDatabaseExist(string dbName);
   }
 }

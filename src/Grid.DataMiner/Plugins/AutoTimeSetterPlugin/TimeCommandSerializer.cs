@@ -33,9 +33,9 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin {
             // Command type 2 is SET and 1 is GET, written to the root Type attribute.
             CreateDocument(id, 2, out XmlDocument xmlDocSet, out XmlElement root);
 
-            XmlElement getCommand = xmlDocSet.CreateElement("SET");
+            XmlElement setCommand = xmlDocSet.CreateElement("SET");
             var ts = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
-            getCommand.SetAttribute(ItemTimestampAttr, ts);
+            setCommand.SetAttribute(ItemTimestampAttr, ts);
 
 
             XmlElement item = xmlDocSet.CreateElement(DlmsCosemItemNode);
@@ -45,25 +45,25 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin {
             string timeString = BitConverter.ToString(SerializeDateTime(time, offset, clockStatus)).Replace("-", " ");
             item.InnerText = timeString;
 
-            getCommand.AppendChild(item);
+            setCommand.AppendChild(item);
 
-            return FinishDocument(root, getCommand, xmlDocSet);
+            return FinishDocument(root, setCommand, xmlDocSet);
         }
 
 
         public static byte[] GetTime(int id) {
-            CreateDocument(id, 1, out XmlDocument xmlDocSet, out XmlElement root);
-            XmlElement getCommand = xmlDocSet.CreateElement("GET");
+            CreateDocument(id, 1, out XmlDocument xmlDoc, out XmlElement root);
+            XmlElement getCommand = xmlDoc.CreateElement("GET");
 
             var ts = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
             getCommand.SetAttribute(ItemTimestampAttr, ts);
 
-            XmlElement item = xmlDocSet.CreateElement(DlmsCosemItemNode);
+            XmlElement item = xmlDoc.CreateElement(DlmsCosemItemNode);
             SetObis(item);
 
             getCommand.AppendChild(item);
 
-            return FinishDocument(root, getCommand, xmlDocSet);
+            return FinishDocument(root, getCommand, xmlDoc);
         }
 
         public static byte[] ReadCommandResult(byte[] result, out short deviation, out byte clockStatus) {
@@ -75,11 +75,11 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin {
             var parameterResults = Read(CompressionUtilsGzip.Inflate(data));
             // First throws if the reply holds no usable item, including items skipped for an
             // unparsable timestamp.
-            var ex = parameterResults.First();
+            var firstResult = parameterResults.First();
 
             // The item value is hex bytes separated by spaces, as produced by SetTime, e.g. "09 0C
             // 07 E8 ..."; any non-hex token makes Convert.ToByte throw.
-            byte[] res = ex.Value
+            byte[] res = firstResult.Value
                 .Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select((b) => Convert.ToByte(b.Trim(), 16))
                 .ToArray();
