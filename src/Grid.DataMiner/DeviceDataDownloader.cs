@@ -398,9 +398,9 @@ namespace Grid.DataMiner
 
             List<IObjectCommand> profileCommands =
                 commands.Where(command => command.Type == CommandType.ReadProperties_700015 && command.CommandData.Get(PropertyType.ProfileType_1410, 1) == 0).ToList();
-            List<IObjectCommand> dayProfilesCommands =
+            List<IObjectCommand> monthProfileCommands =
     commands.Where(command => command.Type == CommandType.ReadProperties_700015 && command.CommandData.Get(PropertyType.ProfileType_1410, 1) == 3).ToList();
-            List<IObjectCommand> billingCommands =
+            List<IObjectCommand> dayProfileCommands =
     commands.Where(command => command.Type == CommandType.ReadProperties_700015 && command.CommandData.Get(PropertyType.ProfileType_1410, 1) == 2).ToList();
             IEnumerable<IObjectCommand> timeSyncCommands =
                 commands.Where(command => command.Type == CommandType.CheckTimeSynchronization_700011);
@@ -408,13 +408,13 @@ namespace Grid.DataMiner
                 commands.Where(command => command.Type == CommandType.ReadEvents_700013).ToList();
 
            var profilesProgress = GetCommandProgress(profileCommands);
-           var dayProfiledProgress = GetCommandProgress(dayProfilesCommands);
-           var billingProgress = GetCommandProgress(billingCommands);
+           var monthProfileProgress = GetCommandProgress(monthProfileCommands);
+           var dayProfileProgress = GetCommandProgress(dayProfileCommands);
            var timeProgress = GetCommandProgress(timeSyncCommands);
            var eventsProgress = GetCommandProgress(eventCommands);
             // The result is a sum of up to five per-group averages, not an average. When all five
             // groups are present and each is at 100, the total is 500.
-            allProgress += profilesProgress + dayProfiledProgress + billingProgress + timeProgress + eventsProgress;
+            allProgress += profilesProgress + monthProfileProgress + dayProfileProgress + timeProgress + eventsProgress;
 
             return allProgress;
         }

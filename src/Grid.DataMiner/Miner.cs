@@ -206,7 +206,7 @@ namespace Grid.DataMiner
                     foreach (var channel in channels)
                     {
                         CheckAndFixSystemParametersLinks(channel, timeSyncParamsNumbers, queryParamsNumbers);
-                        DeviceScanner dp;
+                        DeviceScanner scanner;
                         // A channel with a Statistics child is treated as mobile: it gets a data
                         // downloader and a Statistics scanner on a fixed 5000 ms period, both
                         // wired to the mobile poll. Other channels get a plain Device scanner with
@@ -215,26 +215,26 @@ namespace Grid.DataMiner
                         if (stat != null)
                         {
                             SandboxConnectionEx sandBox = _sandboxConnections.GetConnectionByChannelId(channel.Id);
-                            DeviceDataDownloader crd = new DeviceDataDownloader(channel,this,
+                            DeviceDataDownloader downloader = new DeviceDataDownloader(channel,this,
                                 MeteringStorage,sandBox);
-                            dp = new DeviceScanner(channel, ObjectConsts.Statistics, sandBox, sandBox, sandBox.AddressSpace as ISynchronizable, 5000);
-                            dp.NewDevicesDetected += OnNewDevicesDetected;
+                            scanner = new DeviceScanner(channel, ObjectConsts.Statistics, sandBox, sandBox, sandBox.AddressSpace as ISynchronizable, 5000);
+                            scanner.NewDevicesDetected += OnNewDevicesDetected;
                             // These casts require MobilePoll to still be a MobileDevicePoll; any
                             // other IMiner assigned through the setter makes start throw here.
-                            crd.EventPollCompleted += ((MobileDevicePoll)MobilePoll).EventReaded;
-                            crd.ProfilePollCompleted += ((MobileDevicePoll)MobilePoll).ProfileReaded;
-                            crd.TimeSyncCompleted += ((MobileDevicePoll)MobilePoll).TimeSynced;
-                            crd.PollProgressChanged += ((MobileDevicePoll)MobilePoll).TaskProgressChanged;
-                            dp.NewNetmapProcessed += ((MobileDevicePoll)MobilePoll).PollOnlineMeters;
-                            dp.NewDevicesDetected += ((MobileDevicePoll)MobilePoll).AddMeterToPoll;
-                            DataDownloaders.Add(crd);
+                            downloader.EventPollCompleted += ((MobileDevicePoll)MobilePoll).EventReaded;
+                            downloader.ProfilePollCompleted += ((MobileDevicePoll)MobilePoll).ProfileReaded;
+                            downloader.TimeSyncCompleted += ((MobileDevicePoll)MobilePoll).TimeSynced;
+                            downloader.PollProgressChanged += ((MobileDevicePoll)MobilePoll).TaskProgressChanged;
+                            scanner.NewNetmapProcessed += ((MobileDevicePoll)MobilePoll).PollOnlineMeters;
+                            scanner.NewDevicesDetected += ((MobileDevicePoll)MobilePoll).AddMeterToPoll;
+                            DataDownloaders.Add(downloader);
                         }
                         else
                         {
-                            dp = CreateDeviceScanner(channel);
+                            scanner = CreateDeviceScanner(channel);
                         }
 
-                        DeviceScanners.Add(dp);
+                        DeviceScanners.Add(scanner);
                     }
 
                     // The mobile poll starts only if some channel has a Statistics child; Stop
@@ -331,11 +331,11 @@ namespace Grid.DataMiner
 
             // Each scanner is unsubscribed before disposal, so no new device event reaches
             // listeners during teardown.
-            foreach (var dp in DeviceScanners) {
-                if (dp == null)
+            foreach (var scanner in DeviceScanners) {
+                if (scanner == null)
                     continue;
-                dp.NewDevicesDetected -= OnNewDevicesDetected;
-                dp.Dispose();
+                scanner.NewDevicesDetected -= OnNewDevicesDetected;
+                scanner.Dispose();
             }
 
             ((MobileDevicePoll) MobilePoll).StopPoll();
@@ -598,9 +598,9 @@ namespace Grid.DataMiner
         private DeviceScanner CreateDeviceScanner(IObjectBase channel)
         {
             var connection = _sandboxConnections.GetConnectionByChannelId(channel.Id);
-            DeviceScanner dp = new DeviceScanner(channel, ObjectConsts.Device, connection, connection, connection.AddressSpace as ISynchronizable, Settings.Default.DeviceScanningPeriod);
-            dp.NewDevicesDetected += OnNewDevicesDetected;
-            return dp;
+            DeviceScanner scanner = new DeviceScanner(channel, ObjectConsts.Device, connection, connection, connection.AddressSpace as ISynchronizable, Settings.Default.DeviceScanningPeriod);
+            scanner.NewDevicesDetected += OnNewDevicesDetected;
+            return scanner;
         }
 
         private void OnNewDevicesDetected(object sender, NewDevicesArgs e)

@@ -231,8 +231,8 @@ namespace Grid.DataMiner.Mobile
 				// Fraction of enabled subtasks already done. Deactivated subtasks are left out of
 				// the divisor, so five states with one deactivated and two completed give 2 / 4 =
 				// 0.5.
-				task.TaskProgress = task.StatesArray.Count(tsk => tsk == TaskState.Completed)/
-									(1.0 * task.StatesArray.Count(tsk => tsk != TaskState.Deactivated));
+				task.TaskProgress = task.StatesArray.Count(state => state == TaskState.Completed)/
+									(1.0 * task.StatesArray.Count(state => state != TaskState.Deactivated));
 			}
 		}
 		private void ConfigureTask(ObjectTasksState task)
@@ -254,11 +254,11 @@ namespace Grid.DataMiner.Mobile
 		}
 		private void UpdateMinerState()
 		{
-			var task1S = Tasks.Select(task => task.State).ToList();
+			var taskStates = Tasks.Select(task => task.State).ToList();
 			// All tasks share one state, so the miner takes the matching state directly.
-			if (task1S.Distinct().Count() == 1)
+			if (taskStates.Distinct().Count() == 1)
 			{
-				var firstState = task1S.Distinct().Single();
+				var firstState = taskStates.Distinct().Single();
 				switch (firstState)
 				{
 					case TaskState.Ready:
@@ -274,8 +274,8 @@ namespace Grid.DataMiner.Mobile
 						break;
 				}
 			}
-			else if (!task1S.Any(
-				task => task == TaskState.Ready || task == TaskState.Work))
+			else if (!taskStates.Any(
+				state => state == TaskState.Ready || state == TaskState.Work))
 			{
 				var onlineDevices = GetOnlineDevices();
 				if(!onlineDevices.Any())
@@ -627,10 +627,10 @@ namespace Grid.DataMiner.Mobile
 			var prog = GetDownloaderForAgent(device).GetProgressForMeter(device);
 
 			var compCount = task.StatesArray.Count(state => state == TaskState.Completed || state == TaskState.CompletedWithErrors);
-			var notRunningCount = task.StatesArray.Count(state => state != TaskState.Deactivated);
+			var enabledCount = task.StatesArray.Count(state => state != TaskState.Deactivated);
 			// Same scheme as the progress handler, except the downloader's progress is added whole
 			// and not split over running subtasks.
-			task.TaskProgress = (prog + compCount) / notRunningCount;
+			task.TaskProgress = (prog + compCount) / enabledCount;
 		}
 		private void ClearCommunicationErrors(IObjectBase agent)
 		{
@@ -718,10 +718,10 @@ namespace Grid.DataMiner.Mobile
 		{
 			// Profile type 1 is the default when the command carries none. It matches no case, so
 			// no subtask state changes for it.
-			var interval = devicePollCompletedArgs.Command.CommandData.Get(Props.ProfileType, 1);
+			var profileType = devicePollCompletedArgs.Command.CommandData.Get(Props.ProfileType, 1);
 			var tsk = GetTaskForAgent(devicePollCompletedArgs.Device);
 			
-			switch (interval)
+			switch (profileType)
 			{
 				case 0:
 					tsk.ProfileQuery = pollStatusToTskState(devicePollCompletedArgs.PollStatus);
