@@ -232,10 +232,10 @@ namespace Grid.DataMiner
                 return;
             }
 
-            string objectId;
+            string fullName;
             string errorMessage;
             // Failure throws, which aborts Generate() or the LinkCreated handler that called this.
-            if (!_opcSync.AddObject(@object, out objectId, out errorMessage))
+            if (!_opcSync.AddObject(@object, out fullName, out errorMessage))
                 throw new InvalidOperationException(String.Format("Произошла ошибка при генерации объекта плагина для объекта '{0}': {1}", 
                     @object.FullName(), errorMessage));
 

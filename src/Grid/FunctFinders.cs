@@ -63,18 +63,18 @@ namespace Grid
 		public static T FindValue<T>(this IObjectBase Object, PropertyType val, T defValue, int depth = 0)
 		{
 			// Object must be an IObject, because the direct cast throws otherwise.
-			IPropertyBase t = FindProperty((IObject)Object, val, depth) as IPropertyBase;
-			if (t == null)
+			IPropertyBase property = FindProperty((IObject)Object, val, depth) as IPropertyBase;
+			if (property == null)
 			{
 				return defValue;
 			}
-			Type p = typeof(T);
+			Type type = typeof(T);
 			// Convert.ChangeType cannot target an enum, so enums go through Int64.
-			if (p.IsEnum)
+			if (type.IsEnum)
 			{
-				return (T)Enum.ToObject(p, Convert.ToInt64(t.Value));
+				return (T)Enum.ToObject(type, Convert.ToInt64(property.Value));
 			}
-			return (T)Convert.ChangeType(t.Value, p);
+			return (T)Convert.ChangeType(property.Value, type);
 		}
 
 		private static IEnumerable<IObject> ChildrensObject(IObject Object)

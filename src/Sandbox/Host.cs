@@ -143,8 +143,8 @@ namespace Sandbox
 
                 try
                 {
-                    OPCBase.IObject That = prop.Owner;
-                    var Object = (Object)That.SandboxObject;
+                    OPCBase.IObject owner = prop.Owner;
+                    var Object = (Object)owner.SandboxObject;
                     // Objects the sandbox refused to create have no handle there, so their
                     // property changes are dropped; the finally block still sets the stop event.
                     if (!Object.CreatedInSandbox)

@@ -914,12 +914,12 @@ namespace TalriVex {
         /// <param name="child">Объект назначения связи.</param>
         /// <param name="relation">Relation.OwnedBy - устройство с привязкой(папка имяУстройства.KP), и связывание дополнительно в канале, Relation.Temporary удалить временную</param>
         private void SimpleLinkObjects(Obj parent, Obj child, Grid.Relation relation) {
-            ILink incominks = child.GetIncomingLinkFrom(parent);
+            ILink existingLink = child.GetIncomingLinkFrom(parent);
             // Linking again only changes the relation of the existing link, so there is never a
             // second link between the same pair.
-            if(incominks != null) {
-                if(incominks.Relation != relation) {
-                    incominks.Relation = relation;
+            if(existingLink != null) {
+                if(existingLink.Relation != relation) {
+                    existingLink.Relation = relation;
                 }
             } else {
                 FAddressSpace.AddLink(parent, child, relation);

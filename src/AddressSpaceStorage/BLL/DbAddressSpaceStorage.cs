@@ -231,9 +231,8 @@ namespace AddressSpaceStorage.BLL
 
         /// <summary>
         /// bFrom true loads links that start at the object, and false loads links that end at it.
-        /// The parameter name does not imply a direction.
         /// </summary>
-        private IEnumerable<LinkObjectInfo> GetLinks(int toObjectId, bool bFrom, IDal dalInput = null)
+        private IEnumerable<LinkObjectInfo> GetLinks(int objectId, bool bFrom, IDal dalInput = null)
         {
             List<TblLinkObjects> links;
             Dictionary<int, TblLinkObjectsTime[]> hists;
@@ -245,18 +244,18 @@ namespace AddressSpaceStorage.BLL
                 {
                     using (var dal = OpenDal())
                     {
-                        LoadLinks(toObjectId, bFrom, dal, out links, out hists);
+                        LoadLinks(objectId, bFrom, dal, out links, out hists);
                     }
                 }
                 else
                 {
-                    LoadLinks(toObjectId, bFrom, dalInput, out links, out hists);
+                    LoadLinks(objectId, bFrom, dalInput, out links, out hists);
                 }
             }
             return ConvertTblLinksToLinkInfo(links, hists, bFrom);
         }
 
-        private IEnumerable<LinkObjectFullInfo> GetLinksMany(IEnumerable<int> fromObjectIds, IEnumerable<Relation> relations, bool bFrom, IDal dalInput = null)
+        private IEnumerable<LinkObjectFullInfo> GetLinksMany(IEnumerable<int> objectIds, IEnumerable<Relation> relations, bool bFrom, IDal dalInput = null)
         {
             List<TblLinkObjects> links;
             Dictionary<int, TblLinkObjectsTime[]> hists;
@@ -266,12 +265,12 @@ namespace AddressSpaceStorage.BLL
                 {
                     using (var dal = OpenDal())
                     {
-                        LoadLinksMany(fromObjectIds, relations, bFrom, dal, out links, out hists);
+                        LoadLinksMany(objectIds, relations, bFrom, dal, out links, out hists);
                     }
                 }
                 else
                 {
-                    LoadLinksMany(fromObjectIds, relations, bFrom, dalInput, out links, out hists);
+                    LoadLinksMany(objectIds, relations, bFrom, dalInput, out links, out hists);
                 }
             }
             return ConvertTblLinksToLinkInfo(links, hists, bFrom);
@@ -311,21 +310,21 @@ namespace AddressSpaceStorage.BLL
             return result;
         }
 
-        private void LoadLinks(int toObjectId, bool bFrom, IDalLinks dalInput, out List<TblLinkObjects> links, out Dictionary<int, TblLinkObjectsTime[]> hists)
+        private void LoadLinks(int objectId, bool bFrom, IDalLinks dalInput, out List<TblLinkObjects> links, out Dictionary<int, TblLinkObjectsTime[]> hists)
         {
             // hists stays null when there are no links.
             hists = null;
-            links = dalInput.GetLinks(toObjectId, bFrom).ToList();
+            links = dalInput.GetLinks(objectId, bFrom).ToList();
             if (links.Count == 0)
                 return;
             hists = dalInput.GetLinksHistory(links.Select(l => l.IdlinkObjects));
         }
 
-        private void LoadLinksMany(IEnumerable<int> toObjectIds, IEnumerable<Relation> relations, bool bFrom, IDalLinks dalInput, out List<TblLinkObjects> links, out Dictionary<int, TblLinkObjectsTime[]> hists)
+        private void LoadLinksMany(IEnumerable<int> objectIds, IEnumerable<Relation> relations, bool bFrom, IDalLinks dalInput, out List<TblLinkObjects> links, out Dictionary<int, TblLinkObjectsTime[]> hists)
         {
             hists = null;
             // A null relations list is passed on as null.
-            links = dalInput.GetLinksMany(toObjectIds, relations?.Select(r => r.ToLinkObjectId()), bFrom).ToList();
+            links = dalInput.GetLinksMany(objectIds, relations?.Select(r => r.ToLinkObjectId()), bFrom).ToList();
             if (links.Count == 0)
                 return;
             hists = dalInput.GetLinksHistory(links.Select(l => l.IdlinkObjects));
@@ -648,10 +647,10 @@ namespace AddressSpaceStorage.BLL
         /// </summary>
         private void RemoveObjectForeverRecurse(int id, IDal dal)
         {
-            foreach (var rmProp in RemoveObjectForever(id, dal))
+            foreach (var childId in RemoveObjectForever(id, dal))
             {
-                if (!IsObjectHaveAnyLinksTo(rmProp, dal))
-                    RemoveObjectForeverRecurse(rmProp, dal);
+                if (!IsObjectHaveAnyLinksTo(childId, dal))
+                    RemoveObjectForeverRecurse(childId, dal);
             }
         }
 
@@ -725,10 +724,10 @@ namespace AddressSpaceStorage.BLL
         /// </summary>
         private void RemoveObjectRecurse(RemoveObjectArgs args, IDal dal)
         {
-            foreach (var rmProp in RemoveObject(args, dal))
+            foreach (var childId in RemoveObject(args, dal))
             {
-                if (!IsObjectHaveAliveLinksTo(rmProp, dal))
-                    RemoveObjectRecurse(new RemoveObjectArgs() {Id = rmProp, TimeUninstall = args.TimeUninstall}, dal);
+                if (!IsObjectHaveAliveLinksTo(childId, dal))
+                    RemoveObjectRecurse(new RemoveObjectArgs() {Id = childId, TimeUninstall = args.TimeUninstall}, dal);
             }
         }
 

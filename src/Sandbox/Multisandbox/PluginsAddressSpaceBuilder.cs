@@ -131,9 +131,9 @@ namespace Sandbox.Multisandbox
                 return;
             }
 
-            string objDir;
+            string fullName;
             string error;
-            if (!_simpleSync.AddObject(@object, out objDir, out error))
+            if (!_simpleSync.AddObject(@object, out fullName, out error))
                 throw new InvalidOperationException(String.Format(
                     "Произошла ошибка при генерации объекта плагина для объекта '{0}': {1}", @object.FullName(), error));
 

@@ -38,19 +38,19 @@ namespace TalriVex.Model
 				if (value == null) return;
 				if (Object == null) return;
 
-				var oldAgent = ObjectSafe.GetDeviceController();
-				if (oldAgent == null) return;
+				var oldDeviceController = ObjectSafe.GetDeviceController();
+				if (oldDeviceController == null) return;
 
 				// This is worked out before linking, while the old device controller's incoming
 				// links are still as they were.
 				var isMutual = Brothers().Any();
 
-				var oldLink = Object.GetOutgoingLinkTo(oldAgent);
+				var oldLink = Object.GetOutgoingLinkTo(oldDeviceController);
 				if (oldLink != null) RemoveLink(oldLink);
 				SimpleLinkObjects(Object, value, Relation.Owner);
 				// The old device controller is deleted only when no other controller refers to it.
 				if (!isMutual)
-					RemoveObject(oldAgent);
+					RemoveObject(oldDeviceController);
 			}
 		}
 

@@ -40,9 +40,9 @@ namespace Grid.Model.Display
             }
 
             // A null Ids list fails here inside Cast with ArgumentNullException.
-            var ser = IndicatorProxy();
-            var seril = new XmlSerializer(ser.GetType());
-            seril.Serialize(stream, ser);
+            var proxy = IndicatorProxy();
+            var serializer = new XmlSerializer(proxy.GetType());
+            serializer.Serialize(stream, proxy);
         }
 
         /// <summary>
