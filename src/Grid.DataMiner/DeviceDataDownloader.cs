@@ -428,7 +428,7 @@ namespace Grid.DataMiner
             }
             // Each command's progress is weighted equally. For example, two commands at 40 and 80
             // give 60.
-            return (double) (commands.Sum(command => command.Progress))/commands.Count();
+            return commands.Sum(command => command.Progress)/commands.Count();
         }
     }
 }

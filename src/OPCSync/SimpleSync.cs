@@ -404,7 +404,7 @@ namespace OPCSync
             // model object, except for energy-system objects, which keep -1.
             if (generateNumber && !obj.Definition.IsLogicalObject())
             {
-                obj.SetNumber((int)obj.OpcObject.Number);
+                obj.SetNumber(obj.OpcObject.Number);
             }
 
             return EAddTemplateObject.Good;

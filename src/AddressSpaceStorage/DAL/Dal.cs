@@ -122,8 +122,7 @@ namespace AddressSpaceStorage.DAL
         /// </summary>
         public IEnumerable<TblLinkObjects> GetLinks(int objectId, bool bFromObject)
         {
-            var res = CrudWrapper.Select<TblLinkObjects>(String.Format("where {0}={1}", bFromObject ? "IDOBJECT_FROM" : "IDOBJECT_TO", objectId.ToString()));
-            return res;
+            return CrudWrapper.Select<TblLinkObjects>(String.Format("where {0}={1}", bFromObject ? "IDOBJECT_FROM" : "IDOBJECT_TO", objectId.ToString()));
         }
 
         /// <summary>
@@ -373,8 +372,7 @@ namespace AddressSpaceStorage.DAL
         public IEnumerable<TblObjects> GetObjectsByType(IEnumerable<int> ids)
         {
             if (ids == null) throw new ArgumentNullException("ids");
-            var contents = CrudWrapper.Select<TblObjects>(String.Format("where IDTYPE_OBJECT in {0}", GetIn(ids)));
-            return contents;
+            return CrudWrapper.Select<TblObjects>(String.Format("where IDTYPE_OBJECT in {0}", GetIn(ids)));
         }
 
         #endregion
@@ -388,8 +386,7 @@ namespace AddressSpaceStorage.DAL
         /// <param name="objectId">идентификатор объекта. Reсordset. имя поля "IDOBJECT"</param>
         public IEnumerable<TblProperties> GetProperties(int objectId)
         {
-            var res = CrudWrapper.Select<TblProperties>(String.Format("where IDOBJECT_PARENT={0}", objectId));
-            return res;
+            return CrudWrapper.Select<TblProperties>(String.Format("where IDOBJECT_PARENT={0}", objectId));
         }
 
         /// <summary>
@@ -436,8 +433,7 @@ namespace AddressSpaceStorage.DAL
         public IEnumerable<TblProperties> GetPropertiesByIds(IEnumerable<int> propsIds)
         {
             var prop = GetTableAttribute<TblProperties>();
-            var res = CrudWrapper.Select<TblProperties>(String.Format("where {0} in {1}", prop.IdentColumn, GetIn(propsIds)));
-            return res;
+            return CrudWrapper.Select<TblProperties>(String.Format("where {0} in {1}", prop.IdentColumn, GetIn(propsIds)));
         }
 
         #endregion
@@ -910,14 +906,12 @@ namespace AddressSpaceStorage.DAL
         public IEnumerable<TblLibTypeObjects> GetLibTypeObjects(IEnumerable<int> typesIds)
         {
             var prop = GetTableAttribute<TblLibTypeObjects>();
-            var res = CrudWrapper.Select<TblLibTypeObjects>(string.Format("where {0} in {1}", prop.IdentColumn, this.GetIn(typesIds)));
-            return res;
+            return CrudWrapper.Select<TblLibTypeObjects>(string.Format("where {0} in {1}", prop.IdentColumn, this.GetIn(typesIds)));
         }
 
         public IEnumerable<TblLibLinkObjectObject> GetLibLinkObjectObject(IEnumerable<int> objectsFromIds)
         {
-            var res = CrudWrapper.Select<TblLibLinkObjectObject>(string.Format("where {0} in {1}", "IDTYPE_OBJECT_FROM", this.GetIn(objectsFromIds)));
-            return res;
+            return CrudWrapper.Select<TblLibLinkObjectObject>(string.Format("where {0} in {1}", "IDTYPE_OBJECT_FROM", this.GetIn(objectsFromIds)));
         }
 
         public IEnumerable<TblLibTypeProperties> GetLibTypeProperties(IEnumerable<int> typesIds = null)
@@ -931,8 +925,7 @@ namespace AddressSpaceStorage.DAL
 
         public IEnumerable<TblLibLinkObjectProperty> GetLibLinkObjectProperty(IEnumerable<int> objectsTypesIds)
         {
-            var res = CrudWrapper.Select<TblLibLinkObjectProperty>(string.Format("where {0} in {1}", "IDTYPE_OBJECT", this.GetIn(objectsTypesIds)));
-            return res;
+            return CrudWrapper.Select<TblLibLinkObjectProperty>(string.Format("where {0} in {1}", "IDTYPE_OBJECT", this.GetIn(objectsTypesIds)));
         }
 
         #endregion

@@ -337,8 +337,7 @@ namespace AddressSpaceStorage.DAL
                 setStr.Append(" = ");
                 setStr.Append(update.Value == null ? " NULL" : PutValueToStringQuery(update.Value.GetType(), update.Value));
             }
-            string query = string.Format("update {0} set {1} where {2}", GetTableAttribute<T>().TableName, setStr, restrictions);
-            return query;
+            return string.Format("update {0} set {1} where {2}", GetTableAttribute<T>().TableName, setStr, restrictions);
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace Grid.Events
         /// </summary>
         public static Event Complcate(this SimpleEvent e, IAddressSpace addressSpace)
         {
-            Event eventCompless = new Event
+            return new Event
                         {
                             Source = addressSpace.ObjectById(e.IdSource),
                             EventObjectType = addressSpace.Dictionary.GetObjectByID(e.IdEventObjectType),
@@ -126,7 +126,6 @@ namespace Grid.Events
                             AckTime = e.AckTime,
                             TimeInsert = e.TimeInsert
                         };
-            return eventCompless;
         }
 
         /// <summary>
@@ -135,7 +134,7 @@ namespace Grid.Events
         /// </summary>
         public static EventBase ComplcateBase(SimpleEventBase e, IAddressSpace addressSpace)
         {
-            Event eventCompless = new Event
+            return new Event
                 {
                     Source = addressSpace.ObjectById(e.IdSource),
                     EventObjectType = addressSpace.Dictionary.GetObjectByID(e.IdEventObjectType),
@@ -144,7 +143,6 @@ namespace Grid.Events
                     PrevValue = e.PrevValue,
                     TimeReceipt = e.TimeReceipt
                 };
-            return eventCompless;
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace Sandbox.Multisandbox
         {
             IObject result = null;
             if (source.Tag != null)
-                result = PluginsAddressSpace.AddObject(destParent, source.Definition, source.Name, (int)source.Number,
+                result = PluginsAddressSpace.AddObject(destParent, source.Definition, source.Name, source.Number,
                     source.Properties.Select(p => new ObjectPropertyArg
                     {
                         Property = p,

@@ -236,7 +236,7 @@ namespace Sandbox.Multisandbox
       // Все дочерние объекты в родительском контексте становятся неактивными
       foreach (IProperty prop in opcObj.Properties)
       {
-        int propOpcId = (int)prop.Definition.ID;
+        int propOpcId = prop.Definition.ID;
         if (propOpcId == ActivityOpcTag)
         {
           prop.Value = false;

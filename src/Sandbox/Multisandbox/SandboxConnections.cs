@@ -255,8 +255,7 @@ namespace Sandbox.Multisandbox
 
             var replaceSymbol = @"-";
             var regTitle = new Regex(string.Format("[{0}]", invalidRegStr));
-            var title = regTitle.Replace(input, replaceSymbol);
-            return title;
+            return regTitle.Replace(input, replaceSymbol);
         }
 
         private void CreateSandboxConnections()

@@ -28,8 +28,7 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin {
         /// Текущие данные для ПК
         /// </summary>
         public static IObjectCommand CreateQueryCurrentDataCommand(IAddressSpace _space, IObjectBase deviceAgent) {
-            IObjectCommand c = ObjectCommandFactory.Create(_space, deviceAgent, CommandType.QoS10Command);
-            return c;
+            return ObjectCommandFactory.Create(_space, deviceAgent, CommandType.QoS10Command);
         }
 
         /// <summary>

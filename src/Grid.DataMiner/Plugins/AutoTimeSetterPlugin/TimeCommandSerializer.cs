@@ -244,8 +244,7 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin {
             Append(stream, Serialize(offset));
             Append(stream, Serialize(clockStatus));
 
-            byte[] array = stream.ToArray();
-            return array;
+            return stream.ToArray();
         }
 
 
@@ -288,7 +287,7 @@ namespace Grid.DataMiner.Plugins.AutoTimeSetterPlugin {
         #region memory
 
         private static byte[] Serialize(byte item) {
-            return new byte[] { (byte)item };
+            return new byte[] { item };
         }
         private static byte[] Serialize(short item) {
             // BitConverter is little-endian on the supported platforms, so reversing gives the

@@ -59,12 +59,11 @@ namespace Grid.Model.Display
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(XmlSerialization.ConfigDisplay));
             // If the file has no Ids element, Ids stays null and the Select below throws.
             var displayStore = (XmlSerialization.ConfigDisplay)xmlSerializer.Deserialize(stream);
-            var conf = new ConfigDisplay()
+            return new ConfigDisplay()
             {
                 Name = displayStore.Name,
                 Ids = displayStore.Ids.Select(x=>(Measures)x).ToArray(),
             };
-            return conf;
         }
 
         public static ConfigDisplay Load(byte[] buffer)
@@ -83,12 +82,11 @@ namespace Grid.Model.Display
         /// </summary>
         private XmlSerialization.ConfigDisplay IndicatorProxy()
         {
-            var collization = new XmlSerialization.ConfigDisplay()
+            return new XmlSerialization.ConfigDisplay()
             {
                 Name = Name,
                 Ids = Ids.Cast<int>().ToArray()
             };
-            return collization;
         }
     }
 }
