@@ -356,7 +356,7 @@ namespace Grid.DataMiner
             //  Пропускаем несвязанные  и отсутствующие устройства
             if (deviceInfo.CommunicationQuality != NetMap.CommunicationQuality.CommunicatesPassively &&
                 deviceInfo.CommunicationQuality != NetMap.CommunicationQuality.CommunicatesActively ||
-                deviceInfo.Id == 65535) return null;
+                deviceInfo.Id == NetMap.GoneId) return null;
 
             //  Проверяем, не обновили ли мы информацию о данном устройстве
             if (UpdateAgent(mapSourceAgent, deviceInfo, deviceAgents)) return null;

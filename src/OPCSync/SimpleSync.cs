@@ -288,7 +288,7 @@ namespace OPCSync
                 throw new InvalidOperationException(
                     "Для объекта не задан шаблонный объект OPC");
             }
-            var number = obj.GetNumber(-1);
+            var number = obj.GetNumber(NO_OBJECT_NUMBER);
             var name = opcObjectTemplate.PrintName;
             // A single-number range or a zero width means the object is unique under its parent,
             // so the print name is used without a numeric suffix.
@@ -304,7 +304,7 @@ namespace OPCSync
                 // placeholder is left for GenerateNameAndNumber to fill once a free number is
                 // known.
                 var n = $"{name}_{{0:D{opcObjectTemplate.SubType.OPCMinNumberWidth}}}";
-                if (number != -1)
+                if (number != NO_OBJECT_NUMBER)
                 {
                     n = string.Format(n, number);
                 }
@@ -384,7 +384,7 @@ namespace OPCSync
             var generateNumber = number < -1;
             if (generateNumber)
             {
-                number = -1;
+                number = NO_OBJECT_NUMBER;
                 obj.SetNumber(number);
             }
 
@@ -551,7 +551,7 @@ namespace OPCSync
             string n;
             // An explicit number is checked for collisions and may be replaced. -1 always takes
             // the server's next free number, and the operation fails if none is left.
-            if (objectNumber != -1)
+            if (objectNumber != NO_OBJECT_NUMBER)
             {
                 CheckAndAdjustNumber(ref objectNumber, objDef, owner);
                 n = string.Format(name, objectNumber);

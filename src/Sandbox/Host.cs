@@ -32,7 +32,7 @@ namespace Sandbox
         /// </summary>
         private bool _killed;
         private const int PluginDataPropertyId = 1400;
-        private const uint CancelCommandTypeId = 700003;
+        private const uint CancelCommandTypeId = (uint)CommandType.Cancel;
         private readonly object _guard = new object();
         private OPCBase.IAddressSpace _addressSpace;
 

@@ -183,7 +183,7 @@ namespace Sandbox
 				// Matches are copied under the lock, so the caller gets a snapshot that later
 				// registry changes do not affect.
 				commands.AddRange(_commands.Values.Where(c => {
-							if (!string.IsNullOrWhiteSpace(userId) && !string.Equals(userId, c.CommandData.Get<string>((PropertyType)1822, string.Empty), StringComparison.OrdinalIgnoreCase)) {
+							if (!string.IsNullOrWhiteSpace(userId) && !string.Equals(userId, c.CommandData.Get<string>(PropertyType.Initiator, string.Empty), StringComparison.OrdinalIgnoreCase)) {
 								return false;
 							}
 							if (types != null && !types.Contains(c.Type)) {
@@ -570,7 +570,7 @@ namespace Sandbox
         private IObjectCommand ProcessCommandState(IObjectCommand command, ObjectCommandResult result)
         {
             // Тут запись в кэшированную команду
-            double progress = result.Get((PropertyType)1351, 0d);
+            double progress = result.Get(PropertyType.CommandProgress, 0d);
             // Only values above 1 are rejected: 1.0 is accepted, 1.01 completes the command with
             // error. Values below 0 are not checked.
             if (progress > 1d)
@@ -588,7 +588,7 @@ namespace Sandbox
                 return null;
             }
 
-            command.SetState(result.Result, result.Get((PropertyType)646, string.Empty), progress);
+            command.SetState(result.Result, result.Get(PropertyType.State, string.Empty), progress);
 
             _logger.Trace(string.Format("Изменение состояния команды {0} объекту {1}: Ид команды: {2}, прогресс: {3}, состояние: {4}, текст: {5}",
                         command.Type, command.Object.FullName(), command.Id, command.Progress, command.Result, command.State));

@@ -667,7 +667,7 @@ namespace TalriVex {
                 }
                 // Relation types 20000 to 20999 are reported to the caller as plain OwnedBy. Other
                 // types are passed through as they are.
-                if(((int)rel.Type >= 20000) && ((int)rel.Type <= 20999)) {
+                if((rel.Type >= Relation.DictionaryInformationBegin) && (rel.Type <= Relation.DictionaryInformationEnd)) {
                     relType = Relation.OwnedBy;
                 } else {
                     relType = rel.Type;

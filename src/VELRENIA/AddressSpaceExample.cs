@@ -63,17 +63,17 @@ namespace VELRENIA
             // Each AddObject call takes its parent and a dictionary entry; the channel is added
             // under the server object before any device, because the devices use it as their
             // parent.
-            RS232_Channel = AddressSpace.AddObject(server, _dictionary.GetObjectByID(500019));
+            RS232_Channel = AddressSpace.AddObject(server, _dictionary.GetObjectByID(Consts.RS232ChannelID));
             // Three separate AddObject calls with the same dictionary entry give three distinct
             // device objects on the one serial channel. GetDevice is called on the returned
             // object, not on RS232_Channel.
-            VALNEVIA_S_04_Device = AddressSpace.AddObject(RS232_Channel, _dictionary.GetObjectByID(500006)).GetDevice();
-            VALNEVIA_S_04_Device2 = AddressSpace.AddObject(RS232_Channel, _dictionary.GetObjectByID(500006)).GetDevice();
-            VALNEVIA_S_04_Device3 = AddressSpace.AddObject(RS232_Channel, _dictionary.GetObjectByID(500006)).GetDevice();
+            VALNEVIA_S_04_Device = AddressSpace.AddObject(RS232_Channel, _dictionary.GetObjectByID(Consts.VALNEVIA_S_04ID)).GetDevice();
+            VALNEVIA_S_04_Device2 = AddressSpace.AddObject(RS232_Channel, _dictionary.GetObjectByID(Consts.VALNEVIA_S_04ID)).GetDevice();
+            VALNEVIA_S_04_Device3 = AddressSpace.AddObject(RS232_Channel, _dictionary.GetObjectByID(Consts.VALNEVIA_S_04ID)).GetDevice();
             
             // The TCP channel is a sibling of the serial channel under the server and gets no
             // devices here.
-            TCP_Channel = AddressSpace.AddObject(server, _dictionary.GetObjectByID(500017));
+            TCP_Channel = AddressSpace.AddObject(server, _dictionary.GetObjectByID(Consts.TCPChannelID));
         }
         #endregion Constructor
     }
