@@ -272,7 +272,7 @@ namespace VELRENIA.Model
 
                 // O(n²) counting; fine for the handful of meters in one selection.
                 object moda         = null;
-                int    moveMaxCount = 0;
+                int    modaCount = 0;
                 for (int i = 0; i < _sources.Count; ++i)
                 {
                     object target     = _sources[i].Value;
@@ -286,10 +286,10 @@ namespace VELRENIA.Model
                             targetCount++;
                     }
 
-                    if (targetCount > moveMaxCount)
+                    if (targetCount > modaCount)
                     {
                         moda         = target;
-                        moveMaxCount = targetCount;
+                        modaCount = targetCount;
                     }
                 }
 

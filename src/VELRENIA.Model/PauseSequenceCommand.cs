@@ -31,7 +31,7 @@ namespace VELRENIA.Model
             _periodTimeRead = periodTimeRead;
 
             aTimer = new Timer(_periodTimeRead);
-            aTimer.Elapsed += dispatcherTimer_Tick;
+            aTimer.Elapsed += PauseTimer_Elapsed;
             // Fires once; each round restarts the timer through Run.
             aTimer.AutoReset = false;
         }
@@ -52,7 +52,7 @@ namespace VELRENIA.Model
             aTimer.Start();
             return;
         }
-        private void dispatcherTimer_Tick(object sender, EventArgs e)
+        private void PauseTimer_Elapsed(object sender, EventArgs e)
         {
             aTimer.Stop();
             GC.KeepAlive(aTimer);
@@ -65,7 +65,7 @@ namespace VELRENIA.Model
         /// </summary>
         public override bool Cancel()
         {
-            aTimer.Elapsed -= dispatcherTimer_Tick;
+            aTimer.Elapsed -= PauseTimer_Elapsed;
             aTimer.Dispose();
             aTimer.Close();
 

@@ -499,10 +499,10 @@ namespace VELRENIA.Model
             AddressSpace = addressSpace;
             if (!isTemplateEditor)
             {
-                var i = addressSpace as IAddressSpaceInternals;
-                if (i != null)
+                var internals = addressSpace as IAddressSpaceInternals;
+                if (internals != null)
                 {
-                    foreach (var o in i.LoadedObjects.OfType<ISelectableObject>())
+                    foreach (var o in internals.LoadedObjects.OfType<ISelectableObject>())
                     {
                         o.SelectedChanged += OnChangeSelectedObject;
                     }

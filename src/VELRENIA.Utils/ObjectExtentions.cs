@@ -122,7 +122,7 @@ namespace VELRENIA.Utils
 		/// Returns object which is linked to this object through specified IObjectDefinition relation.
 		/// </summary>
 		/// <param name="object">IObjectBase to find lined object for.</param>
-		public static IEnumerable<IObjectBase> LinkedObjects(this IObjectBase @object, IAddressSpace addressSpace2)
+		public static IEnumerable<IObjectBase> LinkedObjects(this IObjectBase @object, IAddressSpace addressSpace)
 		{
 			IObjectRelation linkDefinition;
 			// Yields at most one object per DLMS agent relation in the definition. A definition
@@ -149,7 +149,7 @@ namespace VELRENIA.Utils
 				}
 				// Links are added only as the sequence is enumerated; stopping early leaves later
 				// relations unlinked.
-				addressSpace2.AddLink(@object, dlmsObject, linkDefinition.Type);
+				addressSpace.AddLink(@object, dlmsObject, linkDefinition.Type);
 				yield return dlmsObject;
 			}
 		}

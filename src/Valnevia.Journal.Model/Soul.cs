@@ -41,7 +41,7 @@ namespace Valnevia.Journal.Model
             RunConfigMonitor();
             // The watcher starts before the first load, so a change made during startup still
             // triggers a reload.
-            _config = Config.Load(out var isNewConfig);
+            _config = Config.Load(out var loaded);
 
             ApplyConfig();
         }

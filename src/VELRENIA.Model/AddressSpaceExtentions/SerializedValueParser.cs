@@ -9,13 +9,13 @@ namespace VELRENIA.Model.AddressSpaceExtentions
 
         #region Constructors
 
-        public SerializedValueParser() : base(Serialize, Deserialize)
+        public SerializedValueParser() : base(FromBytes, ToBytes)
         {
         }
         
         #endregion
 
-        private static object Serialize(object source)
+        private static object FromBytes(object source)
         {
             // Non-byte values give null, so GetModel falls back to its default.
             var blob = source as Byte[];
@@ -26,7 +26,7 @@ namespace VELRENIA.Model.AddressSpaceExtentions
             return dataObject;
         }
         
-        private static object Deserialize(object source)
+        private static object ToBytes(object source)
         {
             if (source == null)
                 return null;

@@ -261,13 +261,13 @@ namespace VELRENIA.Model.DLMS
 
     private static bool CheckCommandAttributes(XPathNavigator xmlNav, ref List<string> errors)
     {
-      XPathNodeIterator xmlNoloadd = xmlNav.Select(String.Format(@"/{0}", DlmsCosemCommandNode));
-      if (xmlNoloadd.Count != 1) {
+      XPathNodeIterator commandNodes = xmlNav.Select(String.Format(@"/{0}", DlmsCosemCommandNode));
+      if (commandNodes.Count != 1) {
         return false;
       }
 
-      xmlNoloadd.MoveNext();
-      XPathNavigator node = xmlNoloadd.Current;
+      commandNodes.MoveNext();
+      XPathNavigator node = commandNodes.Current;
   
       string errCode = node.GetAttribute(ItemErrCodeAttr, String.Empty);
       string errMessage = node.GetAttribute(ItemErrMsgAttr, String.Empty);
@@ -281,12 +281,12 @@ namespace VELRENIA.Model.DLMS
 
     private static string GetSerialNumber(XPathNavigator xmlNav)
     {
-      XPathNodeIterator xmlNoloadd = xmlNav.Select(String.Format(@"/{0}", DlmsCosemCommandNode));
-      if (xmlNoloadd.Count != 1)
+      XPathNodeIterator commandNodes = xmlNav.Select(String.Format(@"/{0}", DlmsCosemCommandNode));
+      if (commandNodes.Count != 1)
         return String.Empty;
 
-      xmlNoloadd.MoveNext();
-      return xmlNoloadd.Current.GetAttribute(SerialNumberAttr, String.Empty);
+      commandNodes.MoveNext();
+      return commandNodes.Current.GetAttribute(SerialNumberAttr, String.Empty);
     }
 
     private static XPathDocument LoadDocument(Byte[] xmlData)
@@ -380,16 +380,16 @@ namespace VELRENIA.Model.DLMS
                 // validate it. The raw XML bytes, not the tables, become the property value.
                 if (captureObjects != String.Empty && (Convert.ToInt16(captureObjects) == 1))
                 {
-                  IEnumerable<string> errorLis;
-                  IEnumerable<Table> tables = ReadTables(xmlData, out errorLis, commandType);
-                  if (errorLis == null || !errorLis.Any())
+                  IEnumerable<string> tableErrors;
+                  IEnumerable<Table> tables = ReadTables(xmlData, out tableErrors, commandType);
+                  if (tableErrors == null || !tableErrors.Any())
                     property.Set(xmlData, sentTimestamp, Quality.Good);
                   else
                   {
                     // A failed table parse marks the property Bad and stamps it with local time,
                     // not with the sent timestamp.
                     property.Set(null, DateTime.Now, Quality.Bad);
-                    errorList.AddRange(errorLis);
+                    errorList.AddRange(tableErrors);
                   }
                 }
                 else

@@ -96,16 +96,16 @@ namespace VELRENIA.Model.DLMS
                 // An empty buffer consumes nothing and leaves the current settings unchanged.
                 if(!buffer.Any())
                     return 0;
-                MemoryStream chIp = new MemoryStream(buffer);
-                chIp.Seek(offset, SeekOrigin.Current);
-                if (chIp.ReadByte() != (int)DataType)
+                MemoryStream stream = new MemoryStream(buffer);
+                stream.Seek(offset, SeekOrigin.Current);
+                if (stream.ReadByte() != (int)DataType)
                     throw new FormatException("Тип данных не равен структуре");
-                if (chIp.ReadByte() != 3)
+                if (stream.ReadByte() != 3)
                     throw new FormatException("Количество элементов структуры не равно 3");
-                chIp.Deserialize(ref _mode);
-                chIp.Deserialize(ref _frequency);
-                chIp.Deserialize(ref _power);
-                return chIp.Position - offset;
+                stream.Deserialize(ref _mode);
+                stream.Deserialize(ref _frequency);
+                stream.Deserialize(ref _power);
+                return stream.Position - offset;
             }
         }
 
@@ -251,20 +251,20 @@ namespace VELRENIA.Model.DLMS
             if (!buffer.Any())
                 return 0;
             
-            MemoryStream chIp = new MemoryStream(buffer);
-            chIp.Seek(offset, SeekOrigin.Current);
-            if (chIp.ReadByte() != (int)DataType)
+            MemoryStream stream = new MemoryStream(buffer);
+            stream.Seek(offset, SeekOrigin.Current);
+            if (stream.ReadByte() != (int)DataType)
                 throw new FormatException("Тип данных не равен структуре");
-            if (chIp.ReadByte() != 7)
+            if (stream.ReadByte() != 7)
                 throw new FormatException("Количество элементов структуры не равно 7");
-            chIp.Deserialize(ref _channelsMask);
-            chIp.Deserialize(ref _netKey);
-            chIp.Deserialize(ref _answerTimeout);
+            stream.Deserialize(ref _channelsMask);
+            stream.Deserialize(ref _netKey);
+            stream.Deserialize(ref _answerTimeout);
             // Nested values report how many bytes they consumed, and the stream is advanced by
             // that count.
-            chIp.Seek(_encryptionKey.Deserialize(buffer, chIp.Position), SeekOrigin.Current);
-            chIp.Deserialize(ref _mode);
-            chIp.Deserialize(ref _flags);
+            stream.Seek(_encryptionKey.Deserialize(buffer, stream.Position), SeekOrigin.Current);
+            stream.Deserialize(ref _mode);
+            stream.Deserialize(ref _flags);
             // сбрасываем бит шифрования.
             if ((_flags & 0x02) != 0)
                 _flags = (Byte)(_flags & ~0x02);
@@ -273,8 +273,8 @@ namespace VELRENIA.Model.DLMS
                 _flags |= 0x04;
             // The test configuration is the last field, so the final position is the total size of
             // the structure.
-            chIp.Seek(_testMode.Deserialize(buffer, chIp.Position), SeekOrigin.Current);
-            return chIp.Position - offset;
+            stream.Seek(_testMode.Deserialize(buffer, stream.Position), SeekOrigin.Current);
+            return stream.Position - offset;
         }
     }
 }

@@ -92,11 +92,11 @@ namespace VELRENIA.RCD.Model
 			// Only a 7-byte answer carries the version at index 5.
 			if (answer.Length != 7) return string.Empty;
 
-			byte v = (answer[5]);
-			int v1 = v / 10;
-			int v2 = v % 10;
+			byte versionByte = (answer[5]);
+			int major = versionByte / 10;
+			int minor = versionByte % 10;
 
-		   return string.Format("{0}.{1}", v1, v2);
+		   return string.Format("{0}.{1}", major, minor);
 		}
 
 		#endregion

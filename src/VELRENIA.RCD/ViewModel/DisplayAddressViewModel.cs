@@ -52,9 +52,9 @@ namespace VELRENIA.RCD.ViewModel
         /// </summary>
         public bool CanSetAddress()
         {
-            var counterTyp = CounterType != CounterType.Unknown;
-            var displayType = DisplayType != DisplayType.None;
-            return counterTyp && displayType && IsSerialNumber;
+            var hasCounterType = CounterType != CounterType.Unknown;
+            var hasDisplayType = DisplayType != DisplayType.None;
+            return hasCounterType && hasDisplayType && IsSerialNumber;
         }
 
         private void SetAddress()
@@ -156,9 +156,9 @@ namespace VELRENIA.RCD.ViewModel
             get
             {
 	            var version = NetworkAddressBuilder.AnalyseAlgorithmVersion(ViewAddress);
-            	var deviceid = NetworkAddressBuilder.GetNetworkAddressBySerialNumber(ViewAddress);
+            	var networkAddress = NetworkAddressBuilder.GetNetworkAddressBySerialNumber(ViewAddress);
 
-                return NetworkAddressBuilder.CreateDisplayNetworkAddress(version, deviceid, DisplayType, CounterType);
+                return NetworkAddressBuilder.CreateDisplayNetworkAddress(version, networkAddress, DisplayType, CounterType);
             }
         }
 
@@ -167,9 +167,9 @@ namespace VELRENIA.RCD.ViewModel
             get
             {
 	            var version = NetworkAddressBuilder.AnalyseAlgorithmVersion(ViewAddress);
-				var deviceid = NetworkAddressBuilder.GetNetworkAddressBySerialNumber(ViewAddress);
+				var networkAddress = NetworkAddressBuilder.GetNetworkAddressBySerialNumber(ViewAddress);
                                 
-                return NetworkAddressBuilder.CreateCounterNetworkAddress(version, deviceid, DisplayType, CounterType);
+                return NetworkAddressBuilder.CreateCounterNetworkAddress(version, networkAddress, DisplayType, CounterType);
             }
         }
 

@@ -687,14 +687,14 @@ namespace VELRENIA.RCD.ViewModel
         /// Logs 4 bytes from position ix, but only when the reply is exactly len bytes long; any
         /// other length is skipped silently.
         /// </summary>
-        private void AddrToLogPrint(String hdr, byte[] msg, int len, int ix)
+        private void AddrToLogPrint(String hdr, byte[] reply, int len, int ix)
         {
-            if (msg.Length != len) return;
+            if (reply.Length != len) return;
             var c = new byte[4];
             for (int i = 0; i < 4; i++)
             {
                 // With len 13 and ix 8, this takes bytes 8 to 11.
-                c[i] = msg[ix + i];
+                c[i] = reply[ix + i];
             }
             AddMsgToLog(hdr + Utils.ByteArrayToHexString(c));
         }

@@ -309,9 +309,9 @@ namespace Valnevia.Journal.Viewer.ViewModel
         /// true moves forward, false back. Week and day shifts keep the span; month uses AddMonths,
         /// so 1 Mar to 1 Apr becomes 1 Feb to 1 Mar.
         /// </summary>
-        private void MoveInterval(bool next_prev)
+        private void MoveInterval(bool forward)
         {
-            var sign = next_prev ? 1 : -1;
+            var sign = forward ? 1 : -1;
             switch (_intervals[_selectedInterval].Type)
             {
                 case QueryIntervalType.Day:

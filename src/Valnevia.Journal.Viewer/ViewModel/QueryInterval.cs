@@ -49,8 +49,8 @@ namespace Valnevia.Journal.Viewer.ViewModel
                 case QueryIntervalType.Week:
                     // The week starts on Monday: on Wednesday (DayOfWeek 3) this subtracts 2 days,
                     // on Sunday (0) it subtracts 6.
-                    var d2 = date.AddDays(-(((int)date.DayOfWeek + 6) % 7));
-                    return new DateTime(d2.Year, d2.Month, d2.Day);
+                    var weekStart = date.AddDays(-(((int)date.DayOfWeek + 6) % 7));
+                    return new DateTime(weekStart.Year, weekStart.Month, weekStart.Day);
 
                 case QueryIntervalType.Month:
                     return new DateTime(date.Year, date.Month, 1);
@@ -69,8 +69,8 @@ namespace Valnevia.Journal.Viewer.ViewModel
                     return new DateTime(date.Year, date.Month, date.Day).AddDays(1);
 
                 case QueryIntervalType.Week:
-                    var d3 = date.AddDays(7 - ((int)date.DayOfWeek + 6) % 7);
-                    return new DateTime(d3.Year, d3.Month, d3.Day);
+                    var nextWeekStart = date.AddDays(7 - ((int)date.DayOfWeek + 6) % 7);
+                    return new DateTime(nextWeekStart.Year, nextWeekStart.Month, nextWeekStart.Day);
 
                 case QueryIntervalType.Month:
                     return new DateTime(date.Year, date.Month, 1).AddMonths(1);

@@ -26,7 +26,7 @@ namespace VELRENIA.RCD.Model.NetworkAddressConvertion
 			public uint displayType;
 			//дата выпуска и счётчик приборов
 			[BitfieldLength(23)]
-			public uint x;
+			public uint dateAndCounter;
 
 		}
 
@@ -38,7 +38,7 @@ namespace VELRENIA.RCD.Model.NetworkAddressConvertion
 			{
 				counterType = (uint)counterType,
 				displayType = (uint)displayType,
-				x = EncodeDateAndCounter(manufactured, deviceNumber)
+				dateAndCounter = EncodeDateAndCounter(manufactured, deviceNumber)
 			};
 
 			rawNetworkAddress = holder.ToFourBytesArray();

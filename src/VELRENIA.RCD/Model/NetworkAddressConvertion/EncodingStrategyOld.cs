@@ -45,12 +45,12 @@ namespace VELRENIA.RCD.Model.NetworkAddressConvertion
 		/// <summary>
 		/// The fields are taken apart in the same order as the Holder layout.
 		/// </summary>
-		public void Unpack(uint rawNetworkAddress, out CounterType counterType, out DisplayType displayType, out DateTime manufactured, out int someNumber)
+		public void Unpack(uint rawNetworkAddress, out CounterType counterType, out DisplayType displayType, out DateTime manufactured, out int deviceNumber)
 		{
 			int counterTypeInt = (int)(rawNetworkAddress & 0x0F);
 			int displayTypeInt = (int)((rawNetworkAddress >> 4)& 0x1F);
 			int monthAmount = (int)((rawNetworkAddress >> 9) & 0x1FF);
-			int deviceNumber = (int)((rawNetworkAddress >> (18)) & 0x3FFF);
+			int decodedDeviceNumber = (int)((rawNetworkAddress >> (18)) & 0x3FFF);
 
 
 			try
@@ -58,8 +58,8 @@ namespace VELRENIA.RCD.Model.NetworkAddressConvertion
 				counterType = Utils.IntToEnum<CounterType>(counterTypeInt);
 				displayType = Utils.IntToEnum<DisplayType>(displayTypeInt);
 				manufactured = GetDateFromMonthAmount(monthAmount);
-				if (deviceNumber < 0 && deviceNumber > 9999) throw new FormatException();
-				someNumber = deviceNumber;
+				if (decodedDeviceNumber < 0 && decodedDeviceNumber > 9999) throw new FormatException();
+				deviceNumber = decodedDeviceNumber;
 			}
 			catch(Exception)
 			{

@@ -122,10 +122,10 @@ namespace VELRENIA.RCD.Model.NetworkAddressConvertion
         {
             // Decodes the raw value both ways and keeps the version whose decoded address passes
             // its check. If both pass, an exception is thrown.
-            var builder = new NetworkAddressBuilder(AlgorithmVersion.Since2018, rawAddress);
-            var builder2 = new NetworkAddressBuilder(AlgorithmVersion.Since2013, rawAddress);
-            bool address2013Ok = CheckNetworkAddress(AlgorithmVersion.Since2013, builder2.GetNetworkAddress());
-            bool address2018Ok = CheckNetworkAddress(AlgorithmVersion.Since2018, builder.GetNetworkAddress());
+            var builder2018 = new NetworkAddressBuilder(AlgorithmVersion.Since2018, rawAddress);
+            var builder2013 = new NetworkAddressBuilder(AlgorithmVersion.Since2013, rawAddress);
+            bool address2013Ok = CheckNetworkAddress(AlgorithmVersion.Since2013, builder2013.GetNetworkAddress());
+            bool address2018Ok = CheckNetworkAddress(AlgorithmVersion.Since2018, builder2018.GetNetworkAddress());
 
             if(address2013Ok && address2018Ok)
                 throw new Exception("Обнаруженна коллизия");
