@@ -19,16 +19,14 @@ namespace VELRENIA.Model
         {
             // Packet built once at construction, with Id embedded.
             var writePacket = CommandSerializer.Write(Id, properties, CommandType);
-            var command = writePacket.Deflate();
-            Init(command);
+            Init(writePacket.Deflate());
         }
         ///конструктор команды записать конфиг из импортируемого файла
         public DeviceGetCommand(SandboxConnectionEx sandboxConnection, IObjectBase agent, IObjectBase commandRootObject, IEnumerable<IPropertyBase> properties, string importFileName)
             : base(sandboxConnection, agent, commandRootObject, properties)
         {
             var writePacket = CommandSerializer.Write(Id, properties, CommandType, importFileName);
-            var command = writePacket.Deflate();
-            Init(command);
+            Init(writePacket.Deflate());
         }
         public override CommandSerializer.CommandType CommandType { get { return CommandSerializer.CommandType.GET; } }
     }

@@ -40,8 +40,7 @@ namespace VELRENIA.Model
             : base(GenerateId(), sandboxConnection, agent, commandRootObject)
         {
             var writePacket = CommandSerializer.Write(Id, properties, CommandSerializer.CommandType.SELECTIVE_GET, begin, end);
-            var compressedWritePacket = writePacket.Deflate();
-            Init(compressedWritePacket);
+            Init(writePacket.Deflate());
         }
     }
 }

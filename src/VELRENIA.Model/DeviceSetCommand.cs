@@ -16,8 +16,7 @@ namespace VELRENIA.Model
             : base(sandboxConnection, agent, commandRootObject, properties)
         {
             var writePacket = CommandSerializer.Write(Id, properties, CommandType);
-            var command = writePacket.Deflate();
-            Init(command);
+            Init(writePacket.Deflate());
         }
 
         public override CommandSerializer.CommandType CommandType { get { return CommandSerializer.CommandType.SET; } }

@@ -33,8 +33,7 @@ namespace VELRENIA.Model
                     // through ToList, so it is a List here.
                     var writePacket = _commandData(Id, Properties as IList<IPropertyBase>);
                     // A null builder gives null data, and Run then throws.
-                    var compressedWritePacket = writePacket.Deflate();
-                    return compressedWritePacket;
+                    return writePacket.Deflate();
                 }
                 else return null;
             }

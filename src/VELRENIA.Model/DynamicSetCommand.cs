@@ -35,8 +35,7 @@ namespace VELRENIA.Model
                 }
                 // The base constructor's packet is replaced by this one whenever Command is read.
                 var writePacket = _commandData(Id, Properties, CommandType);
-                var compressedWritePacket = writePacket.Deflate();
-                return compressedWritePacket;
+                return writePacket.Deflate();
             }
         }
     }

@@ -136,7 +136,7 @@ namespace VELRENIA.Model
                     this.Set(PropertyType.PHY_CONTROL, plc.ModemControl);
                     // The seconds are turned back into whole hours with integer division, so 5400
                     // seconds becomes 1 hour.
-                    this.Set(PropertyType.IDLE_RESTART_TIMEOUT, (int)plc.IdleRestartTimeout / 3600);
+                    this.Set(PropertyType.IDLE_RESTART_TIMEOUT, plc.IdleRestartTimeout / 3600);
                     this.Set(PropertyType.PLC_KEY, plc.Key.Bytes);
                 }
             }

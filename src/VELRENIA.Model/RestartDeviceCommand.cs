@@ -22,8 +22,7 @@ namespace VELRENIA.Model
             : base(GenerateId(), sandboxConnection, agent, agent)
         {
             var restartDevice = CommandSerializer.RestartDevice(Id);
-            var command = restartDevice.Deflate();
-            Init(command);
+            Init(restartDevice.Deflate());
         }
 
         public override CommandSerializer.CommandType CommandType

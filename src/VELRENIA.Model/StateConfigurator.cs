@@ -562,7 +562,7 @@ namespace VELRENIA.Model
             foreach (var selectableObject in objectsToLook.OfType<ISelectableObject>().Where(_subscribedObjects.Add))
             {
                 selectableObject.SelectedChanged += OnChangeSelectedObject;
-                SubscribeToObjects(((IObjectBase) selectableObject).Children());
+                SubscribeToObjects(selectableObject.Children());
             }
         }
 
@@ -573,7 +573,7 @@ namespace VELRENIA.Model
             foreach (var selectableObject in objectsToLook.OfType<ISelectableObject>().Where(_subscribedObjects.Remove))
             {
                 selectableObject.SelectedChanged -= OnChangeSelectedObject;
-                UnSubscribeFromObjects(((IObjectBase) selectableObject).Children());
+                UnSubscribeFromObjects(selectableObject.Children());
             }
         }
 

@@ -23,8 +23,7 @@ namespace VELRENIA.Model
         {
             // The packet embeds Id so the reply can be matched back to this command.
             var writeSchedulePacket = CommandSerializer.WriteSchedule(Id, CommandType, scheduleTableEntries, yearlyMode);
-            var command = writeSchedulePacket.Deflate();
-            Init(command);
+            Init(writeSchedulePacket.Deflate());
         }
 
         public override CommandSerializer.CommandType CommandType

@@ -17,8 +17,7 @@ namespace VELRENIA.Utils
 		{
 			// Whether the object itself is considered depends on GetParentOfType; the result may
 			// be null if no ChannelRequestServer is found.
-			IObjectBase server = Object.GetParentOfType(ObjectType.ChannelRequestServer);
-			return server;
+			return Object.GetParentOfType(ObjectType.ChannelRequestServer);
 		}
 
 		/// <summary>

@@ -84,7 +84,7 @@ namespace Valnevia.Journal.Model
         public static OperationResult[] PutRecords(params Record[] records)
         {
             // The results start as Success for every record and map by index to the input array.
-            List<OperationResult> results = records.Select(r => OperationResult.Success).ToArray().ToList();
+            List<OperationResult> results = records.Select(r => OperationResult.Success).ToList();
             Entity.Record[] entityRecords = new Entity.Record[records.Length];
 
             try

@@ -567,8 +567,7 @@ namespace VELRENIA.Model.DLMS
         
         XmlElement item = output.CreateElement(DlmsCosemItemNode);
 
-        var obis = new OBISStruct();
-        obis = DisassembleOBISCode(obiscode);
+        var obis = DisassembleOBISCode(obiscode);
 
         // A CID of "0" marks a property that is not sent to the meter.
         if (obis.aCID == "0")
@@ -661,8 +660,7 @@ namespace VELRENIA.Model.DLMS
 
         XmlElement item = output.CreateElement(DlmsCosemItemNode);
 
-        var obis = new OBISStruct();
-        obis = DisassembleOBISCode(obiscode);
+        var obis = DisassembleOBISCode(obiscode);
 
         if (obis.aCID == "0")
           continue;

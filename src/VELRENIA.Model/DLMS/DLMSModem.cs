@@ -324,7 +324,7 @@ namespace VELRENIA.Model.DLMS
         {
             get { return ToString(); }
             // A null value throws here.
-            set { Bytes = Encoding.Default.GetBytes(value.ToArray()).ToArray(); }
+            set { Bytes = Encoding.Default.GetBytes(value); }
         }
 
         private readonly DLMSLength _length = new DLMSLength();

@@ -77,7 +77,7 @@ namespace VELRENIA.Model.DLMS
         /// </summary>
         public DateTime DateTime()
         {
-            return new DateTime(1, 1, 1, Hour, Minute, Second, (int)Hunderths * 10);
+            return new DateTime(1, 1, 1, Hour, Minute, Second, Hunderths * 10);
         }
 
         public static implicit operator DateTime(OctetTime rhv)
@@ -95,7 +95,7 @@ namespace VELRENIA.Model.DLMS
         /// </summary>
         public TimeSpan Time()
         {
-            return new TimeSpan(0, Hour, Minute, Second, (int)Hunderths * 10);
+            return new TimeSpan(0, Hour, Minute, Second, Hunderths * 10);
         }
 
         public static implicit operator TimeSpan(OctetTime rhv)

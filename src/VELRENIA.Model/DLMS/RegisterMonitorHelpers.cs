@@ -194,8 +194,7 @@ namespace VELRENIA.Model.DLMS
 			if (result != null)
 				return result;
 
-			result = FindFirstDisabledRegisterMonitorObject(blackList);
-			return result;
+			return FindFirstDisabledRegisterMonitorObject(blackList);
 		}
 	}
 }

@@ -69,7 +69,7 @@ namespace VELRENIA.Model.DLMS
 			//index
 			stream.Append(Index.SerializeWithType());
 			//parameter.
-			stream.Append(((object) Parameter).SerializeWithType<object>());
+			stream.Append(Parameter.SerializeWithType());
 			return stream.ToArray();
 		}
 

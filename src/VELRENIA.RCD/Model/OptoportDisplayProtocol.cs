@@ -288,7 +288,7 @@ namespace VELRENIA.RCD.Model
 			_rfFrame++;
 			List<byte> toSend = new List<byte> { 0xCA, 0, 0, 0x10, 5, 
 				0xFF, 0xFF, 0xFF, 0xFF,
-				(byte)_rfFrame, 0, 0};
+				_rfFrame, 0, 0};
 
 			// The length counts 9 header bytes after the length field plus the body. For example,
 			// a 3-byte read body gives 12.
@@ -306,8 +306,7 @@ namespace VELRENIA.RCD.Model
 		#region RF Implementation
 		public byte[] ReadConfigQueryRF(ConfigParameter param, MemoryPlace place = MemoryPlace.Ram)
 		{
-			byte[] toSend = GetRFReadData(param, place);
-			return CreateRFRequest(toSend);
+			return CreateRFRequest(GetRFReadData(param, place));
 		}
 
 		private byte[] GetRFReadData(ConfigParameter parameter, MemoryPlace place)
@@ -322,8 +321,7 @@ namespace VELRENIA.RCD.Model
 
 		public byte[] WriteConfigRF(ConfigParameter param, byte[] data)
 		{
-			byte[] toSend = GetRFWriteData(param, data);
-			return CreateRFRequest(toSend);
+			return CreateRFRequest(GetRFWriteData(param, data));
 
 		}
 

@@ -308,7 +308,7 @@ namespace VELRENIA.RCD.ViewModel
         {
             var worker = sender as BackgroundWorker;
             // Throws if the sender is not a BackgroundWorker.
-            if (sender as BackgroundWorker == null)
+            if (worker == null)
                 throw new ArgumentNullException();
 
             worker.ReportProgress(50, String.Format("Закрытие порта {0}...", _serialPort.PortName));
@@ -374,7 +374,7 @@ namespace VELRENIA.RCD.ViewModel
         private void ConnectExchange(object sender, DoWorkEventArgs e)
         {
             var worker = sender as BackgroundWorker;
-            if (sender as BackgroundWorker == null)
+            if (worker == null)
                 throw new ArgumentNullException();
 
             worker.ReportProgress(0, String.Format("Открытие порта {0}...", _serialPort.PortName));
@@ -714,8 +714,7 @@ namespace VELRENIA.RCD.ViewModel
         {
             var now = DateTime.Now;
             // Milliseconds are not zero-padded, so 5 ms appears as ".5".
-            var result = now.ToLongTimeString() + "." + now.Millisecond;
-            return result;
+            return now.ToLongTimeString() + "." + now.Millisecond;
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace VELRENIA.RCD.Model.NetworkAddressConvertion
 		{
 			int counterTypeInt = (int)(rawNetworkAddress & 0x0F);
 			int displayTypeInt = (int)((rawNetworkAddress >> 4) & 0x1F);
-			uint dateAndCounter = (uint)((rawNetworkAddress >> 9) & 0x007FFFFF);
+			uint dateAndCounter = (rawNetworkAddress >> 9) & 0x007FFFFF;
 
 			// Any undefined enum or bad date is reported as one corrupted-address exception.
 			try
