@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Xml.Serialization;
+using VELRENIA.Utils;
 
 namespace VELRENIA.Model
 {
@@ -126,19 +127,19 @@ namespace VELRENIA.Model
             switch (DeviceName)
             {
                 case "МИР С-04":
-                    DeviceType = 500006;
+                    DeviceType = Consts.VALNEVIA_S_04ID;
                     ReadMeter();
                     break;
                 case "МИР С-05":
-                    DeviceType = 500156;
+                    DeviceType = Consts.VALNEVIA_S_05ID;
                     ReadMeter();
                     break;
                 case "МИР С-07":
-                    DeviceType = 500221;
+                    DeviceType = Consts.VALNEVIA_S_07ID;
                     ReadMeter();
                     break;
                 case "МК-01":
-                    DeviceType = 500028;
+                    DeviceType = Consts.VALNEVIA_MK_01ID;
                     ReadCommunicator();
                     break;
                 default:
@@ -348,11 +349,11 @@ namespace VELRENIA.Model
                 Relays = "Силовое реле";
                 // Only types 500006 and 500156 get a power relay count; a following S1 or S3
                 // overrides it.
-                if (DeviceType==500006)
+                if (DeviceType==Consts.VALNEVIA_S_04ID)
                 {
                     RelayCount = 4;
                 }
-                else if (DeviceType==500156)
+                else if (DeviceType==Consts.VALNEVIA_S_05ID)
                 {
                     RelayCount = 1;   
                 }

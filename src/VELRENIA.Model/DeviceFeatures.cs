@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using VELRENIA.Utils;
 
 namespace VELRENIA.Model
 {
@@ -129,21 +130,21 @@ namespace VELRENIA.Model
 
             // Признак и тип устройства по предполагаемому устройству
             var deviceSymbols = string.Format("{0}-{1}", tokens[0], tokens[1].Split('.')[0]);
-            var devicetype = -1;
+            var devicetype = DefaultDeviceType;
 
             switch (deviceSymbols)
             {
                 case "МИР С-04":
-                    devicetype = 500006;
+                    devicetype = Consts.VALNEVIA_S_04ID;
                     break;
                 case "МИР С-05":
-                    devicetype = 500156;
+                    devicetype = Consts.VALNEVIA_S_05ID;
                     break;
                 case "МИР С-07":
-                    devicetype = 500221;
+                    devicetype = Consts.VALNEVIA_S_07ID;
                     break;
                 case "МК-01":
-                    devicetype = 500028;
+                    devicetype = Consts.VALNEVIA_MK_01ID;
                     break;
             }
 

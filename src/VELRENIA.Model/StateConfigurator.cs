@@ -15,12 +15,12 @@ namespace VELRENIA.Model
 {
     public class StateConfigurator : ViewModelBase, IStateConfigurator
     {
-        public const TagID DefaultLevel2Tag = (TagID) 31997;
-        public const TagID EmptyLevel3Tag = (TagID) 0;
+        public const TagID DefaultLevel2Tag = TagID.VELRENIACommunicationConfig;
+        public const TagID EmptyLevel3Tag = TagID.NoTag;
 
         private TagID DefaultLevel3Tag
         {
-            get { return this.IsTemplateMode() ? (TagID) 31979 : (TagID) 31985; }
+            get { return this.IsTemplateMode() ? TagID.VELRENIAConfigTime : TagID.VELRENIAConfigDeviceSettings; }
         }
         private TagID _lastL2ChannelTag = DefaultLevel2Tag;
         private TagID _lastL2DeviceTag = DefaultLevel2Tag;
@@ -116,28 +116,28 @@ namespace VELRENIA.Model
 
         private readonly IEnumerable<TagID> _possibleLevel3Tags = new[]
                                                                     {
-                                                                        (TagID) 31972,
-                                                                        (TagID) 31985,
-                                                                        (TagID) 31957,
-                                                                        (TagID) 31949,
-                                                                        (TagID) 31998,
-                                                                        (TagID) 31974,
-                                                                        (TagID) 31980,
-                                                                        (TagID) 31982,
-                                                                        (TagID) 31981,
-                                                                        (TagID) 31973,
-                                                                        (TagID) 31966,
-                                                                        (TagID) 31970,
-                                                                        (TagID) 31976,
-                                                                        (TagID) 31960,
-                                                                        (TagID) 31978,
-                                                                        (TagID) 31948,
-                                                                        (TagID) 31961,
-                                                                        (TagID) 31958,
-                                                                        (TagID) 31975,
-                                                                        (TagID) 31979,
-                                                                        (TagID) 31967,
-                                                                        (TagID) 32001
+                                                                        TagID.VELRENIAConfigAuthorization,
+                                                                        TagID.VELRENIAConfigDeviceSettings,
+                                                                        TagID.VELRENIAConfigDeviceState,
+                                                                        TagID.VELRENIAConfigExport,
+                                                                        TagID.VELRENIAConfigInterfaces,
+                                                                        TagID.VELRENIAConfigInterfaceEthernet,
+                                                                        TagID.VELRENIAConfigInterfaceGSM,
+                                                                        TagID.VELRENIAConfigInterfacePLC,
+                                                                        TagID.VELRENIAConfigInterfaceRS485,
+                                                                        TagID.VELRENIAConfigInterfaceZigBee,
+                                                                        TagID.VELRENIAConfigLCD,
+                                                                        TagID.VELRENIAConfigMeasurementGroup,
+                                                                        TagID.VELRENIAConfigMeasurements,
+                                                                        TagID.VELRENIAConfigRegisterMonitors,
+                                                                        TagID.VELRENIAConfigRelay,
+                                                                        TagID.VELRENIAConfigReport,
+                                                                        TagID.VELRENIAConfigSchedule,
+                                                                        TagID.VELRENIAConfigStateRelay,
+                                                                        TagID.VELRENIAConfigTariffSchedule,
+                                                                        TagID.VELRENIAConfigTime,
+                                                                        TagID.VELRENIAConfigTransparentMode,
+                                                                        TagID.VELRENIAConfigFunctionUSPD
                                                                     };
         /// <summary>
         /// Keyed by the definition ID of the first selected level 1 object. It holds the tags of
@@ -179,7 +179,7 @@ namespace VELRENIA.Model
         public IAddressSpace AddressSpace { get; private set; }
 
         /// <summary>
-        /// With no single level 1 definition, the multi-selection tag is reused. Tag 31959 is kept
+        /// With no single level 1 definition, the multi-selection tag is reused. Tag VELRENIAService is kept
         /// only while every selected object is a device. Otherwise the last tag stored for devices
         /// or channels is applied. When the current level 2 object no longer belongs to the
         /// selection, the same tag is applied again so it resolves against the new level 1 object.
@@ -189,7 +189,7 @@ namespace VELRENIA.Model
             var level1Definition = this.Level1Definition();
             if (level1Definition == null)
             {
-                if (_lastL2MultiTag == (TagID) 31959)
+                if (_lastL2MultiTag == TagID.VELRENIAService)
                 {
                     if (!SelectedLevel1Objects.All(o => o.IsDevice()))
                     {
@@ -218,11 +218,11 @@ namespace VELRENIA.Model
             // Tries the remembered or current tags first, then DefaultLevel3Tag, which depends on
             // template mode.
             if (!SelectLevel3ByTags(GetLevel3Tags())) SelectLevel3ByTags(new[] { DefaultLevel3Tag });
-            // In template mode the level 3 object must carry tag 31942, otherwise 31979 is forced.
+            // In template mode the level 3 object must carry tag VELRENIAConfigForTemplate, otherwise VELRENIAConfigTime is forced.
             // The check is skipped when no level 3 object was found.
-            if (this.IsTemplateMode() && SelectedLevel3Object != null && !SelectedLevel3Object.CheckTag((TagID) 31942))
+            if (this.IsTemplateMode() && SelectedLevel3Object != null && !SelectedLevel3Object.CheckTag(TagID.VELRENIAConfigForTemplate))
             {
-                SelectLevel3ByTags(new []{(TagID) 31979});
+                SelectLevel3ByTags(new []{TagID.VELRENIAConfigTime});
             }
         }
 
@@ -269,7 +269,7 @@ namespace VELRENIA.Model
                 }
             if (this.IsTemplateMode())
             {
-                tags.Add((TagID) 31942);
+                tags.Add(TagID.VELRENIAConfigForTemplate);
             }
             return tags;
         }
@@ -280,8 +280,8 @@ namespace VELRENIA.Model
         /// <param name="level1Objects">Список объектов-предков</param>
         private bool ObjectIsSubobjectOf(IObjectBase level2Object, IEnumerable<IObjectBase> level1Objects)
         {
-            // An object tagged 31988 is never treated as a subobject here.
-            if (level2Object.CheckTag((TagID) 31988))
+            // An object tagged VELRENIALevel1 is never treated as a subobject here.
+            if (level2Object.CheckTag(TagID.VELRENIALevel1))
             {
                 return false;
             }
@@ -319,7 +319,7 @@ namespace VELRENIA.Model
 
             // The tag is remembered by kind: device, channel, or multi-selection. The
             // multi-selection memory is reset whenever a single definition is selected. Tags 0 and
-            // 31956 mean no level 2 object.
+            // VELRENIA_RCD mean no level 2 object.
             set
             {
                 _selectedLevel2Tag = value;
@@ -340,7 +340,7 @@ namespace VELRENIA.Model
                 {
                     _lastL2MultiTag = _selectedLevel2Tag;
                 }
-                if (_selectedLevel2Tag == (TagID) 0 || _selectedLevel2Tag == (TagID) 31956)
+                if (_selectedLevel2Tag == TagID.NoTag || _selectedLevel2Tag == TagID.VELRENIA_RCD)
                 {
                     SelectedLevel2Object = null;
                     return;
@@ -511,7 +511,7 @@ namespace VELRENIA.Model
             }
 
             Aggregator = new PropertyAggregator {RecursiveMode = true, SourceObjects = _selectedLevel1Objects};
-            _selectedLevel2Tag = (TagID) 0;
+            _selectedLevel2Tag = TagID.NoTag;
 
             string currentPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty;
             string dataFileName = Path.Combine(currentPath, Settings.Default.DictionariesFolder, Settings.Default.DeviceStateXml);
@@ -530,17 +530,17 @@ namespace VELRENIA.Model
         }
 
         /// <summary>
-        /// Objects tagged 31988 are level 1. Objects tagged 31986 but not 31987 are level 3. All
+        /// Objects tagged VELRENIALevel1 are level 1. Objects tagged VELRENIALevel3 but not VELRENIALevel2 are level 3. All
         /// others are ignored.
         /// </summary>
         private void OnChangeSelectedObject(object sender, ObjectSelectedChangedArgs args)
         {
             var selectedObject = args.Object;
-            if (selectedObject.CheckTag((TagID) 31988))
+            if (selectedObject.CheckTag(TagID.VELRENIALevel1))
             {
                 ProcessLevel1ObjectSelection(selectedObject);
             }
-            else if (!selectedObject.CheckTag((TagID) 31987) && selectedObject.CheckTag((TagID) 31986))
+            else if (!selectedObject.CheckTag(TagID.VELRENIALevel2) && selectedObject.CheckTag(TagID.VELRENIALevel3))
             {
                 ProcessLevel3ObjectSelection(selectedObject);
             }

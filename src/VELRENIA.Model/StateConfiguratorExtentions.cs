@@ -274,7 +274,7 @@ namespace VELRENIA.Model
         public static Dictionary<IObjectBase, IObjectBase> ConfigRootObjects(this IStateConfigurator state)
         {
             // A nonzero level-3 tag means the configuration is rooted one level deeper.
-            return state.SelectedLevel3Tag != 0 ? state.SelectedLevel3Objects() : state.SelectedLevel2Objects();            
+            return state.SelectedLevel3Tag != StateConfigurator.EmptyLevel3Tag ? state.SelectedLevel3Objects() : state.SelectedLevel2Objects();            
         }
     }
 }

@@ -9,14 +9,14 @@ namespace VELRENIA.Utils
         {
             // Runs once in effect: if a root with definition 500014 already exists, nothing is
             // added.
-            if (addressSpace.Roots.Any(r => r.Definition.ID == 500014)) { return; }
-            addressSpace.AddObject(null, 500014);
+            if (addressSpace.Roots.Any(r => r.Definition.ID == Consts.VELRENIAAddressSpaceID)) { return; }
+            addressSpace.AddObject(null, Consts.VELRENIAAddressSpaceID);
         }
 
         public static IObjectBase VELRENIARoot(this IAddressSpace addressSpace)
         {
             // Null until PrepareVELRENIA has added the root.
-            return addressSpace.Roots.FirstOrDefault(r => r.Definition.ID == 500014);
+            return addressSpace.Roots.FirstOrDefault(r => r.Definition.ID == Consts.VELRENIAAddressSpaceID);
         }
     }
 }

@@ -281,9 +281,9 @@ namespace VELRENIA.Model.Config
         private static void DateItems(string prefix, OctetDate date, ItemEx item, IList<ItemEx> outItems)
         {
             //Год
-            string year = date.Year == 0xFFFF ? "Любой" : date.Year.ToString("D4");
+            string year = date.Year == OctetDate.WithoutYear ? "Любой" : date.Year.ToString("D4");
             //Месяц
-            string month = date.Month == 0xFF
+            string month = date.Month == OctetDate.WithoutMonth
                                ? "Любой"
                                : CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(date.Month);
             //День месяца
@@ -307,9 +307,9 @@ namespace VELRENIA.Model.Config
             //значение 0xFF в поле дня недели – любой день недели
             switch (day)
             {
-                case 0xFF:  return "Любой";
-                case 0xFE: return  "Последний";
-                case 0xFD: return  "Предпоследний";
+                case OctetDate.WithoutDay:  return "Любой";
+                case OctetDate.LastDayInMonth: return  "Последний";
+                case OctetDate.PreLastDayInMonth: return  "Предпоследний";
                 default:
                     // Day of week 1 is Monday and 7 is Sunday, which is DayNames[0] in .NET.
                     if (isWeek && day > 0 && day < 8)

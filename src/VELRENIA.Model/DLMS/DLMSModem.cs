@@ -146,7 +146,7 @@ namespace VELRENIA.Model.DLMS
         {
             _rssiIndex = (byte)rssi;
             // Raw values above 31 other than Unknown become Unknown.
-            RSSI = (byte)rssi > 31 && rssi != RSSI.Unknown ? RSSI.Unknown : rssi;
+            RSSI = rssi > RSSI.Maximum && rssi != RSSI.Unknown ? RSSI.Unknown : rssi;
             Quality = quality;
             SimCardStatus = simCardStatus;
             SimCardIndex = simCardIndex;

@@ -291,7 +291,7 @@ namespace VELRENIA.Model.DLMS
                 throw new FormatException("Количество элементов структуры не равно " + NumStructFields);
             }
 
-            if (buffer.Length - offset < 0x0C)
+            if (buffer.Length - offset < NumStructFields)
             {
                 throw new FormatException("Неверный реальный размер структуры");
             }

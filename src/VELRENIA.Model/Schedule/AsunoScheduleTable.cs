@@ -41,7 +41,7 @@ namespace VELRENIA.Model.Schedule
 			ushort startIndex = (ushort)(hasNightTimes ? 3 : 1);
 
 			// No more than 210 entries are produced in total.
-			for (int recordIdx = 0; recordIdx < asunoScheduleTable.Items.Count && dlmsTable.Items.Count < 210; recordIdx++)
+			for (int recordIdx = 0; recordIdx < asunoScheduleTable.Items.Count && dlmsTable.Items.Count < ScheduleTable.MaxEntryCount; recordIdx++)
 			{
 				var assunoRecord = asunoScheduleTable.Items[recordIdx];
 				var script       = ScriptSelectorTypes.NoneScript;

@@ -181,7 +181,7 @@ namespace VELRENIA.RCD.Model
 									DT, //начало пакета
 									0, 4, //длина пакета
 									16, //DLE
-									2, //Чтение конфигурации
+									(byte)DisplayCommandType.ReadCfg, //Чтение конфигурации
                                     (byte)place,
 									(byte)param //интересующий параметр
 								   };
@@ -202,7 +202,7 @@ namespace VELRENIA.RCD.Model
 			// Length counts DLE, command, parameter and data, which is data.Length + 3.
 			query.AddRange(GetLengthOfWriteQuery(data.Length)); //длина пакета
 			query.Add(16); //DLE
-			query.Add(3); //Запись конфигурации
+			query.Add((byte)DisplayCommandType.WriteCfg); //Запись конфигурации
 			query.Add((byte)param); //интересующий параметр
 			query.AddRange(data); //данные
 			query = DisplayProtocolCommons.AddCRC(query);
@@ -218,7 +218,7 @@ namespace VELRENIA.RCD.Model
 			if (useRF) return SaveConfigRF();
 
 			// Length 2 covers the DLE and the command byte 4, which is SaveCfg.
-			List<byte> toSend = new List<byte> { DT, 0, 2, 16, 4 };
+			List<byte> toSend = new List<byte> { DT, 0, 2, 16, (byte)DisplayCommandType.SaveCfg };
 			toSend = DisplayProtocolCommons.AddCRC(toSend);
 			byte[] query = new byte[toSend.Count];
 			toSend.CopyTo(query, 0);
@@ -230,7 +230,7 @@ namespace VELRENIA.RCD.Model
 		#region запрос версии ПО устройства
 		public byte[] ReadSoftwareVersionQuery()
 		{
-			List<byte> toSend = new List<byte> { DT, 0, 2, 16, 9 };
+			List<byte> toSend = new List<byte> { DT, 0, 2, 16, (byte)DisplayCommandType.SoftwareVersion };
 			toSend = DisplayProtocolCommons.AddCRC(toSend);
 			byte[] query = new byte[toSend.Count];
 			toSend.CopyTo(query, 0);
@@ -242,7 +242,7 @@ namespace VELRENIA.RCD.Model
 		#region запрос получения уровня RSSI устройства
 		public byte[] ReadRSSIQuery()
 		{
-			List<byte> toSend = new List<byte> { DT, 0, 2, 16, 7 };
+			List<byte> toSend = new List<byte> { DT, 0, 2, 16, (byte)DisplayCommandType.ReadRSSI };
 			toSend = DisplayProtocolCommons.AddCRC(toSend);
 			byte[] query = new byte[toSend.Count];
 			toSend.CopyTo(query, 0);
@@ -255,7 +255,7 @@ namespace VELRENIA.RCD.Model
 
 		public byte[] Restart()
 		{
-			List<byte> toSend = new List<byte> { DT, 0, 2, 16, 0xa };
+			List<byte> toSend = new List<byte> { DT, 0, 2, 16, (byte)DisplayCommandType.Restart };
 			toSend = DisplayProtocolCommons.AddCRC(toSend);
 			byte[] query = new byte[toSend.Count];
 			toSend.CopyTo(query, 0);
@@ -286,7 +286,7 @@ namespace VELRENIA.RCD.Model
 		byte[] CreateRFRequest(byte[] data)
 		{
 			_rfFrame++;
-			List<byte> toSend = new List<byte> { 0xCA, 0, 0, 0x10, 5, 
+			List<byte> toSend = new List<byte> { DT, 0, 0, 0x10, (byte)DisplayCommandType.RequestRF, 
 				0xFF, 0xFF, 0xFF, 0xFF,
 				_rfFrame, 0, 0};
 

@@ -95,13 +95,13 @@ namespace VELRENIA.RCD.ViewModel
                 // false.
                 switch (HopeToDevice.GetDeviceInfo(ViewAddress).DeviceType)
                 {
-                    case 500006:
+                    case Consts.VALNEVIA_S_04ID:
                         CounterType = CounterType.ctS04;
                         break;
-                    case 500156:
+                    case Consts.VALNEVIA_S_05ID:
                         CounterType = CounterType.ctS05;
                         break;
-                    case 500221:
+                    case Consts.VALNEVIA_S_07ID:
                         CounterType = CounterType.ctS07;
                         break;
                     default:
