@@ -128,11 +128,7 @@ namespace Grid.DataMiner.Mobile
 			_logger.Info("Старт мобильного опроса.");
 			DeactivateAll();
 			foreach (var task in Tasks)
-			{
-				task.TaskStateChanged -= TasksStateChanged;
-				task.TaskObject[Props.TimeoutsCount].Changed -= ErrorCounterChanged;
-				task.TaskExcluded -= task_TaskExcluded;
-			}
+				DetachTask(task);
 			Tasks.Clear();
 			// Only mobile channels (those with a Statistics child, as the miner tells them) are
 			// polled. Their meter agents become tasks.
@@ -173,9 +169,7 @@ namespace Grid.DataMiner.Mobile
 			{
 				foreach (var task in tasksToDelete)
 				{
-					task.TaskStateChanged -= TasksStateChanged;
-					task.TaskObject[Props.TimeoutsCount].Changed -= ErrorCounterChanged;
-					task.TaskExcluded -= task_TaskExcluded;
+					DetachTask(task);
 					Tasks.Remove(task);
 				}
 				_logger.Trace("Задача для счётчика {0} уже создана, обновляем.", tsk.TaskObject.FullName());
@@ -187,6 +181,12 @@ namespace Grid.DataMiner.Mobile
 			_logger.Trace("Добавлена задача для счётчика {0}", tsk.TaskObject.FullName());
 		}
 
+		private void DetachTask(ObjectTasksState task)
+		{
+			task.TaskStateChanged -= TasksStateChanged;
+			task.TaskObject[Props.TimeoutsCount].Changed -= ErrorCounterChanged;
+			task.TaskExcluded -= task_TaskExcluded;
+		}
 		private void task_TaskExcluded(object sender, EventArgs e)
 		{
 			UpdateStatistics();
@@ -600,9 +600,7 @@ namespace Grid.DataMiner.Mobile
 			{
 				// Handlers are detached before the list is cleared, so events from old agents no
 				// longer reach this poll.
-				task.TaskStateChanged -= TasksStateChanged;
-				task.TaskObject[Props.TimeoutsCount].Changed -= ErrorCounterChanged;
-				task.TaskExcluded -= task_TaskExcluded;
+				DetachTask(task);
 			}
 			Tasks.Clear();
 			MiningState = MiningState.Stopped;
