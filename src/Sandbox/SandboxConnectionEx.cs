@@ -681,11 +681,15 @@ namespace Sandbox
                 {
                     // нет процесса - ок, шлюз уже штатно отвалился
                 }
+            }
 
-                // Dispose detaches every handler and sets Sandbox to null, which is what lets the
-                // Run call below create a new host instead of returning early.
-                Dispose();
-			
+            // Dispose detaches every handler and sets Sandbox to null, which is what lets the
+            // Run call below create a new host instead of returning early. It stops the host, so
+            // it runs outside _sync, which a result being delivered by the host may be waiting for.
+            Dispose();
+
+            lock (_sync)
+            {
                 // Commands still registered at the time of the failure are finished with error and
                 // progress 1.0, and the registry is emptied, so no result from the old host can
                 // match them.
