@@ -156,6 +156,7 @@ namespace Grid.DataMiner
             }
 
             var logger = NLog.LogManager.GetCurrentClassLogger();
+            SandboxConnections sandboxConnection = null;
             try
             {
                 NotifyStateChanged();
@@ -166,7 +167,6 @@ namespace Grid.DataMiner
                 Stopwatch allStartTimer = new Stopwatch();
                 allStartTimer.Start();
 
-                SandboxConnections sandboxConnection;
                 // Pool size scales with the machine: for example, a setting of 2 on 8 logical
                 // processors gives 16 sandboxes.
                 var poolSize = Settings.Default.MaxSandboxCountForLogicProcessor * Environment.ProcessorCount;
@@ -258,8 +258,22 @@ namespace Grid.DataMiner
             catch (Exception e)
             {
                 logger.Error(e, "Сбой при запуске подсистемы сбора: ");
+                // What the failed start set up is taken down, so a later start begins afresh: once
+                // Started, as Stop does it; before, the sandboxes that were built are disposed.
+                if (State == State.Started)
+                {
+                    Stop();
+                    return;
+                }
+                if (sandboxConnection != null)
+                {
+                    sandboxConnection.Dispose();
+                    sandboxConnection.MeasuresRecieved -= OnMeasuresRecieved;
+                    sandboxConnection.EventsRecieved -= OnEventsRecieved;
+                }
                 lock (_guard)
                 {
+                    _sandboxConnections = null;
                     State = State.Stopped;
                 }
                 NotifyStateChanged();

@@ -169,6 +169,28 @@ namespace Grid.Tests.DataMiner
         }
 
         [Fact]
+        public void AFailedStartIsUndoneAndTheNextStartScansEachChannelOnce()
+        {
+            var space = Space(null);
+            MobileChannel(space, "1001");
+            var failed = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            failed.SetException(new InvalidOperationException("plugin"));
+            var plugin = new Mock<IPlugin>();
+            plugin.SetupSequence(p => p.StartAsync()).Returns(failed.Task).Returns(System.Threading.Tasks.Task.FromResult(true));
+            plugin.Setup(p => p.StopAsync()).Returns(System.Threading.Tasks.Task.FromResult(true));
+            var miner = new Miner(space, new Mock<IMeteringsStorage>().Object, new Mock<Grid.Events.IEventStorage>().Object);
+            miner.AddPlugin(plugin.Object);
+
+            miner.Start();
+            Assert.Equal(State.Stopped, miner.State);
+            Assert.Empty(miner.DeviceScanners);
+            miner.Start();
+            Assert.Equal(State.Started, miner.State);
+            Assert.Single(miner.DeviceScanners);
+            miner.Stop();
+        }
+
+        [Fact]
         public void TheAutoTimeSetterCorrectsAMeterPastTheThresholdAndLeavesOneUnderIt()
         {
             var space = Space(null);
