@@ -288,7 +288,6 @@ namespace OPCSync
                 throw new InvalidOperationException(
                     "Для объекта не задан шаблонный объект OPC");
             }
-            var number = obj.GetNumber(NO_OBJECT_NUMBER);
             var name = opcObjectTemplate.PrintName;
             // A single-number range or a zero width means the object is unique under its parent,
             // so the print name is used without a numeric suffix.
@@ -300,14 +299,10 @@ namespace OPCSync
             else
             {
                 // Builds a format string, not a final name. For example, width 3 gives
-                // "Name_{0:D3}". With number 7 it becomes "Name_007"; with number -1 the
-                // placeholder is left for GenerateNameAndNumber to fill once a free number is
-                // known.
+                // "Name_{0:D3}", which becomes "Name_007" for number 7. The placeholder is left
+                // for GenerateNameAndNumber to fill once the number is checked against the
+                // siblings, or a free number is known.
                 var n = $"{name}_{{0:D{opcObjectTemplate.SubType.OPCMinNumberWidth}}}";
-                if (number != NO_OBJECT_NUMBER)
-                {
-                    n = string.Format(n, number);
-                }
                 return n;
             }
         }

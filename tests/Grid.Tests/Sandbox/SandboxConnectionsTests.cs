@@ -92,6 +92,21 @@ namespace Grid.Tests.Sandbox
         }
 
         [Fact]
+        public void AModuleWhoseNumberIsTakenIsNamedByTheFreeNumberItGets()
+        {
+            var plugins = new OPCBase.PluginsAddressSpaceStub();
+            plugins.Load(_space.Dictionary.PluginsDictionary);
+            var sync = new OPCSync.SimpleSync(_space.Dictionary, plugins);
+            IObjectBase spodes = _space.AddObject(_channel, 900020);
+            _agent.SetNumber(1);
+            spodes.SetNumber(1);
+            string fullName, error;
+            foreach (var added in new[] { _channel, _agent, spodes })
+                Assert.True(sync.AddObject(added, out fullName, out error), error);
+            Assert.Equal(new object[] { 2, "СПОДЭС_002" }, new object[] { spodes.OpcObject.Number, spodes.OpcObject.Name });
+        }
+
+        [Fact]
         public void CommandsCompleteWithTheServersResultAndACancelReachesIt()
         {
             Run(2);
