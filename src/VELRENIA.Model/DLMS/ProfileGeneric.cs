@@ -52,7 +52,8 @@ namespace VELRENIA.Model.DLMS
             stream.Append(Buffer.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(CaptureObjects.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(CapturePeriond.SerializeWithType(), ByteOrder.LoHi);
-            stream.Append(SortingMethod.SerializeWithType(), ByteOrder.LoHi);
+            stream.WriteByte((byte)DLMS_DATA_TYPE.ENUM);
+            stream.Append(((byte)SortingMethod).Serialize());
             stream.Append(SortObject.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(EntriesInUse.SerializeWithType(), ByteOrder.LoHi);
             stream.Append(ProfileEntries.SerializeWithType(), ByteOrder.LoHi);
@@ -60,11 +61,13 @@ namespace VELRENIA.Model.DLMS
         }
 
         /// <summary>
-        /// Reads the fields in the same order Serialize writes them.
+        /// Reads the fields in the same order Serialize writes them; the numbers are read into
+        /// locals, as properties can't be passed by ref, then set.
         /// The returned value is the number of bytes consumed.
         /// </summary>
         public long Deserialize(byte[] buffer, long offset)
         {
+            uint capturePeriod = 0, entriesInUse = 0, profileEntries = 0;
             var s = new MemoryStream(buffer);
             s.Seek(offset, SeekOrigin.Current);
             if (s.ReadByte() != (int)DataType)
@@ -76,11 +79,16 @@ namespace VELRENIA.Model.DLMS
             s.Seek(_logicalName.Deserialize(buffer, s.Position), SeekOrigin.Current);
             s.Seek(Buffer.Deserialize(buffer, s.Position), SeekOrigin.Current);
             s.Seek(CaptureObjects.Deserialize(buffer, s.Position), SeekOrigin.Current);
-            s.Seek(CapturePeriond.Deserialize(buffer, s.Position), SeekOrigin.Current);
-            s.Seek(SortingMethod.Deserialize(buffer, s.Position), SeekOrigin.Current);
+            s.Deserialize(ref capturePeriod);
+            CapturePeriond = capturePeriod;
+            if (s.ReadByteEx() != (byte)DLMS_DATA_TYPE.ENUM)
+                throw new FormatException();
+            SortingMethod = (ProfileSortMethod)s.ReadByteEx();
             s.Seek(SortObject.Deserialize(buffer, s.Position), SeekOrigin.Current);
-            s.Seek(EntriesInUse.Deserialize(buffer, s.Position), SeekOrigin.Current);
-            s.Seek(ProfileEntries.Deserialize(buffer, s.Position), SeekOrigin.Current);
+            s.Deserialize(ref entriesInUse);
+            EntriesInUse = entriesInUse;
+            s.Deserialize(ref profileEntries);
+            ProfileEntries = profileEntries;
             return s.Position - offset;
         }
     }

@@ -48,6 +48,19 @@ namespace Grid.Tests.Model
         }
 
         [Fact]
+        public void ProfileGenericRoundTripsItsNumbersAndSortMethod()
+        {
+            var profile = new ProfileGeneric { LogicalName = "1.0.99.1.0.255", CapturePeriond = 1800, SortingMethod = ProfileSortMethod.Lifo,
+                SortObject = new CaptureObjectDefinition(8, "0.0.1.0.0.255", 2), EntriesInUse = 3, ProfileEntries = 4800 };
+            var bytes = profile.SerializeWithType();
+
+            var back = new ProfileGeneric();
+            Assert.Equal(bytes.Length, back.Deserialize(bytes, 0));
+            Assert.Equal(new object[] { 1800u, ProfileSortMethod.Lifo, (ushort)8, 3u, 4800u },
+                new object[] { back.CapturePeriond, back.SortingMethod, back.SortObject.CID, back.EntriesInUse, back.ProfileEntries });
+        }
+
+        [Fact]
         public void ASundayIsWeekday7()
         {
             Assert.Equal("09 0C 07 E8 03 03 07 00 00 00 00 00 00 00", Hex(new OctetDateTime(new DateTime(2024, 3, 3)).SerializeWithType()));
