@@ -302,8 +302,7 @@ namespace OPCSync
                 // "Name_{0:D3}", which becomes "Name_007" for number 7. The placeholder is left
                 // for GenerateNameAndNumber to fill once the number is checked against the
                 // siblings, or a free number is known.
-                var n = $"{name}_{{0:D{opcObjectTemplate.SubType.OPCMinNumberWidth}}}";
-                return n;
+                return $"{name}_{{0:D{opcObjectTemplate.SubType.OPCMinNumberWidth}}}";
             }
         }
 
